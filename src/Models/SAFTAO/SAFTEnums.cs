@@ -1,0 +1,58 @@
+using SIGE.Business.Enums;
+using System.Web;
+
+namespace IntegracoesDeDados.Models.SAFTAO
+{
+    /// <summary>
+    /// Maps the internal enums to the codes written into the SAF-T file.
+    /// </summary>
+    public class SAFTEnums
+    {
+        public enum TaxAccountingBasis
+        {
+            Contabilidade,
+            Facturação,
+            Integrado
+        }
+
+        public enum ProductType
+        {
+            Produtos,
+            Servicos,
+            Outros
+        }
+
+        public static string GetEnumTaxAccountingBasis(TaxAccountingBasis tipo)
+        {
+            switch (tipo)
+            {
+                case TaxAccountingBasis.Contabilidade:
+                    return "C";
+                case TaxAccountingBasis.Facturação:
+                    return "F";
+                case TaxAccountingBasis.Integrado:
+                    // Only this member returns a full phrase instead of a one-letter code. Values
+                    // outside the enum return an empty string.
+                    return "Integrado Contabilidade-Facturação";
+                default:
+                    return "";
+            }
+        }
+
+        public static string GetEnumProductType(ProductType tipo)
+        {
+            switch (tipo)
+            {
+                case ProductType.Produtos:
+                    return "P";
+                case ProductType.Servicos:
+                    return "S";
+                case ProductType.Outros:
+                    return "O";
+                default:
+                    return "";
+            }
+        }
+
+    }
+}

@@ -1,0 +1,103 @@
+using System.Xml.Serialization;
+
+
+namespace IntegracoesDeDados.Models.SAFTPT
+{
+    /// <summary>
+    /// Address of the Producer Company
+    /// </summary>
+    public class CompanyAddress
+    {
+
+        /// <summary>
+        /// Every field starts as an empty string; Header.GerarHeader later replaces them with the
+        /// school's data.
+        /// </summary>
+        private string _AddressDetail;
+        private string _City;
+        private string _PostalCode;
+        private string _Country;
+
+        public CompanyAddress()
+        {
+            Init();
+        }
+
+
+        private void Init()
+        {
+            // Empty defaults mean an address that was never filled in still holds strings, not
+            // nulls.
+            _AddressDetail = "";
+            _City = "";
+            _PostalCode = "";
+            _Country = "";
+        }
+
+        /// <summary>
+        /// Size 100
+        /// Validation: recommended
+        /// </summary>
+        public string AddressDetail
+        {
+            get
+            {
+                return _AddressDetail;
+            }
+            set
+            {
+                _AddressDetail = value;
+            }
+        }
+
+        /// <summary>
+        /// Size 50
+        /// Validation: recommended
+        /// </summary>
+        public string City
+        {
+            get
+            {
+                return _City;
+            }
+            set
+            {
+                _City = value;
+            }
+        }
+
+        /// <summary>
+        /// Size 20
+        /// Validation: recommended
+        /// </summary>
+        public string PostalCode
+        {
+            get
+            {
+                return _PostalCode;
+            }
+            set
+            {
+                _PostalCode = value;
+            }
+        }
+
+        /// <summary>
+        /// Size 2
+        /// Validation: mandatory, ISO 3166-1 alpha-2 codes
+        /// </summary>
+        public string Country
+        {
+            get
+            {
+                return _Country;
+            }
+            set
+            {
+                _Country = value;
+            }
+        }
+
+    }
+
+}
