@@ -42,6 +42,7 @@ namespace IntegracoesDeDados.Controllers
             query.Where(DbFunctions.BetweenDate("tblDocumento.Data", dataInicio, dataFim));
 
             query.Columns(
+                "tblDocumento.DocumentoID as ID",
                 "tblDocumento.Descricao as Documento",
                 "tblDocumento.Data as DataDoc",
                 "cast(tblEspapDocumento.Estado AS bit) AS Estado",
@@ -55,7 +56,9 @@ namespace IntegracoesDeDados.Controllers
             if(refTipoDocumentoSerie > 0)
                 query.Where("tblDocumento.refTipoDocumentoSerie = @refTipoDocumentoSerie").Parameters(new { refTipoDocumentoSerie});
             else
-                query.In("tblDocumento.refTipoDocumentoSerie", this.Series);
+                query.InnerJoin<DOTipoDocumentoSerie>("tblTipoDocumentoSerie.TipoDocumentoSerieID = tblDocumento.refTipoDocumentoSerie")
+                    .InnerJoin<DOTipoDocumento>("tblTipoDocumento.TipoDocumentoID = tblTipoDocumentoSerie.refTipoDocumento")
+                    .In("tblTipoDocumento.Tipo", this.Series);
 
             return Json(query.Convert<LvMovimentosESPAP>("_Converted").ToList().OrderByDescending(x => x.DataDoc).ToDataSourceResult(request), JsonRequestBehavior.AllowGet);
         }

@@ -1,5 +1,4 @@
 using System.Web.Mvc;
-using IntegracoesDeDados.Logica;
 using MicroIO;
 using SIGE.Business;
 using SIGE.Business.Data;
@@ -15,8 +14,6 @@ using MicroIO.Core.DataObjects;
 using SIGE.Business.Apps;
 using MicroIO.Core.Types;
 using SIGE.Business.Helpers;
-using IntegracoesDeDados.ViewModel;
-using IntegracoesDeDados.Logica.SaludaroMais;
 
 namespace IntegracoesDeDados.Controllers
 {

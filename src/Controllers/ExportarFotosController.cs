@@ -3,8 +3,6 @@ using System.Net.NetworkInformation;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
-using IntegracoesDeDados.Logica.Conca;
-using IntegracoesDeDados.Logica.GarriLia;
 using IntegracoesDeDados.Models;
 using MicroIO.Core.DataObjects;
 using MicroIO;

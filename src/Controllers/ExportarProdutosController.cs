@@ -1,4 +1,3 @@
-using IntegracoesDeDados.Models.ExportarProdutos;
 using SIGE.Business.Apps;
 using MicroIO.Core.Types;
 using SIGE.Business.Apps.Security;

@@ -1,4 +1,3 @@
-using IntegracoesDeDados.Models.ExportarUtilizadores;
 using SIGE.Business.Apps;
 using MicroIO.Core.Types;
 using SIGE.Business.Apps.Security;

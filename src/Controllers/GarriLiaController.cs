@@ -4,8 +4,6 @@ using System.Web.Mvc;
 using System.Net.NetworkInformation;
 using System.Web;
 using System.Web.Script.Serialization;
-using IntegracoesDeDados.Logica.Conca;
-using IntegracoesDeDados.Logica.GarriLia;
 using MicroIO.Core.DataObjects;
 using MicroIO;
 using MicroIO.Core.Exceptions;

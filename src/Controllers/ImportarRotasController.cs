@@ -39,7 +39,7 @@ namespace IntegracoesDeDados.Controllers
         [Secure("MenuImportarRotas", ActionResultType.Menu)]
         public ActionResult ExcelImportSave(IEnumerable<HttpPostedFileBase> userupload)
         {
-            var file = userupload.FirstOrDefault();
+            var file = userupload?.FirstOrDefault();
             if (file != null)
             {
                 var fileName = Path.GetFileName(file.FileName);

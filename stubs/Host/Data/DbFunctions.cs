@@ -1,0 +1,11 @@
+// Stand-in for the host's SQL fragment helpers, written for SQLite (dates stored as ISO text).
+using System;
+
+namespace MicroIO.Core.DataObjects
+{
+    public static class DbFunctions
+    {
+        /// <summary>The day of <paramref name="column"/> lies between the days of the two dates, both included.</summary>
+        public static string BetweenDate(string column, DateTime inicio, DateTime fim) => $"date({column}) BETWEEN '{inicio:yyyy-MM-dd}' AND '{fim:yyyy-MM-dd}'";
+    }
+}

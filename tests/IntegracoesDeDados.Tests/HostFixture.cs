@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using Mono.Data.Sqlite;
+using Xunit;
+
+namespace IntegracoesDeDados.Tests
+{
+    /// <summary>Starts the example host on a free loopback port over a copy of its site folder whose
+    /// Web.config names a SQLite file of this run.</summary>
+    public class HostFixture : IDisposable
+    {
+        private readonly Process process;
+        public readonly string SiteDir;
+        public readonly string DataFile;
+        public readonly HttpClient Client;
+
+        public HostFixture()
+        {
+            var hostDir = typeof(HostFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "WebHostDir").Value;
+            SiteDir = Path.Combine(Path.GetTempPath(), "integracoes-site-" + Guid.NewGuid().ToString("N"));
+            Copy(Path.Combine(hostDir, "site"), SiteDir);
+            DataFile = Path.Combine(SiteDir, "App_Data", "test.db");
+            var config = XDocument.Load(Path.Combine(SiteDir, "Web.config"));
+            config.Descendants("add").First(e => (string)e.Attribute("key") == "HostDataFile").SetAttributeValue("value", DataFile);
+            config.Save(Path.Combine(SiteDir, "Web.config"));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(hostDir, "WebHost.exe")}\" {port} \"{SiteDir}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            var line = process.StandardOutput.ReadLine();
+            Assert.StartsWith("listening", line);
+            Client = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}/"), Timeout = TimeSpan.FromMinutes(2) };
+        }
+
+        public string Get(string path, bool ajax = false)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            if (ajax)
+                request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+            var response = Client.SendAsync(request).Result;
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {body}");
+            return body;
+        }
+
+        /// <summary>Runs SQL on the host's data file, as a person filling the host's tables would.</summary>
+        public void Sql(string sql)
+        {
+            using (var connection = new SqliteConnection("Data Source=" + DataFile))
+            {
+                connection.Open();
+                using (var command = new SqliteCommand(sql, connection))
+                    command.ExecuteNonQuery();
+            }
+        }
+
+        private static void Copy(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from))
+                Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        public void Dispose()
+        {
+            Client.Dispose();
+            if (!process.HasExited)
+                process.Kill();
+            process.WaitForExit();
+            try { Directory.Delete(SiteDir, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<HostFixture> { }
+}
