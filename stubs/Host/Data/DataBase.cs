@@ -57,7 +57,7 @@ namespace MicroIO.Core.DataObjects
             Ensure(type);
             var map = TableMap.Of(type);
             var key = Convert.ToInt64(map.Key.GetValue(entity) ?? 0L);
-            var columns = map.Columns.Where(p => p != map.Key || key != 0).ToList();
+            var columns = map.Written.Where(p => p != map.Key || key != 0).ToList();
             var values = columns.ToDictionary(p => "p_" + p.Name, p => p.GetValue(entity));
             var sql = $"INSERT INTO {map.Table} ({string.Join(", ", columns.Select(map.ColumnOf))}) VALUES ({string.Join(", ", values.Keys.Select(k => "@" + k))}); SELECT last_insert_rowid();";
             var id = Convert.ToInt64(Scalar(sql, values));
@@ -70,7 +70,7 @@ namespace MicroIO.Core.DataObjects
             var type = entity.GetType();
             Ensure(type);
             var map = TableMap.Of(type);
-            var values = map.Columns.Where(p => p != map.Key).ToDictionary(p => p.Name, p => p.GetValue(entity));
+            var values = map.Written.Where(p => p != map.Key).ToDictionary(map.ColumnOf, p => p.GetValue(entity));
             var key = Convert.ToInt64(map.Key.GetValue(entity));
             var count = UpdateColumns(map, values, key);
             return count > 0 ? Result<long>.NewOk(key, "") : Result<long>.Error("");
@@ -135,7 +135,7 @@ namespace MicroIO.Core.DataObjects
                     using (var reader = command.ExecuteReader())
                         while (reader.Read())
                             existing.Add(reader.GetString(1));
-                    var columns = map.Columns.Where(p => p != map.Key).Select(p => $"{p.Name} {TableMap.SqlType(p.PropertyType)}");
+                    var columns = map.Columns.Where(p => p != map.Key).Select(p => $"{map.ColumnOf(p)} {TableMap.SqlType(p.PropertyType)}");
                     var sql = existing.Count == 0
                         ? $"CREATE TABLE {map.Table} ({map.KeyColumn} INTEGER PRIMARY KEY AUTOINCREMENT{string.Concat(columns.Select(c => ", " + c))})"
                         : string.Concat(map.Columns.Where(p => !existing.Contains(map.ColumnOf(p))).Select(p => $"ALTER TABLE {map.Table} ADD COLUMN {map.ColumnOf(p)} {TableMap.SqlType(p.PropertyType)};"));
@@ -158,7 +158,6 @@ namespace MicroIO.Core.DataObjects
             var result = new List<TOut>();
             var simple = TableMap.IsSimple(typeof(TOut));
             var map = simple ? null : TableMap.Of(typeof(TOut));
-            var props = simple ? null : typeof(TOut).GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite && TableMap.IsSimple(p.PropertyType)).ToList();
             using (var connection = Open())
             using (var command = Command(connection, sql, parameters))
             using (var reader = command.ExecuteReader())
@@ -174,8 +173,7 @@ namespace MicroIO.Core.DataObjects
                     for (var i = 0; i < reader.FieldCount; i++)
                     {
                         var name = reader.GetName(i);
-                        var prop = props.FirstOrDefault(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase))
-                            ?? (name.Equals(map.KeyColumn, StringComparison.OrdinalIgnoreCase) ? map.Key : null);
+                        var prop = map.Columns.FirstOrDefault(p => map.ColumnOf(p).Equals(name, StringComparison.OrdinalIgnoreCase));
                         if (prop != null)
                             prop.SetValue(item, TableMap.ToType(reader.IsDBNull(i) ? null : reader.GetValue(i), prop.PropertyType));
                     }

@@ -16,6 +16,13 @@ namespace SIGE.Business.Data
         public long? refTipoDocumentoSerie { get; set; }
     }
 
+    [Table("tblEstablecimento")]
+    public class DOEstablecimento
+    {
+        public long ID { get; set; }
+        public string Nome { get; set; }
+    }
+
     [Table("tblEspapDocumento")]
     public class DOEspapDocumento
     {

@@ -23,6 +23,18 @@ namespace MicroIO.Core.DataObjects
         public string Column { get; }
     }
 
+    /// <summary>Maps the property to a column of another name.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ColumnAttribute : Attribute
+    {
+        public ColumnAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    /// <summary>A column that is read but never written.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ReadOnlyAttribute : Attribute { }
+
     internal class TableMap
     {
         private static readonly Dictionary<Type, TableMap> Maps = new Dictionary<Type, TableMap>();
@@ -40,7 +52,7 @@ namespace MicroIO.Core.DataObjects
                     return map;
                 var table = type.GetCustomAttribute<TableAttribute>()?.Name ?? "tbl" + (type.Name.StartsWith("DO") ? type.Name.Substring(2) : type.Name);
                 var props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                    .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType) && p.GetCustomAttribute<NotMappedAttribute>() == null)
+                    .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType) && p.GetCustomAttributes().All(a => a.GetType().Name != nameof(NotMappedAttribute)))
                     .ToList();
                 var key = props.FirstOrDefault(p => p.GetCustomAttribute<KeyAttribute>() != null) ?? props.FirstOrDefault(p => p.Name == "ID");
                 var keyColumn = key?.GetCustomAttribute<KeyAttribute>()?.Column;
@@ -50,7 +62,9 @@ namespace MicroIO.Core.DataObjects
             }
         }
 
-        public string ColumnOf(PropertyInfo p) => p == Key ? KeyColumn : p.Name;
+        public string ColumnOf(PropertyInfo p) => p == Key ? KeyColumn : p.GetCustomAttribute<ColumnAttribute>()?.Name ?? p.Name;
+
+        public IEnumerable<PropertyInfo> Written => Columns.Where(p => p.GetCustomAttribute<ReadOnlyAttribute>() == null);
 
         public static bool IsSimple(Type t)
         {

@@ -1,0 +1,18 @@
+// Stand-in for the host's page attributes (MicroIO.Pages.MVC): they tell the host's form builder
+// which widget a property gets; the stand-in only records them.
+using System;
+
+namespace MicroIO.Pages.MVC
+{
+    /// <summary>The property is edited with a date picker.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class CDateAttribute : Attribute { }
+
+    /// <summary>The property is chosen from a drop-down list of the given type's items.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class CDropDownListAttribute : Attribute
+    {
+        public CDropDownListAttribute(Type type) { Type = type; }
+        public Type Type { get; }
+    }
+}
