@@ -7,5 +7,9 @@ namespace MicroIO.Core.DataObjects
     {
         /// <summary>The day of <paramref name="column"/> lies between the days of the two dates, both included.</summary>
         public static string BetweenDate(string column, DateTime inicio, DateTime fim) => $"date({column}) BETWEEN '{inicio:yyyy-MM-dd}' AND '{fim:yyyy-MM-dd}'";
+
+        public static string DataMaiorOuIgual(string column, DateTime data) => $"date({column}) >= '{data:yyyy-MM-dd}'";
+
+        public static string DataMenorOuIgual(string column, DateTime data) => $"date({column}) <= '{data:yyyy-MM-dd}'";
     }
 }
