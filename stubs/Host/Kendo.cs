@@ -17,8 +17,15 @@ namespace Kendo.Mvc.UI
         public int PageSize { get; set; }
         /// <summary>(field, descending) in order of precedence.</summary>
         public List<KeyValuePair<string, bool>> Sorts { get; } = new List<KeyValuePair<string, bool>>();
-        /// <summary>Alternatives (or) of conditions that must all hold (and): field, operator, value.</summary>
-        public List<List<string[]>> Filters { get; } = new List<List<string[]>>();
+        /// <summary>The grid's filter, or null.</summary>
+        public FilterDescriptor Filter { get; set; }
+    }
+
+    /// <summary>A condition (Member Operator Value) or a group: alternatives (or) of conditions that all hold (and).</summary>
+    public class FilterDescriptor
+    {
+        public string Member, Operator, Value;
+        public List<List<FilterDescriptor>> AnyOf;
     }
 
     public class DataSourceResult
@@ -49,16 +56,45 @@ namespace Kendo.Mvc.UI
                     ? new KeyValuePair<string, bool>(sort, false)
                     : new KeyValuePair<string, bool>(sort.Substring(0, dash), sort.Substring(dash + 1) == "desc"));
             }
-            var and = new List<string[]>();
-            var tokens = Split(values["filter"]).Select(t => t.Trim('(', ')')).ToList();
-            for (var i = 0; i < tokens.Count; i++)
-            {
-                if (tokens[i] == "or") { request.Filters.Add(and); and = new List<string[]>(); }
-                else if (tokens[i] != "and" && i + 2 < tokens.Count) { and.Add(new[] { tokens[i], tokens[i + 1], tokens[i + 2] }); i += 2; }
-            }
-            if (and.Count > 0)
-                request.Filters.Add(and);
+            var tokens = Split(values["filter"]).SelectMany(Parentheses).ToList();
+            var i = 0;
+            if (tokens.Count > 0)
+                request.Filter = Group(tokens, ref i);
             return request;
+        }
+
+        private static FilterDescriptor Group(List<string> tokens, ref int i)
+        {
+            var group = new FilterDescriptor { AnyOf = new List<List<FilterDescriptor>> { new List<FilterDescriptor>() } };
+            while (i < tokens.Count && tokens[i] != ")")
+            {
+                if (tokens[i] == "(")
+                {
+                    i++;
+                    group.AnyOf.Last().Add(Group(tokens, ref i));
+                    i++;
+                }
+                else if (tokens[i] == "or") { group.AnyOf.Add(new List<FilterDescriptor>()); i++; }
+                else if (tokens[i] == "and") i++;
+                else
+                {
+                    group.AnyOf.Last().Add(new FilterDescriptor { Member = tokens[i], Operator = i + 1 < tokens.Count ? tokens[i + 1] : null, Value = i + 2 < tokens.Count ? tokens[i + 2] : null });
+                    i += 3;
+                }
+            }
+            return group;
+        }
+
+        /// <summary>Parts a token's leading "(" and trailing ")" (outside its quoted text) into tokens of their own.</summary>
+        private static IEnumerable<string> Parentheses(string token)
+        {
+            var start = 0;
+            while (start < token.Length && token[start] == '(') { yield return "("; start++; }
+            var end = token.Length;
+            var lastQuote = token.LastIndexOf('\'');
+            while (end > start && end - 1 > lastQuote && token[end - 1] == ')') end--;
+            yield return token.Substring(start, end - start);
+            for (var k = end; k < token.Length; k++) yield return ")";
         }
 
         /// <summary>Splits on "~" outside quoted strings.</summary>
@@ -87,8 +123,8 @@ namespace Kendo.Mvc.Extensions
         public static DataSourceResult ToDataSourceResult(this IEnumerable enumerable, DataSourceRequest request)
         {
             var items = enumerable.Cast<object>().ToList();
-            if (request.Filters.Count > 0)
-                items = items.Where(item => request.Filters.Any(all => all.All(f => Matches(item, f[0], f[1], f[2])))).ToList();
+            if (request.Filter != null)
+                items = items.Where(item => Matches(item, request.Filter)).ToList();
             if (request.Sorts.Count > 0)
             {
                 IOrderedEnumerable<object> sorted = null;
@@ -108,6 +144,11 @@ namespace Kendo.Mvc.Extensions
         }
 
         private static object Value(object item, string field) => item.GetType().GetProperty(field)?.GetValue(item);
+
+        private static bool Matches(object item, FilterDescriptor filter) =>
+            filter.AnyOf != null
+                ? filter.AnyOf.Any(all => all.All(f => Matches(item, f)))
+                : Matches(item, filter.Member, filter.Operator, filter.Value);
 
         private static bool Matches(object item, string field, string op, string text)
         {

@@ -77,10 +77,11 @@ namespace IntegracoesDeDados.Tests
         [Fact]
         public void ReadFiltersAndSortsAsTheGridAsks()
         {
-            var result = Read("&sort=Documento-asc&filter=(Exportado~eq~false~and~NIF~neq~'505')~or~Documento~contains~'ft'");
+            var result = Read("&sort=Documento-desc&filter=(Documento~contains~'fs'~or~Documento~contains~'ft'~or~Exportado~eq~true)~and~NIF~neq~'502'");
 
-            Assert.Equal(2, result["Total"]);
-            Assert.Equal(new[] { "FS A/1", "FT A/1" }, Rows(result).Select(r => (string)r["Documento"]));
+            Assert.Equal(1, result["Total"]);
+            Assert.Equal(new[] { "FT A/1" }, Rows(result).Select(r => (string)r["Documento"]));
+            Assert.Equal(new[] { "NC A/1", "FT A/1" }, Rows(Read("&sort=Documento-desc&filter=Exportado~eq~true~or~NIF~eq~'505'")).Select(r => (string)r["Documento"]));
         }
 
         [Fact]
