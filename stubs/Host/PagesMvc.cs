@@ -1,4 +1,4 @@
-// Stand-in for the host's page attributes (MicroIO.Pages.MVC): they tell the host's form builder
+// Stand-in for the host's page attributes (MicroIO.Pages.MVC, QuabeLor.Pages.MVC): they tell the host's form builder
 // which widget a property gets; the stand-in only records them.
 using System;
 
@@ -14,5 +14,23 @@ namespace MicroIO.Pages.MVC
     {
         public CDropDownListAttribute(Type type) { Type = type; }
         public Type Type { get; }
+    }
+}
+
+namespace QuabeLor.Pages.MVC
+{
+    /// <summary>The property is chosen from the items that the named static method of Type lists,
+    /// optionally with a "none" item first.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class CForeignKeyAttribute : Attribute
+    {
+        public CForeignKeyAttribute() { }
+        public CForeignKeyAttribute(Type type) { Type = type; }
+
+        public Type Type { get; set; }
+        public string MethodName { get; set; }
+        public bool InsertItemNone { get; set; }
+        public long ItemNoneID { get; set; }
+        public string ItemNoneText { get; set; }
     }
 }

@@ -35,6 +35,17 @@ namespace MicroIO.Core.DataObjects
     [AttributeUsage(AttributeTargets.Property)]
     public class ReadOnlyAttribute : Attribute { }
 
+}
+
+namespace SIGE.Business.Data
+{
+    /// <summary>The host's own marker for a property that is no column (honoured like DataAnnotations' one).</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class NotMappedAttribute : Attribute { }
+}
+
+namespace MicroIO.Core.DataObjects
+{
     internal class TableMap
     {
         private static readonly Dictionary<Type, TableMap> Maps = new Dictionary<Type, TableMap>();
