@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Transactions;
 using Mono.Data.Sqlite;
 using MicroIO.Core.Types;
@@ -46,9 +45,7 @@ namespace MicroIO.Core.DataObjects
         /// <summary>Inserts the entity when its key is 0, else updates it; the new key is written back.</summary>
         public Result<long> Save<T>(T entity)
         {
-            var map = TableMap.Of(entity.GetType());
-            var key = Convert.ToInt64(map.Key.GetValue(entity) ?? 0L);
-            return key == 0 ? Insert(entity) : Update(entity);
+            return TableMap.Of(entity.GetType()).KeyOf(entity) == 0 ? Insert(entity) : Update(entity);
         }
 
         public Result<long> Insert<T>(T entity)
@@ -56,7 +53,7 @@ namespace MicroIO.Core.DataObjects
             var type = entity.GetType();
             Ensure(type);
             var map = TableMap.Of(type);
-            var key = Convert.ToInt64(map.Key.GetValue(entity) ?? 0L);
+            var key = map.KeyOf(entity);
             var columns = map.Written.Where(p => p != map.Key || key != 0).ToList();
             var values = columns.ToDictionary(p => "p_" + p.Name, p => p.GetValue(entity));
             var sql = $"INSERT INTO {map.Table} ({string.Join(", ", columns.Select(map.ColumnOf))}) VALUES ({string.Join(", ", values.Keys.Select(k => "@" + k))}); SELECT last_insert_rowid();";
@@ -71,7 +68,7 @@ namespace MicroIO.Core.DataObjects
             Ensure(type);
             var map = TableMap.Of(type);
             var values = map.Written.Where(p => p != map.Key).ToDictionary(map.ColumnOf, p => p.GetValue(entity));
-            var key = Convert.ToInt64(map.Key.GetValue(entity));
+            var key = map.KeyOf(entity);
             var count = UpdateColumns(map, values, key);
             return count > 0 ? Result<long>.NewOk(key, "") : Result<long>.Error("");
         }
@@ -86,7 +83,7 @@ namespace MicroIO.Core.DataObjects
         public Result Delete<T>(T entity)
         {
             var map = TableMap.Of(entity.GetType());
-            Execute($"DELETE FROM {map.Table} WHERE {map.KeyColumn} = @key", new Dictionary<string, object> { ["key"] = map.Key.GetValue(entity) });
+            Execute($"DELETE FROM {map.Table} WHERE {map.KeyColumn} = @key", new Dictionary<string, object> { ["key"] = map.KeyOf(entity) });
             return Result.NewOk("");
         }
 

@@ -75,6 +75,8 @@ namespace MicroIO.Core.DataObjects
 
         public string ColumnOf(PropertyInfo p) => p == Key ? KeyColumn : p.GetCustomAttribute<ColumnAttribute>()?.Name ?? p.Name;
 
+        public long KeyOf(object entity) => Convert.ToInt64(Key.GetValue(entity) ?? 0L);
+
         public IEnumerable<PropertyInfo> Written => Columns.Where(p => p.GetCustomAttribute<ReadOnlyAttribute>() == null);
 
         public static bool IsSimple(Type t)
