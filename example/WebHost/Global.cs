@@ -31,7 +31,8 @@ namespace WebHost
                 new { controller = "Home", action = "Index", id = UrlParameter.Optional });
             // MEF looks only at the assemblies that use it (the plug-ins): reflecting over every library
             // fails on Mono (System.Web.Helpers needs System.Web.DataVisualization, which Mono lacks).
-            var parts = assemblies.Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "System.ComponentModel.Composition"));
+            // WebHost.exe itself holds the host's own parts (the manual-sync runner).
+            var parts = assemblies.Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "System.ComponentModel.Composition")).Append(typeof(Global).Assembly);
             ControllerBuilder.Current.SetControllerFactory(
                 new MefControllerFactory(new AggregateCatalog(parts.Select(a => new AssemblyCatalog(a)))));
             ViewEngines.Engines.Clear();

@@ -22,7 +22,7 @@ namespace SIGE.Business.Apps
             CacheLogic.Cache.Get("Parameters." + chave, () => DOConfigParam.GetFirstByChave(chave)?.Valor);
     }
 
-    public class ParametrosIntegracao
+    public partial class ParametrosIntegracao
     {
         public string UrlApiInovar => Parametros.Get(nameof(UrlApiInovar));
         public string ApiKeyInovar => Parametros.Get(nameof(ApiKeyInovar));

@@ -1,7 +1,7 @@
 // Stand-in for the host's resource classes: each string returns its own key name (no text of its own).
 namespace MioResources
 {
-    public static class Strings
+    public static partial class Strings
     {
         public static string FicheiroInvalido => nameof(FicheiroInvalido);
         public static string Data_inicio => nameof(Data_inicio);
@@ -22,7 +22,7 @@ namespace MioResources
 
 namespace CalteviaResources
 {
-    public static class Strings
+    public static partial class Strings
     {
         public static string Documento => nameof(Documento);
         public static string DataDocumento => nameof(DataDocumento);

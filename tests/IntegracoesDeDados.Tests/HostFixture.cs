@@ -32,10 +32,7 @@ namespace IntegracoesDeDados.Tests
             config.Descendants("add").First(e => (string)e.Attribute("key") == "HostDataFile").SetAttributeValue("value", DataFile);
             config.Save(Path.Combine(SiteDir, "Web.config"));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(hostDir, "WebHost.exe")}\" {port} \"{SiteDir}\"")
             {
                 UseShellExecute = false,
@@ -55,6 +52,33 @@ namespace IntegracoesDeDados.Tests
             var body = response.Content.ReadAsStringAsync().Result;
             Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {body}");
             return body;
+        }
+
+        public string Post(string path, params (string Name, string Value)[] form)
+        {
+            var content = new FormUrlEncodedContent(form.Select(f => new System.Collections.Generic.KeyValuePair<string, string>(f.Name, f.Value)));
+            var response = Client.PostAsync(path, content).Result;
+            var body = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {body}");
+            return body;
+        }
+
+        /// <summary>Starts a replacement server (stubs/Servers) on a free loopback port with its data
+        /// file; answers its address.</summary>
+        public static string StartServer(string name, string dataFile, out Servers.Service service)
+        {
+            var port = FreePort();
+            service = Servers.Program.Start(name, port, dataFile);
+            return $"http://127.0.0.1:{port}/";
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>Runs SQL on the host's data file, as a person filling the host's tables would.</summary>
