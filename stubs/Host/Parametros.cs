@@ -48,7 +48,7 @@ namespace SIGE.Business.Apps
 namespace SIGE.Business.Data
 {
     [Table("corConfigParam")]
-    public class DOConfigParam
+    public partial class DOConfigParam
     {
         [Key("ConfigParamID")]
         public long ConfigParamID { get; set; }

@@ -6,7 +6,7 @@ using MicroIO.Core.DataObjects;
 namespace SIGE.Business.Data
 {
     [Table("tblDocumento")]
-    public class DODocumento
+    public partial class DODocumento
     {
         [Key("DocumentoID")]
         public long ID { get; set; }
@@ -17,14 +17,14 @@ namespace SIGE.Business.Data
     }
 
     [Table("tblEstablecimento")]
-    public class DOEstablecimento
+    public partial class DOEstablecimento
     {
         public long ID { get; set; }
         public string Nome { get; set; }
     }
 
     [Table("tblEspapDocumento")]
-    public class DOEspapDocumento
+    public partial class DOEspapDocumento
     {
         public long ID { get; set; }
         public long refDocumento { get; set; }
@@ -35,7 +35,7 @@ namespace SIGE.Business.Data
     }
 
     [Table("tblTipoDocumento")]
-    public class DOTipoDocumento
+    public partial class DOTipoDocumento
     {
         [Key("TipoDocumentoID")]
         public long ID { get; set; }
@@ -44,7 +44,7 @@ namespace SIGE.Business.Data
     }
 
     [Table("tblTipoDocumentoSerie")]
-    public class DOTipoDocumentoSerie
+    public partial class DOTipoDocumentoSerie
     {
         [Key("TipoDocumentoSerieID")]
         public long ID { get; set; }
