@@ -20,3 +20,4 @@ namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Enums { internal static class NamespaceMarker { } }
