@@ -66,7 +66,9 @@ namespace IntegracoesDeDados.Controllers
                 SaveConfiguracoes("PerfilE360", model.PerfilE360);
                 SaveConfiguracoes("UrlE360", UtilizadorE360Service.GetUrlE360());
 
-                model.Save();
+                var result = model.Save();
+                if (!result.Ok)
+                    return Json(result);
                 scope.Complete();
                 return Json(Result.NewOk(""));
             }

@@ -6,6 +6,8 @@ namespace MicroIO.Core.Types
         public bool Ok { get; set; }
         public string Message { get; set; }
 
+        public static Result NewOk() => NewOk("");
+
         public static Result NewOk(string message) => new Result { Ok = true, Message = message };
 
         public static Result Error(string message) => new Result { Ok = false, Message = message };

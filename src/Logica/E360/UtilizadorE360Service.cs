@@ -560,7 +560,7 @@ namespace IntegracoesDeDados.Logica.E360
             long.TryParse(dadosPessoais.NumeroProcessoInterno, out processo); // Into a long
 
             if (utilizadorSige == null && processo > 0)
-                utilizadorSige = DOUtilizador.GetByProcessoAndTipo(processo, UtilizadorGrupoTipos.AlunoDouto);
+                utilizadorSige = DOUtilizador.GetByProcessoAndTipo(processo, UtilizadorGrupoTipos.Aluno);
 
             if (utilizadorSige == null)
                 utilizadorSige = new DOUtilizador();
@@ -711,8 +711,8 @@ namespace IntegracoesDeDados.Logica.E360
         }
 
         /// <summary>
-        /// Uses the first school path whose school code matches a known establishment. It deletes
-        /// the user's classes that are missing from that path and links classes that are new to it.
+        /// Uses the first school path whose school code matches a known establishment. It unlinks
+        /// the user from the classes that are missing from that path and links classes that are new to it.
         /// If a code is not numeric, int.Parse throws.
         /// </summary>
         private void ImportTurmas(DetalheDadosAlunoResponse result, DOUtilizador ut)
@@ -740,13 +740,13 @@ namespace IntegracoesDeDados.Logica.E360
             var turmasUtilizador = DOTurma.GetTurmasByUtilizadorID(ut.UtilizadorID).ToList();
 
 
-            // Removes the turmas that are no longer in the student's current path
+            // Removes the student from the turmas that are no longer in the student's current path
             turmasUtilizador.ForEach(t =>
             {
-                // Comparison is by E360ID, so local classes without an E360ID are always removed.
+                // Comparison is by E360ID, so links to local classes without an E360ID are always removed.
                 if (!Array.Exists(percursosEscolar.Turmas, p => { return p.IdTurma == t.E360ID; }))
                 {
-                    App.DB2.Delete(t);
+                    App.DB2.Delete<DOTurmaUtilizador>("refTurma = @turma AND refUtilizador = @utilizador AND refAnoLectivo = @anoLectivo", new { turma = t.ID, utilizador = ut.ID, anoLectivo = _anoLetivo.ID });
                 }
             });
 
@@ -1035,7 +1035,8 @@ namespace IntegracoesDeDados.Logica.E360
 
         public static string GetUrlE360()
         {
-            return "https://203.0.113.10/services/e360";
+            DOConfigParam urlParam = DOConfigParam.GetFirstByChave("UrlE360");
+            return urlParam == null || string.IsNullOrEmpty(urlParam.Valor) ? "https://203.0.113.10/services/e360" : urlParam.Valor;
         }
 
         /// <summary>

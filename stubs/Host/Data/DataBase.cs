@@ -21,7 +21,9 @@ namespace MicroIO.Core.DataObjects
 
         public DataBase(string file)
         {
-            connectionString = "Data Source=" + file;
+            // Each command opens its own connection, so none enlists in a TransactionScope (a
+            // connection closed before the scope completes cannot commit).
+            connectionString = "Data Source=" + file + ";Enlist=N";
         }
 
         public DateTime Now => DateTime.Now;

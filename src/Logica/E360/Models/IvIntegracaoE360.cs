@@ -136,13 +136,13 @@ namespace IntegracoesDeDados.Logica.E360.Models
 
         public void CarregarConfiguracoesDaTarefas()
         {
-            SincronizacaoHorarios = IntegracaoSincronizacaoHelper.CarregarConfiguracaoDaTarefa(ChaveTarefaHorarios, DataSincronizacaoHorarios);
-            SincronizacaoRegrasAcesso = IntegracaoSincronizacaoHelper.CarregarConfiguracaoDaTarefa(ChaveTarefaRegrasAcesso, DataSincronizacaoRegrasAcesso);
-            SincronizacaoAlunos = IntegracaoSincronizacaoHelper.CarregarConfiguracaoDaTarefa(ChaveTarefaAlunos, DataSincronizacaoAlunos);
-
             DataSincronizacaoHorarios = DOScheduleTaskExecutions.GetLastUpdateByChave(ChaveTarefaHorarios);
             DataSincronizacaoRegrasAcesso = DOScheduleTaskExecutions.GetLastUpdateByChave(ChaveTarefaRegrasAcesso);
             DataSincronizacaoAlunos = DOScheduleTaskExecutions.GetLastUpdateByChave(ChaveTarefaAlunos);
+
+            SincronizacaoHorarios = IntegracaoSincronizacaoHelper.CarregarConfiguracaoDaTarefa(ChaveTarefaHorarios, DataSincronizacaoHorarios);
+            SincronizacaoRegrasAcesso = IntegracaoSincronizacaoHelper.CarregarConfiguracaoDaTarefa(ChaveTarefaRegrasAcesso, DataSincronizacaoRegrasAcesso);
+            SincronizacaoAlunos = IntegracaoSincronizacaoHelper.CarregarConfiguracaoDaTarefa(ChaveTarefaAlunos, DataSincronizacaoAlunos);
         }
 
         public static IvIntegracaoE360 GetConfig()
@@ -194,7 +194,7 @@ namespace IntegracoesDeDados.Logica.E360.Models
                 periodicity = new DOSchedulePeriodicity
                 {
                     refScheduleTask = task.ID,
-                    Tipo = SchedulePeriodicityTypes.Dias,
+                    Tipo = SchedulePeriodicityTypes.Daily,
                     Name = "Sincronização E360",
                     Valor = 1
                 };
