@@ -4,8 +4,6 @@ using System.Net.NetworkInformation;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
-using IntegracoesDeDados.Logica.Conca;
-using IntegracoesDeDados.Logica.EPA;
 using IntegracoesDeDados.Models;
 using MicroIO.Core.DataObjects;
 using MicroIO;
@@ -52,7 +50,7 @@ namespace IntegracoesDeDados.Controllers
             {
                 //query atribui refeicoes
                 string query = $"SIM.dbo.SIGErefAtribuir '{user.ExternalID}','{DbFunctions.Data(config.ExportRefeicaoDataInicial)}','{DbFunctions.Data(config.ExportRefeicaoDataFinal)}'";
-                refeicoes = db_Snapshot.Query<RefeicaoEpa>("SIM.dbo.SIGErefAtribuir", "Q").ToList();
+                refeicoes = db_Snapshot.Query<RefeicaoEpa>(query).ToList();
             }
 
             if (refeicoes == null)

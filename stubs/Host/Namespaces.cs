@@ -19,4 +19,5 @@ namespace MicroIO.Core.JsonWrapper { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
+namespace QuabeLor.Core { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }

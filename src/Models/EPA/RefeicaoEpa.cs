@@ -1,4 +1,3 @@
-using IntegracoesDeDados.Logica.Epa;
 using QuabeLor.Core;
 using Newtonsoft.Json;
 using System;

@@ -10,6 +10,9 @@ namespace MicroIO.Core.DataObjects
 
         public static string DataMaiorOuIgual(string column, DateTime data) => $"date({column}) >= '{data:yyyy-MM-dd}'";
 
+        /// <summary>The day of <paramref name="data"/> as SQL date text, for the caller to quote.</summary>
+        public static string Data(DateTime data) => $"{data:yyyy-MM-dd}";
+
         public static string DataMenorOuIgual(string column, DateTime data) => $"date({column}) <= '{data:yyyy-MM-dd}'";
     }
 }
