@@ -21,3 +21,4 @@ namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
 namespace QuabeLor.Core { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Enums { internal static class NamespaceMarker { } }
