@@ -33,7 +33,7 @@ namespace IntegracoesDeDados.Tests
                 INSERT INTO tblEstablecimento (ID, Nome, IDMISI) VALUES (1, 'EB 2,3', 340001), (2, 'Sede', NULL);
                 INSERT INTO tblAnoLectivo (ID, Nome, Activo) VALUES (1, '2023/2024', 0), (2, '2024/2025', 1);
                 INSERT INTO tblTurmaCiclo (ID, Nome) VALUES (1, '1º. Ciclo'), (2, '2º. Ciclo'), (3, '3º. Ciclo');
-                INSERT INTO tblUtilizadorGrupo (ID, Nome, Tipo) VALUES (1, 'Alunos', 1);
+                INSERT INTO tblUtilizadorGrupo (ID, Tipo) VALUES (1, 1);
                 INSERT INTO corConfigParam (Chave, Valor) VALUES ('UserNameE360', 'escola'), ('PasswordE360', 'segredo');");
         }
 

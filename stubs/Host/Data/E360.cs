@@ -84,7 +84,6 @@ namespace SIGE.Business.Data
 
     public partial class DOUtilizadorGrupo
     {
-        public string Nome { get; set; }
         public UtilizadorGrupoTipos Tipo { get; set; }
         public long? refEscalao { get; set; }
 
