@@ -11,12 +11,14 @@ using SIGE.Business.Data;
 using SIGE.Business.Enums;
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Web.Mvc;
 
 namespace IntegracoesDeDados.Controllers
 {
+    [Export(typeof(IController))]
     public class ComunicacaoDeSeriesController : Controller
     {
         public ActionResult Index()
@@ -58,7 +60,7 @@ namespace IntegracoesDeDados.Controllers
             }
 
             var r = ATSeriesService.CriaSeries(modelList);
-            return Json(Result.NewOk(r));
+            return Json(r);
         }
 
         public ActionResult CriaSeriesATCUD()

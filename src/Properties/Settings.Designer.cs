@@ -61,5 +61,15 @@ namespace IntegracoesDeDados.Properties {
                 return ((string)(this["IntegracoesDeDados_NorlaRio_CartaoIMS_WS"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://servicos.portaldasfinancas.gov.pt:422/SeriesWSService")]
+        public string IntegracoesDeDados_AT_SeriesWSService {
+            get {
+                return ((string)(this["IntegracoesDeDados_AT_SeriesWSService"]));
+            }
+        }
     }
 }

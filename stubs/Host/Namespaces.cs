@@ -20,3 +20,17 @@ namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
+namespace Kendo.Mvc.UI.Builders { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Attributes { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.DynamicForms { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.HtmlHelpers { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.ViewModels { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.Base { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.Direct { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.GridAjax { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.ItemViewerContainer { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.KendoWrappers { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.Menus { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Widgets.NotificationWidget { internal static class NamespaceMarker { } }
+namespace MioResources.Resources { internal static class NamespaceMarker { } }

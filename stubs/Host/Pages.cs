@@ -31,7 +31,7 @@ namespace MicroIO.Core.Utils
 
 namespace MicroIO.Pages
 {
-    public class GridAjaxFilterItemBuilder
+    public partial class GridAjaxFilterItemBuilder
     {
         internal readonly List<string> Items = new List<string>();
 
@@ -67,14 +67,14 @@ namespace MicroIO.Pages
         public void Add(Button button) => Buttons.Add(button);
     }
 
-    public class CRUDOperationsDescriptor
+    public partial class CRUDOperationsDescriptor
     {
         public string DefaultController { get; set; }
     }
 
-    public class GridColumn
+    public partial class GridColumn
     {
-        internal string Field, Title, WidthValue, Template;
+        internal string Field, TitleText, WidthValue, Template;
         internal bool IsHidden;
 
         public GridColumn Hidden() { IsHidden = true; return this; }
@@ -82,14 +82,14 @@ namespace MicroIO.Pages
         public GridColumn ClientTemplate(string template) { Template = template; return this; }
     }
 
-    public class GridColumnFactory<T>
+    public partial class GridColumnFactory<T>
     {
         internal readonly List<GridColumn> Columns = new List<GridColumn>();
 
         public GridColumn Bound<TValue>(Expression<Func<T, TValue>> expression)
         {
             var property = (PropertyInfo)((MemberExpression)expression.Body).Member;
-            var column = new GridColumn { Field = property.Name, Title = property.GetCustomAttribute<DisplayAttribute>()?.GetName() ?? property.Name };
+            var column = new GridColumn { Field = property.Name, TitleText = property.GetCustomAttribute<DisplayAttribute>()?.GetName() ?? property.Name };
             Columns.Add(column);
             return column;
         }
@@ -99,7 +99,7 @@ namespace MicroIO.Pages
         public GridColumn Boolean<TValue>(Expression<Func<T, TValue>> expression) => Bound(expression);
     }
 
-    public class GridAjaxViewModel<T>
+    public partial class GridAjaxViewModel<T>
     {
         public string ModelId { get; set; }
         public Action<GridColumnFactory<T>> Columns { get; set; }
@@ -111,7 +111,7 @@ namespace MicroIO.Pages
         public ButtonBuilder ExtraToolbarButtons { get; set; }
     }
 
-    public class GridViewerContainerViewModel<T>
+    public partial class GridViewerContainerViewModel<T>
     {
         public string Title { get; set; }
         public string IconeImageUrl { get; set; }
@@ -119,7 +119,7 @@ namespace MicroIO.Pages
         public GridAjaxViewModel<T> GridOptions { get; set; }
     }
 
-    public class MicroHelper<TModel>
+    public partial class MicroHelper<TModel>
     {
         private readonly HtmlHelper<TModel> html;
 
@@ -138,9 +138,10 @@ namespace MicroIO.Pages
             s.Append($"<form class=\"grid-filters\">{string.Concat(grid.FilterItens?.Items ?? new List<string>())}</form>");
             foreach (var b in grid.ExtraToolbarButtons?.Buttons ?? new List<Button>())
                 s.Append($"<button type=\"button\" id=\"{b.Name}\" onclick=\"{b.ClickHandler}()\">{enc(b.Content)}</button>");
+            s.Append(string.Concat(model.ContextMenuItems?.Items ?? new List<string>()));
             s.Append($"<table id=\"{name}_grid-ajax\" data-read-url=\"{read}\" data-model-id=\"{grid.ModelId}\"><thead><tr>");
             foreach (var c in columns.Columns.Where(c => !c.IsHidden))
-                s.Append($"<th data-field=\"{c.Field}\"{(c.WidthValue != null ? $" style=\"width:{c.WidthValue}\"" : "")}>{enc(c.Title)}</th>");
+                s.Append($"<th data-field=\"{c.Field}\"{(c.WidthValue != null ? $" style=\"width:{c.WidthValue}\"" : "")}>{enc(c.TitleText)}</th>");
             s.Append("</tr></thead><tbody></tbody></table></div>");
             return MvcHtmlString.Create(s.ToString());
         }

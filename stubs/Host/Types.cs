@@ -9,6 +9,8 @@ namespace MicroIO.Core.Types
         public static Result NewOk(string message) => new Result { Ok = true, Message = message };
 
         public static Result Error(string message) => new Result { Ok = false, Message = message };
+
+        public static Result<T> Error<T>(string message) => Result<T>.Error(message);
     }
 
     public class NamedItem

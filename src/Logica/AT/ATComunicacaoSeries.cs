@@ -18,7 +18,7 @@ namespace IntegracoesDeDados.Logica.AT
     {
         static Logger Log = NLog.LogManager.GetCurrentClassLogger();
         
-        private const string _url = "https://servicos.portaldasfinancas.gov.pt:422/SeriesWSService";
+        private static string _url => Properties.Settings.Default.IntegracoesDeDados_AT_SeriesWSService;
 
         public static SeriesWSService GetProxy(string user, string pw, bool setUser  = true)
         {
@@ -163,8 +163,8 @@ namespace IntegracoesDeDados.Logica.AT
                                 novasSeries = novasSeries + 1;
 
                                 record.UltimoErro = "";
-                                record.Estado = EstadoSeriesAT.Comunicada.ToString();
-                                App.DB2.UpdateProperties<DOTipoDocumentoSerie>(new { CodValidacao = response.infoSerie.codValidacaoSerie}, serie.refTipoDocumentoSerie);
+                                record.Estado = EstadoSeriesAT.A.ToString();
+                                App.DB2.UpdateProperties<DOTipoDocumentoSerie>(new { CodigoValidacao = response.infoSerie.codValidacaoSerie}, serie.refTipoDocumentoSerie);
                             }
 
                             App.DB2.Save(record);

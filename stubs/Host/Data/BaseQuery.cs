@@ -17,6 +17,7 @@ namespace MicroIO.Core.DataObjects
         private readonly List<string> orders = new List<string>();
         private readonly List<string> groups = new List<string>();
         private readonly Dictionary<string, object> parameters;
+        private bool distinct;
 
         internal BaseQuery(DataBase db, string from, Dictionary<string, object> parameters = null)
         {
@@ -61,6 +62,20 @@ namespace MicroIO.Core.DataObjects
 
         public BaseQuery<T> InnerJoin<TJoin>(string on) => Join<TJoin>("INNER JOIN", on);
 
+        /// <summary>Left-joins a sub-query under the alias; its parameters join this query's.</summary>
+        public BaseQuery<T> LeftJoin<TJoin>(BaseQuery<TJoin> subQuery, string alias, string on)
+        {
+            Parameters(subQuery.parameters);
+            joins.Add($"LEFT JOIN ({subQuery.ToSql()}) {alias} ON {on}");
+            return this;
+        }
+
+        public BaseQuery<T> Distinct()
+        {
+            distinct = true;
+            return this;
+        }
+
         private BaseQuery<T> Join<TJoin>(string kind, string on)
         {
             db.Ensure(typeof(TJoin));
@@ -87,7 +102,7 @@ namespace MicroIO.Core.DataObjects
 
         public string ToSql()
         {
-            var sql = $"SELECT {(columns.Count > 0 ? string.Join(", ", columns) : from.StartsWith("(") ? "*" : from + ".*")} FROM {from}";
+            var sql = $"SELECT {(distinct ? "DISTINCT " : "")}{(columns.Count > 0 ? string.Join(", ", columns) : from.StartsWith("(") ? "*" : from + ".*")} FROM {from}";
             if (joins.Count > 0) sql += " " + string.Join(" ", joins);
             if (wheres.Count > 0) sql += " WHERE " + string.Join(" AND ", wheres.Select(w => "(" + w + ")"));
             if (groups.Count > 0) sql += " GROUP BY " + string.Join(", ", groups);

@@ -13,6 +13,7 @@ namespace MicroIO.Core.DataObjects
     {
         private readonly string connectionString;
         private readonly HashSet<Type> ensured = new HashSet<Type>();
+        private readonly Dictionary<Transaction, SqliteConnection> shared = new Dictionary<Transaction, SqliteConnection>();
 
         static DataBase()
         {
@@ -125,7 +126,7 @@ namespace MicroIO.Core.DataObjects
                 if (!ensured.Add(type))
                     return;
                 var map = TableMap.Of(type);
-                using (var connection = Open())
+                using (Open(out var connection))
                 {
                     var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     using (var command = new SqliteCommand($"PRAGMA table_info({map.Table})", connection))
@@ -143,11 +144,39 @@ namespace MicroIO.Core.DataObjects
             }
         }
 
-        internal SqliteConnection Open()
+        /// <summary>Opens a connection, to be disposed through the returned object. Inside a
+        /// TransactionScope every command runs on one connection of that transaction, which commits
+        /// when the scope completes and rolls back otherwise (nothing to dispose then).</summary>
+        internal IDisposable Open(out SqliteConnection connection)
         {
-            var connection = new SqliteConnection(connectionString);
-            connection.Open();
-            return connection;
+            var transaction = Transaction.Current;
+            if (transaction == null)
+            {
+                connection = new SqliteConnection(connectionString);
+                connection.Open();
+                return connection;
+            }
+            lock (shared)
+            {
+                if (!shared.TryGetValue(transaction, out connection))
+                {
+                    var opened = connection = new SqliteConnection(connectionString + ";Enlist=N");
+                    opened.Open();
+                    var begun = opened.BeginTransaction();
+                    shared[transaction] = opened;
+                    transaction.TransactionCompleted += (sender, e) =>
+                    {
+                        lock (shared)
+                            shared.Remove(transaction);
+                        if (e.Transaction.TransactionInformation.Status == TransactionStatus.Committed)
+                            begun.Commit();
+                        else
+                            begun.Rollback();
+                        opened.Dispose();
+                    };
+                }
+                return null;
+            }
         }
 
         internal List<TOut> Read<TOut>(string sql, Dictionary<string, object> parameters)
@@ -155,7 +184,7 @@ namespace MicroIO.Core.DataObjects
             var result = new List<TOut>();
             var simple = TableMap.IsSimple(typeof(TOut));
             var map = simple ? null : TableMap.Of(typeof(TOut));
-            using (var connection = Open())
+            using (Open(out var connection))
             using (var command = Command(connection, sql, parameters))
             using (var reader = command.ExecuteReader())
             {
@@ -182,21 +211,23 @@ namespace MicroIO.Core.DataObjects
 
         internal object Scalar(string sql, Dictionary<string, object> parameters)
         {
-            using (var connection = Open())
+            using (Open(out var connection))
             using (var command = Command(connection, sql, parameters))
                 return command.ExecuteScalar();
         }
 
         internal int Execute(string sql, Dictionary<string, object> parameters)
         {
-            using (var connection = Open())
+            using (Open(out var connection))
             using (var command = Command(connection, sql, parameters))
                 return command.ExecuteNonQuery();
         }
 
         private static SqliteCommand Command(SqliteConnection connection, string sql, Dictionary<string, object> parameters)
         {
-            var command = new SqliteCommand(sql, connection);
+            // SQLite parses ISNULL as its postfix operator, so SQL Server's ISNULL(a, b) is called
+            // by SQLite's own name for it.
+            var command = new SqliteCommand(System.Text.RegularExpressions.Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", System.Text.RegularExpressions.RegexOptions.IgnoreCase), connection);
             foreach (var p in parameters ?? new Dictionary<string, object>())
             {
                 var value = p.Value;

@@ -2,6 +2,7 @@
 // the key column it uses; only the columns the plug-in reads or writes.
 using System;
 using MicroIO.Core.DataObjects;
+using SIGE.Business.Enums;
 
 namespace SIGE.Business.Data
 {
@@ -40,7 +41,7 @@ namespace SIGE.Business.Data
         [Key("TipoDocumentoID")]
         public long ID { get; set; }
         public string Nome { get; set; }
-        public int? Tipo { get; set; }
+        public TiposDocumento? Tipo { get; set; }
     }
 
     [Table("tblTipoDocumentoSerie")]

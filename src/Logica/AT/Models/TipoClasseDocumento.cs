@@ -26,6 +26,10 @@ namespace IntegracoesDeDados.Logica.AT.Models
                     nova.Tipo = "ND";
                     nova.Classe = "SI";
                     break;
+                case TiposDocumento.GuiaTransporte:
+                    nova.Tipo = "GT";
+                    nova.Classe = "MG";
+                    break;
                 case TiposDocumento.FaturaEntrada:
                     nova.Tipo = "RG";
                     nova.Classe = "PY";
