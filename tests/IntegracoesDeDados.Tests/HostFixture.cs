@@ -22,7 +22,10 @@ namespace IntegracoesDeDados.Tests
         public readonly string DataFile;
         public readonly HttpClient Client;
 
-        public HostFixture()
+        public HostFixture() : this(null) { }
+
+        /// <summary>As above; <paramref name="configure"/> may change the site's Web.config before the host starts.</summary>
+        protected HostFixture(Action<XDocument> configure)
         {
             var hostDir = typeof(HostFixture).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "WebHostDir").Value;
             SiteDir = Path.Combine(Path.GetTempPath(), "integracoes-site-" + Guid.NewGuid().ToString("N"));
@@ -30,6 +33,7 @@ namespace IntegracoesDeDados.Tests
             DataFile = Path.Combine(SiteDir, "App_Data", "test.db");
             var config = XDocument.Load(Path.Combine(SiteDir, "Web.config"));
             config.Descendants("add").First(e => (string)e.Attribute("key") == "HostDataFile").SetAttributeValue("value", DataFile);
+            configure?.Invoke(config);
             config.Save(Path.Combine(SiteDir, "Web.config"));
 
             var port = FreePort();
