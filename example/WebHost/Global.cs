@@ -1,6 +1,6 @@
 // The example host's part: what the host web application sets up for the plug-in when it starts
-// (route, MEF controller factory, view engines) and its sign-in, here a stand-in that signs every
-// request in as the host's operator.
+// (route, MEF controller factory, view engines, JSON model binding) and its sign-in, here a stand-in
+// that signs every request in as the host's operator.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -17,6 +17,7 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.SessionState;
 using System.Web.WebPages;
+using Newtonsoft.Json.Linq;
 
 namespace WebHost
 {
@@ -38,6 +39,7 @@ namespace WebHost
             ViewEngines.Engines.Clear();
             ViewEngines.Engines.Add(new PrecompiledViewEngine(assemblies));
             ViewEngines.Engines.Add(new RazorViewEngine());
+            ModelBinders.Binders.DefaultBinder = new JsonBodyModelBinder();
         }
 
         // Sign-in stand-in: every request runs as the host's operator named in Web.config.
@@ -45,6 +47,22 @@ namespace WebHost
         {
             var operatorName = WebConfigurationManager.AppSettings["HostOperator"];
             Context.User = new GenericPrincipal(new GenericIdentity(operatorName, "HostOperator"), new string[0]);
+        }
+    }
+
+    /// <summary>Binds an action's model from a JSON body with Json.NET, so the names the model's
+    /// [JsonProperty] attributes give reach it (MVC's own JSON binding ignores them); the body, or its
+    /// member named after the parameter, is the model. Other requests bind as MVC binds them.</summary>
+    public class JsonBodyModelBinder : DefaultModelBinder
+    {
+        public override object BindModel(ControllerContext controllerContext, ModelBindingContext bindingContext)
+        {
+            var request = controllerContext.HttpContext.Request;
+            if (!bindingContext.FallbackToEmptyPrefix || !bindingContext.ModelMetadata.IsComplexType || !(request.ContentType ?? "").StartsWith("application/json", StringComparison.OrdinalIgnoreCase))
+                return base.BindModel(controllerContext, bindingContext);
+            request.InputStream.Position = 0;
+            var body = JToken.Parse(new StreamReader(request.InputStream).ReadToEnd());
+            return ((body as JObject)?.GetValue(bindingContext.ModelName, StringComparison.OrdinalIgnoreCase) ?? body).ToObject(bindingContext.ModelType);
         }
     }
 
