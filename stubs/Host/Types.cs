@@ -9,6 +9,12 @@ namespace MicroIO.Core.Types
         public static Result NewOk(string message) => new Result { Ok = true, Message = message };
 
         public static Result Error(string message) => new Result { Ok = false, Message = message };
+
+        public static Result<T> NewOk<T>(T value) => Result<T>.NewOk(value, "");
+
+        public static Result<T> NewOk<T>(T value, string message) => Result<T>.NewOk(value, message);
+
+        public static Result<T> Error<T>(string message) => Result<T>.Error(message);
     }
 
     public class NamedItem

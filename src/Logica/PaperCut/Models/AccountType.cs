@@ -1,0 +1,8 @@
+namespace IntegracoesDeDados.Logica.PaperCut.Models
+{
+    public enum AccountType
+    {
+        User,
+        SharedAccount
+    }
+}
