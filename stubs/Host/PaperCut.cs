@@ -94,8 +94,6 @@ namespace SIGE.Business.Enums
 
     public enum PaperCutTipoCampoDeLigacao { LdapComputador, NumeroCartao }
 
-    public enum ScheduleLogTipo { Info }
-
     public enum UtilizadorEstados { Ativo }
 
     public enum CartaoEstados { Ativo }

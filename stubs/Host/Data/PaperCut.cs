@@ -1,7 +1,7 @@
 // Stand-in for the host's data objects that the PaperCut handlers use: the user with the lookups,
 // balances, credit limit, groups, cards and SIGA wallet the service reads; the user's accounts
 // (normal, PaperCut, self-consumption, SIGA), each holding its balance; the sale document's line;
-// the task executions and their log.
+// a run of a task and its log lines.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -151,10 +151,8 @@ namespace SIGE.Business.Data
         public long refUtilizadorGrupo { get; set; }
     }
 
-    [Table("tblProduto")]
     public partial class DOProduto
     {
-        public long ID { get; set; }
         public string Descricao { get; set; }
     }
 
@@ -178,41 +176,17 @@ namespace SIGE.Business.Data
         public decimal Total { get; set; }
     }
 
-    public partial class DOScheduleTasks
-    {
-        public string Chave { get; set; }
-    }
-
     public partial class DOScheduleTaskExecutions
     {
-        public long refScheduleTasks { get; set; }
-        public DateTime Data { get; set; }
-
         /// <summary>Starts a run of the task of that key (the task is created when the key is unknown).</summary>
         public static DOScheduleTaskExecutions NewExecutionByChave(string chave)
         {
-            var task = App.DB2.Query<DOScheduleTasks>().Where("Chave = @chave").Parameters(new { chave }).FirstOrDefault();
-            if (task == null)
-            {
-                task = new DOScheduleTasks { Chave = chave };
-                App.DB2.Insert(task);
-            }
-            var execution = new DOScheduleTaskExecutions { refScheduleTasks = task.ID, Data = DateTime.Now };
+            var execution = new DOScheduleTaskExecutions { refScheduleTasks = DOScheduleTasks.GetOrCreateByChave(chave).ID, Data = DateTime.Now };
             App.DB2.Insert(execution);
             return execution;
         }
 
         public void NewLog(string mensagem, string titulo, ScheduleLogTipo tipo) =>
             App.DB2.Insert(new DOScheduleLog { refScheduleTasks = refScheduleTasks, refScheduleTaskExecutions = ID, Data = DateTime.Now, Titulo = titulo, Mensagem = mensagem, Tipo = tipo });
-    }
-
-    public partial class DOScheduleLog
-    {
-        public long refScheduleTasks { get; set; }
-        public long refScheduleTaskExecutions { get; set; }
-        public DateTime Data { get; set; }
-        public string Titulo { get; set; }
-        public string Mensagem { get; set; }
-        public ScheduleLogTipo Tipo { get; set; }
     }
 }
