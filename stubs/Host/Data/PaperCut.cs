@@ -4,7 +4,6 @@
 // a run of a task and its log lines.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using MicroIO.Core.DataObjects;
 using MicroIO.Core.Types;
 using SIGE.Business.Apps;
