@@ -224,7 +224,7 @@ namespace MioResources
 
 namespace MicroIO.Core.Utils
 {
-    public static class FormatUtils
+    public static partial class FormatUtils
     {
         public static string DateFormatGrid => "{0:dd/MM/yyyy}";
     }

@@ -19,6 +19,7 @@ namespace MicroIO.Core.JsonWrapper { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
+namespace QuabeLor.Core { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
 namespace Kendo.Mvc.UI.Builders { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Attributes { internal static class NamespaceMarker { } }
@@ -34,3 +35,4 @@ namespace MicroIO.Pages.Widgets.KendoWrappers { internal static class NamespaceM
 namespace MicroIO.Pages.Widgets.Menus { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Widgets.NotificationWidget { internal static class NamespaceMarker { } }
 namespace MioResources.Resources { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Enums { internal static class NamespaceMarker { } }

@@ -10,6 +10,10 @@ namespace MicroIO.Core.Types
 
         public static Result Error(string message) => new Result { Ok = false, Message = message };
 
+        public static Result<T> NewOk<T>(T value) => Result<T>.NewOk(value, "");
+
+        public static Result<T> NewOk<T>(T value, string message) => Result<T>.NewOk(value, message);
+
         public static Result<T> Error<T>(string message) => Result<T>.Error(message);
     }
 
