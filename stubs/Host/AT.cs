@@ -345,6 +345,8 @@ namespace MicroIO.Pages
             bool addAdditionalButtons = false, bool isAdditionalButtonsAreaDisabled = false, string helpTextW2UI = "", string replaceTextW2UI = "")
         {
             var name = ExpressionHelper.GetExpressionText(expression);
+            var attr = rowDatabinding?.GetType().GetProperty("attr")?.GetValue(rowDatabinding);
+            var id = Convert.ToString(attr?.GetType().GetProperty("id")?.GetValue(attr) ?? name);
             var property = (PropertyInfo)((MemberExpression)expression.Body).Member;
             var label = property.GetCustomAttribute<DisplayAttribute>()?.GetName() ?? name;
             var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
@@ -353,14 +355,14 @@ namespace MicroIO.Pages
             if (list != null)
             {
                 var rows = (IEnumerable)typeof(DataBase).GetMethod("Query").MakeGenericMethod(list.Type).Invoke(SIGE.Business.Apps.App.DB2, null);
-                editor = $"<select name=\"{name}\" id=\"{name}\">" + string.Concat(rows.Cast<object>().Select(r =>
+                editor = $"<select name=\"{name}\" id=\"{id}\">" + string.Concat(rows.Cast<object>().Select(r =>
                     $"<option value=\"{r.GetType().GetProperty("ID").GetValue(r)}\">{GridAjaxFilterItemBuilder.Enc(Convert.ToString(r.GetType().GetProperty("Nome")?.GetValue(r)))}</option>")) + "</select>";
             }
             else if (type == typeof(bool))
-                editor = $"<input type=\"checkbox\" name=\"{name}\" id=\"{name}\" value=\"true\" />";
+                editor = $"<input type=\"checkbox\" name=\"{name}\" id=\"{id}\" value=\"true\" />";
             else
-                editor = $"<input type=\"{(type == typeof(DateTime) ? "date" : "text")}\" name=\"{name}\" id=\"{name}\" />";
-            return MvcHtmlString.Create($"<div class=\"label-and-editor\"><label for=\"{name}\">{GridAjaxFilterItemBuilder.Enc(label)}</label>{editor}</div>");
+                editor = $"<input type=\"{(type == typeof(DateTime) ? "date" : "text")}\" name=\"{name}\" id=\"{id}\" />";
+            return MvcHtmlString.Create($"<div class=\"label-and-editor\"><label for=\"{id}\">{GridAjaxFilterItemBuilder.Enc(label)}</label>{editor}</div>");
         }
 
         /// <summary>A form around the content that posts to the update action with its save button.</summary>
