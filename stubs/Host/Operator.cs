@@ -13,7 +13,7 @@ namespace SIGE.Business.Apps
 
 namespace MicroIO.Core.Utils
 {
-    public static class FormatUtils
+    public static partial class FormatUtils
     {
         public static string DateTimeWithSeconds(DateTime data) => data.ToString("dd-MM-yyyy HH:mm:ss");
     }

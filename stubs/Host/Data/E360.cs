@@ -47,23 +47,19 @@ namespace SIGE.Business.Data
         [NotMapped]
         public long UtilizadorID { get => ID; set => ID = value; }
         public string Nome { get; set; }
-        public string NomeCompleto { get; set; }
         public string Codigo { get; set; }
         public string E360ID { get; set; }
         public long Processo { get; set; }
         public UtilizadorGrupoTipos Tipo { get; set; }
         public long? refUtilizadorGrupo { get; set; }
         public Sexos Sexo { get; set; }
-        public DateTime? DataNascimento { get; set; }
         public string Morada { get; set; }
         public string CodigoPostal { get; set; }
         public string CodigoPostalExtencao { get; set; }
         public string CodigoPostalDesignacao { get; set; }
         public string Localidade { get; set; }
-        public string EmailUtilizador { get; set; }
         public string TelCasa { get; set; }
         public string Telemovel { get; set; }
-        public string NContribuinte { get; set; }
         public string BI { get; set; }
         public DateTime? BIValidade { get; set; }
         public string EncEducacao { get; set; }
