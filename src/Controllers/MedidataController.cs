@@ -15,6 +15,7 @@ using System.Web.Mvc;
 
 namespace IntegracoesDeDados.Controllers
 {
+    [System.ComponentModel.Composition.Export(typeof(IController))]
     public class MedidataController : Controller
     {
         public ActionResult EditView()

@@ -20,3 +20,6 @@ namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Security { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Serialization { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.ViewModels { internal static class NamespaceMarker { } }

@@ -14,7 +14,16 @@ using MicroIO.Pages.Enums;
 
 namespace MicroIO.Pages.Enums
 {
-    public enum WidgetType { Date, ComboBox }
+    public enum WidgetType { Date, ComboBox, DatePicker }
+}
+
+namespace MicroIO.Pages.DynamicForms
+{
+    public class CRUDOperationsDescriptor
+    {
+        public string DefaultController { get; set; }
+        public string ReadAction { get; set; }
+    }
 }
 
 namespace MicroIO.Core.Utils
@@ -67,11 +76,6 @@ namespace MicroIO.Pages
         public void Add(Button button) => Buttons.Add(button);
     }
 
-    public class CRUDOperationsDescriptor
-    {
-        public string DefaultController { get; set; }
-    }
-
     public class GridColumn
     {
         internal string Field, Title, WidthValue, Template;
@@ -103,7 +107,7 @@ namespace MicroIO.Pages
     {
         public string ModelId { get; set; }
         public Action<GridColumnFactory<T>> Columns { get; set; }
-        public CRUDOperationsDescriptor CRUDOperationsDesc { get; set; }
+        public MicroIO.Pages.DynamicForms.CRUDOperationsDescriptor CRUDOperationsDesc { get; set; }
         public GridAjaxFilterItemBuilder FilterItens { get; set; }
         public bool IsReadOnly { get; set; }
         public bool ShowPDFExport { get; set; }

@@ -20,5 +20,5 @@ namespace SIGE.Business.Apps.Security
 
 namespace MicroIO.Pages.Enums
 {
-    public enum ActionResultType { Menu, Json }
+    public enum ActionResultType { Menu, Json, Button, Read }
 }

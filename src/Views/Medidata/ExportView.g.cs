@@ -279,7 +279,7 @@ WriteLiteralTo(__razor_helper_writer, " class=\"form-group\"");
                         CRUDOperationsDesc = new MicroIO.Pages.DynamicForms.CRUDOperationsDescriptor
                         {
                             DefaultController = "Medidata",
-                            ReadAction = "ReadCDRPagos"
+                            ReadAction = "ReadCDR"
                         },
                         ModelId = "ID",
                         Model = m =>

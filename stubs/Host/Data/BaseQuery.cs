@@ -61,10 +61,15 @@ namespace MicroIO.Core.DataObjects
 
         public BaseQuery<T> InnerJoin<TJoin>(string on) => Join<TJoin>("INNER JOIN", on);
 
-        private BaseQuery<T> Join<TJoin>(string kind, string on)
+        /// <summary>Joins TJoin under the alias ("" = its table's name): LEFT JOIN when outer, else
+        /// INNER JOIN. The last flag is the host's own and changes nothing here.</summary>
+        public BaseQuery<T> LeftJoin<TJoin>(string on, string alias, bool outer, bool flag) =>
+            Join<TJoin>(outer ? "LEFT JOIN" : "INNER JOIN", on, alias);
+
+        private BaseQuery<T> Join<TJoin>(string kind, string on, string alias = "")
         {
             db.Ensure(typeof(TJoin));
-            joins.Add($"{kind} {TableMap.Of(typeof(TJoin)).Table} ON {on}");
+            joins.Add($"{kind} {TableMap.Of(typeof(TJoin)).Table}{(string.IsNullOrEmpty(alias) ? "" : " " + alias)} ON {on}");
             return this;
         }
 

@@ -21,7 +21,9 @@ namespace MicroIO.Core.DataObjects
 
         public DataBase(string file)
         {
-            connectionString = "Data Source=" + file;
+            // Enlist=N: a command's connection is closed as soon as it has run, so it cannot take part
+            // in an ambient TransactionScope (Mono.Data.Sqlite would commit on the closed connection).
+            connectionString = "Data Source=" + file + ";Enlist=N";
         }
 
         public DateTime Now => DateTime.Now;

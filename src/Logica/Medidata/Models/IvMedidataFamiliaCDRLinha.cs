@@ -4,7 +4,8 @@ using System.ComponentModel.DataAnnotations;
 namespace IntegracoesDeDados.Logica.Medidata.Models
 {
     /// <summary>
-    /// Row of a revenue line with its family data; the amounts are held as long, not decimal.
+    /// Row of a revenue line with its family data; the amounts are held as the text stored with the
+    /// line (decimal comma), not as numbers.
     /// </summary>
     public class IvMedidataFamiliaCDRLinha
     {
@@ -18,10 +19,10 @@ namespace IntegracoesDeDados.Logica.Medidata.Models
         [Display(Name = "Classificacao", ResourceType = typeof(MioResources.Strings))]
         public string ClassRec { get; set; }
         [Display(Name = "Valor", ResourceType = typeof(MioResources.Strings))]
-        public long ValorLin { get; set; }
+        public string ValorLin { get; set; }
         [Display(Name = "IVA", ResourceType = typeof(MioResources.Strings))]
-        public long ValorIva { get; set; }
+        public string ValorIva { get; set; }
         [Display(Name = "Total", ResourceType = typeof(MioResources.Strings))]
-        public long ValorTot { get; set; }
+        public string ValorTot { get; set; }
     }
 }
