@@ -19,7 +19,9 @@ namespace MicroIO.Core.JsonWrapper { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
+namespace QuabeLor.Core { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Security { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Serialization { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.ViewModels { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Enums { internal static class NamespaceMarker { } }

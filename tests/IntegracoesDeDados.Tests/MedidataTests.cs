@@ -35,7 +35,7 @@ namespace IntegracoesDeDados.Tests
                 DELETE FROM tblEntidade; DELETE FROM tblFamilia; DELETE FROM tblProduto; DELETE FROM tblDocumento; DELETE FROM tblDocumentoLinha;
                 INSERT INTO tblEntidade (ID, Nome) VALUES (5, 'Refeitorio'), (6, 'Loja');
                 INSERT INTO tblFamilia (ID, Nome) VALUES (1, 'Refeicoes'), (2, 'Bar'), (3, 'Papelaria');
-                INSERT INTO tblProduto (ID, Nome, refFamilia) VALUES (10, 'Almoco', 1), (11, 'Lanche', 2), (12, 'Caderno', 3);
+                INSERT INTO tblProduto (ID, refFamilia) VALUES (10, 1), (11, 2), (12, 3);
                 INSERT INTO tblDocumento (DocumentoID, Data, Status, refEntidade, TipoDocumentoTipo, Total) VALUES
                     (100, '{dia}01 00:00:00', 30, 5, 2, 7.38), (101, '{dia}15 12:30:00', 30, 5, 3, 1.23), (102, '{FimMesAnterior:yyyy-MM-dd} 18:00:00', 30, 5, 7, 2.46),
                     (103, '{DateTime.Now:yyyy-MM-}01 00:00:00', 30, 5, 2, 100), (104, '{dia}10 00:00:00', 10, 5, 2, 100), (105, '{dia}10 00:00:00', 30, 6, 2, 100);

@@ -57,10 +57,8 @@ namespace SIGE.Business.Data
         public decimal TotalComIva { get; set; }
     }
 
-    public class DOProduto
+    public partial class DOProduto
     {
-        public long ID { get; set; }
-        public string Nome { get; set; }
         public long? refFamilia { get; set; }
     }
 
