@@ -1,6 +1,6 @@
 // Replacement of the Medidata revenue web service (.asmx, SOAP 1.1; every call but the sign-in takes
 // and answers a DataSet). From its data file it takes the users and their passwords, the revenue
-// types and the payment types; it issues session credentials, numbers revenue documents (per year) and keeps their lines,
+// types, the revenue classes and the payment types; it issues session credentials, numbers revenue documents (per year) and keeps their lines,
 // checks a document's line count and total, numbers receipts and keeps the revenue lines they pay.
 // A bad credential or a failed check is answered, as the service does, by a table named ERROS.
 using System;
@@ -26,6 +26,7 @@ namespace Servers
         private Dictionary<string, string> utilizadores;
         private Dictionary<string, string> tiposPagamento;
         private List<string> tiposReceita;
+        private List<string> classificacoes;
         private readonly HashSet<string> credenciais = new HashSet<string>();
         private readonly List<Receita> receitas = new List<Receita>();
         private readonly List<Recebimento> recebimentos = new List<Recebimento>();
@@ -57,15 +58,18 @@ namespace Servers
             public Dictionary<string, string> Utilizadores = new Dictionary<string, string>();
             public Dictionary<string, string> TiposPagamento = new Dictionary<string, string>();
             public List<string> TiposReceita = new List<string>();
+            public List<string> Classificacoes = new List<string>();
         }
 
-        /// <summary>Reads {"Utilizadores": {user: password}, "TiposReceita": [code], "TiposPagamento": {code: description}}.</summary>
+        /// <summary>Reads {"Utilizadores": {user: password}, "TiposReceita": [code], "Classificacoes": [revenue class],
+        /// "TiposPagamento": {code: description}}.</summary>
         public override void Load()
         {
             var dados = JsonConvert.DeserializeObject<Dados>(File.ReadAllText(DataFile));
             utilizadores = dados.Utilizadores;
             tiposPagamento = dados.TiposPagamento;
             tiposReceita = dados.TiposReceita;
+            classificacoes = dados.Classificacoes;
         }
 
         protected override void Handle(HttpListenerContext context)
@@ -139,8 +143,8 @@ namespace Servers
                             return Erro("Documento de receita já conferido");
                         if (campo("Linha") != (receita.Linhas.Count + 1).ToString(CultureInfo.InvariantCulture))
                             return Erro("Número de linha fora de ordem");
-                        if (campo("ClassRec") == "")
-                            return Erro("Classificação da receita obrigatória");
+                        if (!classificacoes.Contains(campo("ClassRec")))
+                            return Erro("Classificação da receita inexistente");
                         if (!Valor(campo("ValorLin"), out var lin) || !Valor(campo("ValorIva"), out var iva) || !Valor(campo("ValorTot"), out var tot) || lin + iva != tot)
                             return Erro("Valores da linha inválidos");
                         receita.Linhas.Add(new Linha { Numero = campo("Linha"), ClassRec = campo("ClassRec"), ValorTot = tot });

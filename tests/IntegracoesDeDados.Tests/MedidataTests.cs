@@ -25,7 +25,7 @@ namespace IntegracoesDeDados.Tests
         {
             this.host = host;
             var dataFile = Path.GetTempFileName();
-            File.WriteAllText(dataFile, "{ \"Utilizadores\": { \"integrador\": \"segredo\" }, \"TiposReceita\": [ \"R01\" ], \"TiposPagamento\": { \"NUM\": \"Numerario\" } }");
+            File.WriteAllText(dataFile, "{ \"Utilizadores\": { \"integrador\": \"segredo\" }, \"TiposReceita\": [ \"R01\" ], \"Classificacoes\": [ \"0701\", \"0702\" ], \"TiposPagamento\": { \"NUM\": \"Numerario\" } }");
             address = HostFixture.StartServer("medidata", dataFile, out service);
             host.Get("/Medidata/GetFamilias");
             var dia = FimMesAnterior.ToString("yyyy-MM-");
@@ -48,14 +48,14 @@ namespace IntegracoesDeDados.Tests
         public void Dispose() => service.Dispose();
 
         /// <summary>Saves the settings through the settings form: families 1 and 2 get revenue classes, 3 none.</summary>
-        private string Update(string password = "segredo", string tipoReceita = "R01", string tipoPagamento = "NUM") =>
+        private string Update(string password = "segredo", string tipoReceita = "R01", string tipoPagamento = "NUM", string classeBar = "0702") =>
             host.Post("/Medidata/Update",
                 ("MedidataIntegracaoAtiva", "true"), ("MedidataUtilizador", "integrador"), ("MedidataPassword", password),
                 ("MedidataEndereco", address), ("MedidataTipoReceita", tipoReceita), ("MedidataUnidadeOrganica", "UO1"),
                 ("MedidataTipoPagamentoReceita", tipoPagamento), ("MedidataTipoPagamentoEstorno", "NUM"), ("MedidataEntidadeIntegrada", "5"),
                 ("MedidataPasswordAPI", "api"),
                 ("MedidataFamilias[0].refFamilia", "1"), ("MedidataFamilias[0].ClassificacaoReceita", "0701"),
-                ("MedidataFamilias[1].refFamilia", "2"), ("MedidataFamilias[1].ClassificacaoReceita", "0702"),
+                ("MedidataFamilias[1].refFamilia", "2"), ("MedidataFamilias[1].ClassificacaoReceita", classeBar),
                 ("MedidataFamilias[2].refFamilia", "3"), ("MedidataFamilias[2].ClassificacaoReceita", ""));
 
         private Dictionary<string, object> Json(string path) => new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(host.Get(path));
@@ -166,6 +166,17 @@ namespace IntegracoesDeDados.Tests
 
             Update();
             Assert.True((bool)Json("/Medidata/CriarDocumentoReceita")["Ok"]);
+        }
+
+        [Fact]
+        public void ALineTheServiceRefusesStopsTheDocumentBeforeTheCheckKeepingTheLinesSentBefore()
+        {
+            Update(classeBar: "0799");
+
+            Refused("/Medidata/CriarDocumentoReceita", "Erro a criar linhas de receita");
+            Assert.Single(Column("tblMedidataCDR", "ID"));
+            Assert.Equal(new[] { "0701" }, Column("tblMedidataCDRLinha", "ClassRec"));
+            Assert.Empty(Column("tblMedidataDRC", "ID"));
         }
 
         [Fact]
