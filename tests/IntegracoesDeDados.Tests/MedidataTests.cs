@@ -39,9 +39,9 @@ namespace IntegracoesDeDados.Tests
                 INSERT INTO tblDocumento (DocumentoID, Data, Status, refEntidade, TipoDocumentoTipo, Total) VALUES
                     (100, '{dia}01 00:00:00', 30, 5, 2, 7.38), (101, '{dia}15 12:30:00', 30, 5, 3, 1.23), (102, '{FimMesAnterior:yyyy-MM-dd} 18:00:00', 30, 5, 7, 2.46),
                     (103, '{DateTime.Now:yyyy-MM-}01 00:00:00', 30, 5, 2, 100), (104, '{dia}10 00:00:00', 10, 5, 2, 100), (105, '{dia}10 00:00:00', 30, 6, 2, 100);
-                INSERT INTO tblDocumentoLinha (ID, refDocumento, Tipo, refProduto, Quantidade, PrecoUnitario, TaxaIva) VALUES
-                    (1000, 100, 0, 10, 3, 2, 23), (1001, 100, 1, 12, 1, 0, 0), (1002, 101, 0, 11, 1, 1, 23), (1003, 102, 0, 10, 1, 2, 23),
-                    (1004, 103, 0, 12, 50, 2, 0), (1005, 104, 0, 12, 50, 2, 0), (1006, 105, 0, 12, 50, 2, 0);");
+                INSERT INTO tblDocumentoLinha (DocumentoLinhaID, refDocumento, Tipo, refProduto, Total, TaxaIva) VALUES
+                    (1000, 100, 0, 10, 7.38, 23), (1001, 100, 1, 12, 0, 0), (1002, 101, 0, 11, 1.23, 23), (1003, 102, 0, 10, 2.46, 23),
+                    (1004, 103, 0, 12, 100, 0), (1005, 104, 0, 12, 100, 0), (1006, 105, 0, 12, 100, 0);");
             Update();
         }
 
@@ -183,7 +183,7 @@ namespace IntegracoesDeDados.Tests
         public void ASoldProductWithoutRevenueClassAbortsAfterTheHeader()
         {
             host.Sql($"INSERT INTO tblDocumento (DocumentoID, Data, Status, refEntidade, TipoDocumentoTipo, Total) VALUES (106, '{FimMesAnterior:yyyy-MM-dd} 00:00:00', 30, 5, 2, 1);" +
-                     "INSERT INTO tblDocumentoLinha (ID, refDocumento, Tipo, refProduto, Quantidade, PrecoUnitario, TaxaIva) VALUES (1007, 106, 0, 12, 1, 1, 0);");
+                     "INSERT INTO tblDocumentoLinha (DocumentoLinhaID, refDocumento, Tipo, refProduto, Total, TaxaIva) VALUES (1007, 106, 0, 12, 1, 0);");
 
             Refused("/Medidata/CriarDocumentoReceita", "Errogeral na integração medidata");
             Assert.Single(Column("tblMedidataCDR", "ID"));

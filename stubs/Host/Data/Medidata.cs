@@ -17,7 +17,6 @@ namespace SIGE.Business.Data
         public int Status { get; set; }
         public long? refEntidade { get; set; }
         public int TipoDocumentoTipo { get; set; }
-        public decimal? Total { get; set; }
 
         /// <summary>A credit note (document kind 7) takes back what was sold.</summary>
         public bool IsExtorno() => TipoDocumentoTipo == 7;
@@ -26,26 +25,20 @@ namespace SIGE.Business.Data
             App.DB2.Query<DODocumentoLinha>().Where("tblDocumentoLinha.refDocumento = @refDocumento").Parameters(new { refDocumento = ID }).ToList();
     }
 
-    public class DODocumentoLinha
+    public partial class DODocumentoLinha
     {
-        public long ID { get; set; }
-        public long refDocumento { get; set; }
         public DocumentoLinhaTipos Tipo { get; set; }
-        public long? refProduto { get; set; }
-        public decimal Quantidade { get; set; }
-        public decimal PrecoUnitario { get; set; }
         public decimal TaxaIva { get; set; }
 
-        public DOProduto Produto => refProduto.HasValue ? App.DB2.FindByKey<DOProduto>(refProduto.Value) : null;
+        public DOProduto Produto => App.DB2.FindByKey<DOProduto>(refProduto);
 
-        /// <summary>The line's totals: quantity times unit price, and the VAT at the line's rate.</summary>
+        /// <summary>The line's total (VAT included) split at the line's VAT rate.</summary>
         public DocumentoLinhaTotais Totais
         {
             get
             {
-                var semIva = Math.Round(Quantidade * PrecoUnitario, 2);
-                var iva = Math.Round(semIva * TaxaIva / 100, 2);
-                return new DocumentoLinhaTotais { TotalSemIva = semIva, TotalIva = iva, TotalComIva = semIva + iva };
+                var semIva = Math.Round(Total * 100 / (100 + TaxaIva), 2);
+                return new DocumentoLinhaTotais { TotalSemIva = semIva, TotalIva = Total - semIva, TotalComIva = Total };
             }
         }
     }
