@@ -255,11 +255,6 @@ namespace MicroIO.Pages
         }
     }
 
-    public partial class CRUDOperationsDescriptor
-    {
-        public string ReadAction { get; set; }
-    }
-
     public partial class GridColumn
     {
         internal string FormatText;

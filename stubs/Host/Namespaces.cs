@@ -35,4 +35,6 @@ namespace MicroIO.Pages.Widgets.KendoWrappers { internal static class NamespaceM
 namespace MicroIO.Pages.Widgets.Menus { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Widgets.NotificationWidget { internal static class NamespaceMarker { } }
 namespace MioResources.Resources { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Security { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Serialization { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Enums { internal static class NamespaceMarker { } }
