@@ -149,8 +149,6 @@ namespace MioResources
 {
     public static partial class Strings
     {
-        public static string IntegracaoAtiva => nameof(IntegracaoAtiva);
-        public static string Password => nameof(Password);
         public static string Perfil => nameof(Perfil);
         public static string UrlImportacaoDeUtilizadores => nameof(UrlImportacaoDeUtilizadores);
         public static string Horarios => nameof(Horarios);
