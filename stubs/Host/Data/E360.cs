@@ -240,7 +240,7 @@ namespace SIGE.Business.Data
             var dias = new HashSet<DayOfWeek>();
             for (var dia = de.Date; dia <= ate.Date && dias.Count < 7; dia = dia.AddDays(1))
                 dias.Add(dia.DayOfWeek);
-            return App.DB2.Query<DOHorario>().Where("tblHorario.refUtilizador = @id").Parameters(new { id = utilizador.ID }).ToList().Where(h => dias.Contains(h.DiaDaSemana));
+            return App.DB2.Query<DOHorario>().Where("tblHorario.refUtilizador = @id").Parameters(new { id = utilizador.ID }).ToList().Where(h => dias.Any(d => d == h.DiaDaSemana));
         }
     }
 }
