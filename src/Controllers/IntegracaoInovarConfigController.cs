@@ -45,7 +45,7 @@ namespace IntegracoesDeDados.Controllers
             IvIntegracaoInovarSyncConfig result = new IvIntegracaoInovarSyncConfig();
 
             ViewBag.ExcecoesTree = new List<TreeViewItemModel>();
-            ViewBag.ExcecoesToSave = "";
+            ViewBag.ExcecoesToSaveAsJson = "";
 
             bool hasAllConfigs = true;
 
@@ -251,7 +251,7 @@ namespace IntegracoesDeDados.Controllers
             if (Request.IsAjaxRequest())
                 return PartialView("_DetalhesSincronizacao", chave);
 
-            return View("_DetalhesSincronizacao", chave);
+            return View("_DetalhesSincronizacao", (object)chave);
         }
 
         public ActionResult GetSincronizacoes(string chave, bool isSyncAutomatica)
@@ -263,7 +263,7 @@ namespace IntegracoesDeDados.Controllers
             var results = query.OrderByDescending("tblScheduleTaskExecutions.ID").ToList().Select(x => new NamedItem<long>()
             {
                 ID = x.ID,
-                Name = string.Format("{0} ({1})", x.Data, x.Tipo == TaskExecutionsTipo.Auto ? "Automático" : "Manual")
+                Name = string.Format("{0} ({1})", x.Data, x.Tipo == TaskExecutionsTipo.Automatic ? "Automático" : "Manual")
             }).ToList();
 
             return Json(results, JsonRequestBehavior.AllowGet);

@@ -67,7 +67,7 @@ namespace MicroIO.Pages
         public void Add(Button button) => Buttons.Add(button);
     }
 
-    public class CRUDOperationsDescriptor
+    public partial class CRUDOperationsDescriptor
     {
         public string DefaultController { get; set; }
     }
@@ -82,7 +82,7 @@ namespace MicroIO.Pages
         public GridColumn ClientTemplate(string template) { Template = template; return this; }
     }
 
-    public class GridColumnFactory<T>
+    public partial class GridColumnFactory<T>
     {
         internal readonly List<GridColumn> Columns = new List<GridColumn>();
 
@@ -99,7 +99,7 @@ namespace MicroIO.Pages
         public GridColumn Boolean<TValue>(Expression<Func<T, TValue>> expression) => Bound(expression);
     }
 
-    public class GridAjaxViewModel<T>
+    public partial class GridAjaxViewModel<T>
     {
         public string ModelId { get; set; }
         public Action<GridColumnFactory<T>> Columns { get; set; }
@@ -119,7 +119,7 @@ namespace MicroIO.Pages
         public GridAjaxViewModel<T> GridOptions { get; set; }
     }
 
-    public class MicroHelper<TModel>
+    public partial class MicroHelper<TModel>
     {
         private readonly HtmlHelper<TModel> html;
 

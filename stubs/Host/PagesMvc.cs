@@ -13,7 +13,9 @@ namespace MicroIO.Pages.MVC
     public class CDropDownListAttribute : Attribute
     {
         public CDropDownListAttribute(Type type) { Type = type; }
+        public CDropDownListAttribute(Type type, string method) { Type = type; MethodName = method; }
         public Type Type { get; }
+        public string MethodName { get; set; }
     }
 }
 

@@ -14,7 +14,7 @@ namespace SIGE.Business.Apps
         public static Parametros Parametros { get; } = new Parametros();
     }
 
-    public class Parametros
+    public partial class Parametros
     {
         public ParametrosIntegracao Integracao { get; } = new ParametrosIntegracao();
 

@@ -8,6 +8,12 @@ namespace MicroIO.Core.Types
 
         public static Result NewOk(string message) => new Result { Ok = true, Message = message };
 
+        public static Result NewOk() => NewOk("");
+
+        public static Result<T> NewOk<T>(T value) => Result<T>.NewOk(value, "");
+
+        public static Result<T> Error<T>(string message) => Result<T>.Error(message);
+
         public static Result Error(string message) => new Result { Ok = false, Message = message };
     }
 
@@ -24,5 +30,7 @@ namespace MicroIO.Core.Types
         public static Result<T> NewOk(T value, string message) => new Result<T> { Ok = true, Value = value, Message = message };
 
         public static new Result<T> Error(string message) => new Result<T> { Ok = false, Message = message };
+
+        public Result ToResult() => new Result { Ok = Ok, Message = Message };
     }
 }

@@ -147,12 +147,9 @@ namespace IntegracoesDeDados.Logica.Inovar {
             return client.GetAsync("interligacao/TestaLigacao");
         }
 
-        /// <summary>
-        /// The enum is cast to int so the path carries its number, 0 or 1, instead of its name.
-        /// </summary>
         public byte[] GetFotoUtilizador(string externalIDUtilizador, InovarTipoUtilizador tipo) {
             /* {tipoUtilizador} - 0:aluno, 1:Professor/Funcionário */
-            return GetFile("fotos", externalIDUtilizador, (int)tipo);
+            return GetFile("fotos", externalIDUtilizador, tipo == InovarTipoUtilizador.Aluno ? 0 : 1);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using IntegracoesDeDados.Logica.Inovar.Models;
 using IntegracoesDeDados.Logica.IntegracaoSincronizacao;
-using QuabeLor.Core.Types;
+using MicroIO.Core.Types;
 using NLog;
 using SIGE.Business.Apps;
 using SIGE.Business.Components;

@@ -789,7 +789,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     // timetable.
                     if (uAno.UsaHorarioTurma == null || uAno.UsaHorarioTurma.Value)
                     {
-                        SIGE.Business.Apps.App.DB2.UpdateProperties(new { UsaHorarioTurma = false },
+                        SIGE.Business.Apps.App.DB2.UpdateProperties<DOUtilizadorAnoLectivo>(new { UsaHorarioTurma = false },
                             uAno.ID);
                     }
                 }

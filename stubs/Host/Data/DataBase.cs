@@ -13,6 +13,7 @@ namespace MicroIO.Core.DataObjects
     {
         private readonly string connectionString;
         private readonly HashSet<Type> ensured = new HashSet<Type>();
+        private readonly Dictionary<Transaction, SqliteConnection> enlisted = new Dictionary<Transaction, SqliteConnection>();
 
         static DataBase()
         {
@@ -41,6 +42,8 @@ namespace MicroIO.Core.DataObjects
             var map = TableMap.Of(typeof(T));
             return Query<T>().Where($"{map.Table}.{map.KeyColumn} = @key").Parameters(new { key }).FirstOrDefault();
         }
+
+        public T FindByKey<T>(long? key) => key.HasValue ? FindByKey<T>(key.Value) : default(T);
 
         /// <summary>Inserts the entity when its key is 0, else updates it; the new key is written back.</summary>
         public Result<long> Save<T>(T entity)
@@ -78,6 +81,14 @@ namespace MicroIO.Core.DataObjects
             Ensure(typeof(T));
             var count = UpdateColumns(TableMap.Of(typeof(T)), BaseQuery<T>.ToDictionary(values), key);
             return count > 0 ? Result.NewOk("") : Result.Error("");
+        }
+
+        public Result UpdateProperties<T>(object values, string where)
+        {
+            Ensure(typeof(T));
+            var set = BaseQuery<T>.ToDictionary(values);
+            Execute($"UPDATE {TableMap.Of(typeof(T)).Table} SET {string.Join(", ", set.Keys.Select(k => $"{k} = @p_{k}"))} WHERE {where}", set.ToDictionary(v => "p_" + v.Key, v => v.Value));
+            return Result.NewOk("");
         }
 
         public Result Delete<T>(T entity)
@@ -125,8 +136,9 @@ namespace MicroIO.Core.DataObjects
                 if (!ensured.Add(type))
                     return;
                 var map = TableMap.Of(type);
-                using (var connection = Open())
+                using (var lease = Open())
                 {
+                    var connection = lease.Connection;
                     var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     using (var command = new SqliteCommand($"PRAGMA table_info({map.Table})", connection))
                     using (var reader = command.ExecuteReader())
@@ -143,11 +155,53 @@ namespace MicroIO.Core.DataObjects
             }
         }
 
-        internal SqliteConnection Open()
+        /// <summary>A connection: inside an ambient transaction (GetTransationScope) the one connection
+        /// that transaction enlisted, open until the transaction completes; else a new one, closed
+        /// with the lease.</summary>
+        internal Lease Open()
+        {
+            var transaction = Transaction.Current;
+            if (transaction == null)
+                return new Lease(NewConnection(), true);
+            lock (enlisted)
+            {
+                if (!enlisted.TryGetValue(transaction, out var connection))
+                {
+                    enlisted[transaction] = connection = NewConnection();
+                    transaction.TransactionCompleted += (s, e) =>
+                    {
+                        lock (enlisted)
+                            enlisted.Remove(transaction);
+                        connection.Dispose();
+                    };
+                }
+                return new Lease(connection, false);
+            }
+        }
+
+        private SqliteConnection NewConnection()
         {
             var connection = new SqliteConnection(connectionString);
             connection.Open();
             return connection;
+        }
+
+        internal struct Lease : IDisposable
+        {
+            public readonly SqliteConnection Connection;
+            private readonly bool owned;
+
+            public Lease(SqliteConnection connection, bool owned)
+            {
+                Connection = connection;
+                this.owned = owned;
+            }
+
+            public void Dispose()
+            {
+                if (owned)
+                    Connection.Dispose();
+            }
         }
 
         internal List<TOut> Read<TOut>(string sql, Dictionary<string, object> parameters)
@@ -155,8 +209,8 @@ namespace MicroIO.Core.DataObjects
             var result = new List<TOut>();
             var simple = TableMap.IsSimple(typeof(TOut));
             var map = simple ? null : TableMap.Of(typeof(TOut));
-            using (var connection = Open())
-            using (var command = Command(connection, sql, parameters))
+            using (var lease = Open())
+            using (var command = Command(lease.Connection, sql, parameters))
             using (var reader = command.ExecuteReader())
             {
                 while (reader.Read())
@@ -182,15 +236,15 @@ namespace MicroIO.Core.DataObjects
 
         internal object Scalar(string sql, Dictionary<string, object> parameters)
         {
-            using (var connection = Open())
-            using (var command = Command(connection, sql, parameters))
+            using (var lease = Open())
+            using (var command = Command(lease.Connection, sql, parameters))
                 return command.ExecuteScalar();
         }
 
         internal int Execute(string sql, Dictionary<string, object> parameters)
         {
-            using (var connection = Open())
-            using (var command = Command(connection, sql, parameters))
+            using (var lease = Open())
+            using (var command = Command(lease.Connection, sql, parameters))
                 return command.ExecuteNonQuery();
         }
 

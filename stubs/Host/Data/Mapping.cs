@@ -82,7 +82,7 @@ namespace MicroIO.Core.DataObjects
         public static bool IsSimple(Type t)
         {
             t = Nullable.GetUnderlyingType(t) ?? t;
-            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid);
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid) || t == typeof(byte[]);
         }
 
         public static string SqlType(Type t)
@@ -91,6 +91,7 @@ namespace MicroIO.Core.DataObjects
             if (t == typeof(bool)) return "BIT";
             if (t == typeof(DateTime)) return "DATETIME";
             if (t == typeof(decimal)) return "NUMERIC";
+            if (t == typeof(byte[])) return "BLOB";
             if (t == typeof(double) || t == typeof(float)) return "REAL";
             if (t.IsPrimitive || t.IsEnum) return "INTEGER";
             return "TEXT";

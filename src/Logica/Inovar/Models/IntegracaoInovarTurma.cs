@@ -7,7 +7,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 using static System.Net.Mime.MediaTypeNames;
-using IntegracoesDeDados.Logica.Inovar.Business;
 using System.Net.NetworkInformation;
 using System.Web.Mvc;
 using System.Xml.Serialization;

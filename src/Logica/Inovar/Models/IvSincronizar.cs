@@ -1,4 +1,3 @@
-using IntegracoesDeDados.Logica.E360.Models;
 using MicroIO.Core.Types;
 using System;
 using System.ComponentModel.DataAnnotations;
@@ -15,10 +14,6 @@ namespace IntegracoesDeDados.Logica.Inovar.Models
     public class IvSincronizarInovar : IvSincronizar
     {
         public IvIntegracaoInovarSyncConfig Config { get; set; }
-    }
-    public class IvSincronizarE360 : IvSincronizar
-    {
-        public IvIntegracaoE360 Config { get; set; }
     }
 
 
