@@ -355,9 +355,10 @@ namespace MicroIO.Pages
                     var value = Convert.ToString(typeof(T).GetProperty(c.Field).GetValue(row));
                     s.Append(c is ForeignKeyGridColumn fk ? $"<td>{Select(prefix + c.Field, fk.Property, value)}</td>" : $"<td>{enc(value)}</td>");
                 }
+                s.Append("<td hidden>");
                 foreach (var p in typeof(T).GetProperties().Where(p => TableMap.IsSimple(p.PropertyType) && !columns.Columns.Any(c => c is ForeignKeyGridColumn && c.Field == p.Name)))
                     s.Append($"<input type=\"hidden\" name=\"{prefix}{p.Name}\" value=\"{HttpUtility.HtmlAttributeEncode(Convert.ToString(p.GetValue(row)))}\" />");
-                s.Append("</tr>");
+                s.Append("</td></tr>");
                 i++;
             }
             return MvcHtmlString.Create(s.Append("</tbody></table>").ToString());

@@ -913,7 +913,7 @@ namespace IntegracoesDeDados.Logica.Inovar
 
                     long idSala = 0;
                     //cria/valida ESB_HorarioSala para o horário
-                    if (!string.IsNullOrWhiteSpace(horario.Sala.Nome))
+                    if (!string.IsNullOrWhiteSpace(horario.Sala?.Nome))
                     {
                         var rsala = helper.TryGetIdSalaSige(horario.Sala);
                         if (!rsala.Ok)
@@ -957,7 +957,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                         var professoresUsados = DOHorarioSalaProfessor.GetProfessoresHorarioBySala(hsinovar.ID, anoLectivo.Value.ID);
                         if (hsinovar.refSala == idSala)
                         {
-                            foreach (var pext in horario.ProfessorExternalID)
+                            foreach (var pext in horario.ProfessorExternalID ?? new List<string>())
                             {
                                 var pint = helper.TryGetIdProfessorSige(pext);
 
