@@ -25,8 +25,6 @@ namespace SIGE.Business.Enums
 
     public enum Sexos { Feminino = 0, Masculino = 1 }
 
-    public enum UtilizadorEstados { Inativo = 0, Ativo = 1 }
-
     public enum TipoDocumentoIdentificacao { BilheteIdentidade = 1, CartaoCidadao = 2, Passaporte = 3 }
 }
 
@@ -266,11 +264,6 @@ namespace Kendo.Mvc.UI
 
 namespace MicroIO.Pages
 {
-    public partial class CRUDOperationsDescriptor
-    {
-        public string ReadAction { get; set; }
-    }
-
     /// <summary>A column whose value is chosen from the list its property's CForeignKey names.</summary>
     public class ForeignKeyGridColumn : GridColumn
     {
@@ -285,18 +278,15 @@ namespace MicroIO.Pages
         public ForeignKeyGridColumn ForeignKey<TValue>(Expression<Func<T, TValue>> expression, IEnumerable data)
         {
             var property = (PropertyInfo)((MemberExpression)expression.Body).Member;
-            var column = new ForeignKeyGridColumn { Property = property, Field = property.Name, Title = property.GetCustomAttribute<DisplayAttribute>()?.GetName() ?? property.Name };
+            var column = new ForeignKeyGridColumn { Property = property, Field = property.Name, TitleText = property.GetCustomAttribute<DisplayAttribute>()?.GetName() ?? property.Name };
             Columns.Add(column);
             return column;
         }
     }
 
-    public class GridModelDescriptor<T>
+    public partial class GridModelDescriptorFactory<T>
     {
-        internal string IdField;
-
-        public GridModelDescriptor<T> Id<TValue>(Expression<Func<T, TValue>> expression) { IdField = ((MemberExpression)expression.Body).Member.Name; return this; }
-        public GridModelFieldDescriptor Field<TValue>(Expression<Func<T, TValue>> expression) => new GridModelFieldDescriptor();
+        public void Id<TValue>(Expression<Func<T, TValue>> expression) => Id(ExpressionHelper.GetExpressionText(expression));
     }
 
     public class GridModelFieldDescriptor
@@ -314,37 +304,18 @@ namespace MicroIO.Pages
     public partial class GridAjaxViewModel<T>
     {
         public IEnumerable<T> BindTo { get; set; }
-        public Action<GridModelDescriptor<T>> Model { get; set; }
         public Action<GridEventBuilder> GridEvents { get; set; }
-        public string ParentViewModelPropertyName { get; set; }
-        public bool ShowSaveCancelButtons { get; set; }
-        public bool SaveState { get; set; }
-        public bool ShowEditButton { get; set; }
-        public bool ShowRemoveButton { get; set; }
-        public bool ShowRemoveColumn { get; set; }
-        public bool Pageable { get; set; }
-        public bool ShowCheckboxColumn { get; set; }
-        public bool ShowCreateButton { get; set; }
-        public bool IsInCellEditing { get; set; }
-        public bool SingleSelection { get; set; }
     }
 
     public partial class MicroHelper<TModel>
     {
-        /// <summary>An editable grid bound to a list: one row per item, its bound columns as text, its
+        /// <summary>The rows of a grid bound to a list (BindTo): its bound columns as text, its
         /// foreign-key columns as a choice of the listed items; with ParentViewModelPropertyName each
         /// row's fields post as Parent[i].Field, as the host's client posts the grid with its form.</summary>
-        public MvcHtmlString GridAjax<T>(string name, GridAjaxViewModel<T> grid, string container)
+        private static string BoundRows<T>(GridAjaxViewModel<T> grid, GridColumnFactory<T> columns)
         {
-            var columns = new GridColumnFactory<T>();
-            grid.Columns?.Invoke(columns);
-            var model = new GridModelDescriptor<T>();
-            grid.Model?.Invoke(model);
             var enc = (Func<string, string>)GridAjaxFilterItemBuilder.Enc;
-            var s = new StringBuilder($"<table id=\"{name}_grid\" data-container=\"{container}\" data-model-id=\"{model.IdField ?? grid.ModelId}\"><thead><tr>");
-            foreach (var c in columns.Columns.Where(c => !c.IsHidden))
-                s.Append($"<th data-field=\"{c.Field}\">{enc(c.Title)}</th>");
-            s.Append("</tr></thead><tbody>");
+            var s = new StringBuilder();
             var i = 0;
             foreach (var row in grid.BindTo ?? Enumerable.Empty<T>())
             {
@@ -361,7 +332,7 @@ namespace MicroIO.Pages
                 s.Append("</td></tr>");
                 i++;
             }
-            return MvcHtmlString.Create(s.Append("</tbody></table>").ToString());
+            return s.ToString();
         }
 
         private static string Select(string name, PropertyInfo property, string value)
@@ -376,13 +347,5 @@ namespace MicroIO.Pages
             return $"<select name=\"{name}\">" + string.Concat(items.Select(x =>
                 $"<option value=\"{x.Key}\"{(x.Key == value ? " selected" : "")}>{HttpUtility.HtmlEncode(x.Value)}</option>")) + "</select>";
         }
-    }
-}
-
-namespace MicroIO.Pages.HtmlHelpers
-{
-    public static class MicroHtmlHelperExtensions
-    {
-        public static MicroIO.Pages.MicroHelper<TModel> Micro<TModel>(this HtmlHelper<TModel> html) => new MicroIO.Pages.MicroHelper<TModel>(html);
     }
 }

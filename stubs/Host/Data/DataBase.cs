@@ -13,7 +13,7 @@ namespace MicroIO.Core.DataObjects
     {
         private readonly string connectionString;
         private readonly HashSet<Type> ensured = new HashSet<Type>();
-        private readonly Dictionary<Transaction, SqliteConnection> enlisted = new Dictionary<Transaction, SqliteConnection>();
+        private readonly Dictionary<Transaction, SqliteConnection> shared = new Dictionary<Transaction, SqliteConnection>();
 
         static DataBase()
         {
@@ -136,9 +136,8 @@ namespace MicroIO.Core.DataObjects
                 if (!ensured.Add(type))
                     return;
                 var map = TableMap.Of(type);
-                using (var lease = Open())
+                using (Open(out var connection))
                 {
-                    var connection = lease.Connection;
                     var existing = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     using (var command = new SqliteCommand($"PRAGMA table_info({map.Table})", connection))
                     using (var reader = command.ExecuteReader())
@@ -155,52 +154,38 @@ namespace MicroIO.Core.DataObjects
             }
         }
 
-        /// <summary>A connection: inside an ambient transaction (GetTransationScope) the one connection
-        /// that transaction enlisted, open until the transaction completes; else a new one, closed
-        /// with the lease.</summary>
-        internal Lease Open()
+        /// <summary>Opens a connection, to be disposed through the returned object. Inside a
+        /// TransactionScope every command runs on one connection of that transaction, which commits
+        /// when the scope completes and rolls back otherwise (nothing to dispose then).</summary>
+        internal IDisposable Open(out SqliteConnection connection)
         {
             var transaction = Transaction.Current;
             if (transaction == null)
-                return new Lease(NewConnection(), true);
-            lock (enlisted)
             {
-                if (!enlisted.TryGetValue(transaction, out var connection))
+                connection = new SqliteConnection(connectionString);
+                connection.Open();
+                return connection;
+            }
+            lock (shared)
+            {
+                if (!shared.TryGetValue(transaction, out connection))
                 {
-                    enlisted[transaction] = connection = NewConnection();
-                    transaction.TransactionCompleted += (s, e) =>
+                    var opened = connection = new SqliteConnection(connectionString + ";Enlist=N");
+                    opened.Open();
+                    var begun = opened.BeginTransaction();
+                    shared[transaction] = opened;
+                    transaction.TransactionCompleted += (sender, e) =>
                     {
-                        lock (enlisted)
-                            enlisted.Remove(transaction);
-                        connection.Dispose();
+                        lock (shared)
+                            shared.Remove(transaction);
+                        if (e.Transaction.TransactionInformation.Status == TransactionStatus.Committed)
+                            begun.Commit();
+                        else
+                            begun.Rollback();
+                        opened.Dispose();
                     };
                 }
-                return new Lease(connection, false);
-            }
-        }
-
-        private SqliteConnection NewConnection()
-        {
-            var connection = new SqliteConnection(connectionString);
-            connection.Open();
-            return connection;
-        }
-
-        internal struct Lease : IDisposable
-        {
-            public readonly SqliteConnection Connection;
-            private readonly bool owned;
-
-            public Lease(SqliteConnection connection, bool owned)
-            {
-                Connection = connection;
-                this.owned = owned;
-            }
-
-            public void Dispose()
-            {
-                if (owned)
-                    Connection.Dispose();
+                return null;
             }
         }
 
@@ -209,8 +194,8 @@ namespace MicroIO.Core.DataObjects
             var result = new List<TOut>();
             var simple = TableMap.IsSimple(typeof(TOut));
             var map = simple ? null : TableMap.Of(typeof(TOut));
-            using (var lease = Open())
-            using (var command = Command(lease.Connection, sql, parameters))
+            using (Open(out var connection))
+            using (var command = Command(connection, sql, parameters))
             using (var reader = command.ExecuteReader())
             {
                 while (reader.Read())
@@ -236,21 +221,23 @@ namespace MicroIO.Core.DataObjects
 
         internal object Scalar(string sql, Dictionary<string, object> parameters)
         {
-            using (var lease = Open())
-            using (var command = Command(lease.Connection, sql, parameters))
+            using (Open(out var connection))
+            using (var command = Command(connection, sql, parameters))
                 return command.ExecuteScalar();
         }
 
         internal int Execute(string sql, Dictionary<string, object> parameters)
         {
-            using (var lease = Open())
-            using (var command = Command(lease.Connection, sql, parameters))
+            using (Open(out var connection))
+            using (var command = Command(connection, sql, parameters))
                 return command.ExecuteNonQuery();
         }
 
         private static SqliteCommand Command(SqliteConnection connection, string sql, Dictionary<string, object> parameters)
         {
-            var command = new SqliteCommand(sql, connection);
+            // SQLite parses ISNULL as its postfix operator, so SQL Server's ISNULL(a, b) is called
+            // by SQLite's own name for it.
+            var command = new SqliteCommand(System.Text.RegularExpressions.Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", System.Text.RegularExpressions.RegexOptions.IgnoreCase), connection);
             foreach (var p in parameters ?? new Dictionary<string, object>())
             {
                 var value = p.Value;

@@ -38,14 +38,9 @@ namespace SIGE.Business.Data
         [NotMapped]
         public long UtilizadorID { get => ID; set => ID = value; }
         public UtilizadorGrupoTipos? Tipo { get; set; }
-        public string ExternalID { get; set; }
-        public long Processo { get; set; }
         public string Nome { get; set; }
-        public string NomeCompleto { get; set; }
         public long? refImagem { get; set; }
         public DateTime? DataIncricao { get; set; }
-        public string WindowsUserName { get; set; }
-        public UtilizadorEstados Estado { get; set; }
         public string Telemovel { get; set; }
         public Sexos Sexo { get; set; }
         public string BI { get; set; }
@@ -56,8 +51,6 @@ namespace SIGE.Business.Data
         public string CodigoPostal { get; set; }
         public string CodigoPostalExtencao { get; set; }
         public string CodigoPostalDesignacao { get; set; }
-        public DateTime? DataNascimento { get; set; }
-        public string EmailUtilizador { get; set; }
         public string EncEducacao { get; set; }
         public string Email { get; set; }
         public string TelCasa { get; set; }
@@ -66,7 +59,6 @@ namespace SIGE.Business.Data
         public string Localidade { get; set; }
         public string Nacionalidade { get; set; }
         public string Naturalidade { get; set; }
-        public string NContribuinte { get; set; }
         public long? refRefeitorio { get; set; }
         public long? refUtilizadorClasse { get; set; }
 
@@ -84,8 +76,6 @@ namespace SIGE.Business.Data
 
         public IEnumerable<DOTurmaUtilizador> TurmaUtilizadorUtilizadors =>
             App.DB2.Query<DOTurmaUtilizador>().Where("tblTurmaUtilizador.refUtilizador = @id AND tblTurmaUtilizador.deleted = 0").Parameters(new { id = ID }).ToList();
-
-        public static DOUtilizador GetById(long id) => App.DB2.FindByKey<DOUtilizador>(id);
 
         public static DOUtilizador GetByExternalID(string externalID) =>
             App.DB2.FirstOrDefault<DOUtilizador>("tblUtilizador.ExternalID = @externalID", new { externalID });
@@ -158,10 +148,6 @@ namespace SIGE.Business.Data
 
     public partial class DOUtilizadorGrupos
     {
-        public long ID { get; set; }
-        public long refUtilizador { get; set; }
-        public long refUtilizadorGrupo { get; set; }
-
         public static IEnumerable<DOUtilizadorGrupos> GetUtilizadorGruposByUtilizadorId(long idUtilizador) =>
             App.DB2.Query<DOUtilizadorGrupos>().Where("tblUtilizadorGrupos.refUtilizador = @idUtilizador").Parameters(new { idUtilizador }).ToList();
     }
