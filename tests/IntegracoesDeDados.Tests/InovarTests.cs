@@ -124,7 +124,9 @@ namespace IntegracoesDeDados.Tests
             Assert.Contains("<h4 class=\"form-section\">Turmas</h4>", page);
             Assert.Contains("id=\"btn-turmas-confirm\"", page);
             Assert.Contains("action=\"/IntegracaoInovarConfig/Update\"", page);
-            Assert.Contains("action=\"/IntegracaoInovarConfig/UpdateAndGetConfigSyncManual\"", host.Get(Controller + "IndexSincronizacaoManual"));
+            var manual = host.Get(Controller + "IndexSincronizacaoManual");
+            Assert.Contains("action=\"/IntegracaoInovarConfig/UpdateAndGetConfigSyncManual\"", manual);
+            Assert.Contains("<input type=\"hidden\" name=\"SincronizacaoHorarios.Sincronizar\"", manual);
         }
 
         [Fact]
