@@ -45,7 +45,7 @@ namespace IntegracoesDeDados.Tests
                     INSERT INTO tblRefeitorio (ID, Nome) VALUES (1, 'Cantina');
                     INSERT INTO tblEstablecimento (ID, Nome, IDMISI, refRefeitorioDefault) VALUES (1, 'Escola Sede', 401234, 1);
                     INSERT INTO tblEscaloes (EscalaoID, Nome) VALUES (1, 'A'), (2, 'B');
-                    INSERT INTO tblUtilizadorGrupo (Nome, Tipo) VALUES ('Alunos', 1), ('Professores', 2), ('Funcionarios', 3);
+                    INSERT INTO tblUtilizadorGrupo (Tipo) VALUES (1), (2), (3);
                     INSERT INTO tblIntegracaoInovarEscola (ID, refEstabelecimento, IDMISI, Nome) VALUES (1, 1, 401234, 'Escola Secundaria Exemplo');
                     INSERT INTO tblIntegracaoInovarSyncConfig (ID, Alunos) VALUES (1, 0);
                     INSERT INTO tblIntegracaoInovarEscalao (ID, refEscalao, EscalaoInovar) VALUES (1, 1, 'A'), (2, 2, 'B');");

@@ -138,7 +138,6 @@ namespace SIGE.Business.Data
 
     public partial class DOUtilizadorGrupo
     {
-        public string Nome { get; set; }
         public UtilizadorGrupoTipos? Tipo { get; set; }
         public long? refEscalao { get; set; }
 
@@ -194,7 +193,6 @@ namespace SIGE.Business.Data
     public partial class DOUtilizadorClasse
     {
         public long ID { get; set; }
-        public string Nome { get; set; }
     }
 
     public partial class DOImagem
@@ -258,7 +256,6 @@ namespace SIGE.Business.Data
         public long ID { get; set; }
         [NotMapped]
         public long AcessoRegraID { get => ID; set => ID = value; }
-        public string Nome { get; set; }
     }
 
     public partial class DOTurma
