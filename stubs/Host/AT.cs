@@ -269,13 +269,17 @@ namespace MicroIO.Pages
     }
 
     /// <summary>The fields of the grid's client-side model.</summary>
-    public class GridModelDescriptorFactory<T>
+    public partial class GridModelDescriptorFactory<T>
     {
         internal readonly List<string> Fields = new List<string>();
 
         public void Id(string name) => Fields.Insert(0, name);
 
-        public void Field<TValue>(Expression<Func<T, TValue>> expression) => Fields.Add(ExpressionHelper.GetExpressionText(expression));
+        public GridModelFieldDescriptor Field<TValue>(Expression<Func<T, TValue>> expression)
+        {
+            Fields.Add(ExpressionHelper.GetExpressionText(expression));
+            return new GridModelFieldDescriptor();
+        }
     }
 
     public partial class GridAjaxViewModel<T>
@@ -329,7 +333,7 @@ namespace MicroIO.Pages
             s.Append($"<table id=\"{name}_grid\" data-read-url=\"{read}\" data-model-id=\"{grid.ModelId}\" data-parent-property=\"{grid.ParentViewModelPropertyName}\"><thead><tr>");
             foreach (var c in columns.Columns.Where(c => !c.IsHidden))
                 s.Append($"<th data-field=\"{c.Field}\">{GridAjaxFilterItemBuilder.Enc(c.TitleText)}</th>");
-            s.Append("</tr></thead><tbody></tbody></table></div>");
+            s.Append($"</tr></thead><tbody>{BoundRows(grid, columns)}</tbody></table></div>");
             return MvcHtmlString.Create(s.ToString());
         }
 
