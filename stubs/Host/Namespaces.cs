@@ -24,7 +24,7 @@ namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
 namespace Kendo.Mvc.UI.Builders { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Attributes { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.DynamicForms { internal static class NamespaceMarker { } }
-namespace MicroIO.Pages.HtmlHelpers { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.ViewModels { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Widgets { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Widgets.Base { internal static class NamespaceMarker { } }

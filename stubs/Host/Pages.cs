@@ -152,7 +152,7 @@ namespace MicroIO.Pages
     }
 }
 
-namespace MicroIO.Pages.Extensions
+namespace MicroIO.Pages.HtmlHelpers
 {
     public static class HtmlHelperExtensions
     {

@@ -6,9 +6,9 @@ namespace MicroIO.Core.Types
         public bool Ok { get; set; }
         public string Message { get; set; }
 
-        public static Result NewOk() => NewOk("");
-
         public static Result NewOk(string message) => new Result { Ok = true, Message = message };
+
+        public static Result NewOk() => NewOk("");
 
         public static Result Error(string message) => new Result { Ok = false, Message = message };
 
@@ -32,5 +32,7 @@ namespace MicroIO.Core.Types
         public static Result<T> NewOk(T value, string message) => new Result<T> { Ok = true, Value = value, Message = message };
 
         public static new Result<T> Error(string message) => new Result<T> { Ok = false, Message = message };
+
+        public Result ToResult() => new Result { Ok = Ok, Message = Message };
     }
 }

@@ -43,6 +43,8 @@ namespace MicroIO.Core.DataObjects
             return Query<T>().Where($"{map.Table}.{map.KeyColumn} = @key").Parameters(new { key }).FirstOrDefault();
         }
 
+        public T FindByKey<T>(long? key) => key.HasValue ? FindByKey<T>(key.Value) : default(T);
+
         /// <summary>Inserts the entity when its key is 0, else updates it; the new key is written back.</summary>
         public Result<long> Save<T>(T entity)
         {
@@ -79,6 +81,14 @@ namespace MicroIO.Core.DataObjects
             Ensure(typeof(T));
             var count = UpdateColumns(TableMap.Of(typeof(T)), BaseQuery<T>.ToDictionary(values), key);
             return count > 0 ? Result.NewOk("") : Result.Error("");
+        }
+
+        public Result UpdateProperties<T>(object values, string where)
+        {
+            Ensure(typeof(T));
+            var set = BaseQuery<T>.ToDictionary(values);
+            Execute($"UPDATE {TableMap.Of(typeof(T)).Table} SET {string.Join(", ", set.Keys.Select(k => $"{k} = @p_{k}"))} WHERE {where}", set.ToDictionary(v => "p_" + v.Key, v => v.Value));
+            return Result.NewOk("");
         }
 
         public Result Delete<T>(T entity)
