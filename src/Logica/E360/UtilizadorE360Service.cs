@@ -1035,8 +1035,7 @@ namespace IntegracoesDeDados.Logica.E360
 
         public static string GetUrlE360()
         {
-            DOConfigParam urlParam = DOConfigParam.GetFirstByChave("UrlE360");
-            return urlParam == null || string.IsNullOrEmpty(urlParam.Valor) ? "https://203.0.113.10/services/e360" : urlParam.Valor;
+            return DOConfigParam.GetFirstByChave("UrlE360")?.Valor;
         }
 
         /// <summary>
