@@ -176,26 +176,6 @@ namespace CalleNor
     }
 }
 
-namespace MicroIO.Core.Data { internal static class InovarNamespaceMarker { } }
-namespace SIGE.Business.Components { internal static class InovarNamespaceMarker { } }
-namespace SIGE.Business.Business { internal static class InovarNamespaceMarker { } }
-namespace SIGE.Business.Constants { internal static class InovarNamespaceMarker { } }
-namespace SIGE.Business.Modules { internal static class InovarNamespaceMarker { } }
-namespace SIGE.Business.ViewModels { internal static class InovarNamespaceMarker { } }
-namespace SIGE.Business.Types { internal static class InovarNamespaceMarker { } }
-namespace QuabeLor.Core.DataObjects.Attributes { internal static class InovarNamespaceMarker { } }
-namespace Kendo.Mvc { internal static class InovarNamespaceMarker { } }
-namespace Kendo.Mvc.Infrastructure { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.DynamicForms { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.FormElements { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.WindowForm { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.ViewModels { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.Mvc.ActionResults { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.Security { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.Utils { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.ExportImport { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.Mvc.CacheSetters { internal static class InovarNamespaceMarker { } }
-namespace MicroIO.Pages.Rest { internal static class InovarNamespaceMarker { } }
 
 namespace Kendo.Mvc.UI
 {

@@ -1,7 +1,5 @@
 // Stand-in for the host's libraries: namespaces that the plug-in imports with `using` and whose
 // members it does not call (yet). Each holds one empty internal marker so that the namespace exists.
-namespace SIGE.Business { internal static class NamespaceMarker { } }
-namespace SIGE.Business.Enums { internal static class NamespaceMarker { } }
 namespace SIGE.Business.Service { internal static class NamespaceMarker { } }
 namespace SIGE.Business.Helpers { internal static class NamespaceMarker { } }
 namespace SIGE.Business.Utils { internal static class NamespaceMarker { } }
@@ -16,14 +14,12 @@ namespace SIGE.Business.Logic.DocRegistoConta { internal static class NamespaceM
 namespace MicroIO { internal static class NamespaceMarker { } }
 namespace MicroIO.Core { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.JsonWrapper { internal static class NamespaceMarker { } }
-namespace MicroIO.Core.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Exceptions { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Event { internal static class NamespaceMarker { } }
 namespace QuabeLor.Core { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Identifier { internal static class NamespaceMarker { } }
 namespace Kendo.Mvc.UI.Builders { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Attributes { internal static class NamespaceMarker { } }
-namespace MicroIO.Pages.DynamicForms { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Extensions { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.ViewModels { internal static class NamespaceMarker { } }
 namespace MicroIO.Pages.Widgets { internal static class NamespaceMarker { } }
@@ -38,3 +34,20 @@ namespace MioResources.Resources { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Security { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Serialization { internal static class NamespaceMarker { } }
 namespace MicroIO.Core.Enums { internal static class NamespaceMarker { } }
+namespace MicroIO.Core.Data { internal static class NamespaceMarker { } }
+namespace SIGE.Business.Components { internal static class NamespaceMarker { } }
+namespace SIGE.Business.Business { internal static class NamespaceMarker { } }
+namespace SIGE.Business.Constants { internal static class NamespaceMarker { } }
+namespace SIGE.Business.Modules { internal static class NamespaceMarker { } }
+namespace SIGE.Business.ViewModels { internal static class NamespaceMarker { } }
+namespace QuabeLor.Core.DataObjects.Attributes { internal static class NamespaceMarker { } }
+namespace Kendo.Mvc { internal static class NamespaceMarker { } }
+namespace Kendo.Mvc.Infrastructure { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.FormElements { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.WindowForm { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Mvc.ActionResults { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Security { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Utils { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.ExportImport { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Mvc.CacheSetters { internal static class NamespaceMarker { } }
+namespace MicroIO.Pages.Rest { internal static class NamespaceMarker { } }
