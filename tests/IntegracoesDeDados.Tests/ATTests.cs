@@ -76,6 +76,7 @@ namespace IntegracoesDeDados.Tests
                         (30, 'Faturas 2022', 'FT22', 1, 1, 3, '2022-01-01 00:00:00', 1, '2022-12-31 00:00:00', 1, 0, 2, 0),
                         (31, 'Notas 2022', 'NC22', 3, 1, 3, '2022-01-01 00:00:00', 1, '2022-12-31 00:00:00', 1, 0, 1, 0),
                         (32, 'Notas 2023', 'NC23', 3, 1, 3, '2023-01-01 00:00:00', 0, NULL, 1, 0, 1, 0),
+                        (33, 'Simplificadas 2022', 'FS22', 2, 1, 3, '2022-01-01 00:00:00', 1, '2022-12-31 00:00:00', 1, 0, 1, 0),
                         (40, 'Faturas 2023', 'FTA23', 1, 1, 2, '2023-01-01 00:00:00', 0, NULL, 1, 0, 1, 0),
                         (41, 'Faturas 2024', 'FTA24', 1, 1, 2, '2024-01-01 00:00:00', 0, NULL, 1, 0, 1, 0);
                     INSERT INTO tblTipoDocumentoSeriePostoAplicacao (refAplicacao, refPosto, refTipoDocumentoSerie, Tipo) VALUES (1, 7, 20, 1), (2, 8, 20, 1), (3, 9, 30, 2);
@@ -214,7 +215,7 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
-        public void CriaSeriesATCUDCreatesThe2023SeriesOfSeriesEndingIn2022WithoutOne()
+        public void CriaSeriesATCUDCreatesThe2023SeriesOfSeriesEndingIn2022WithoutOneAndLinksTheSimplifiedToTheInvoiceSeries()
         {
             var result = Json(host.Post("/ComunicacaoDeSeries/CriaSeriesATCUD"));
 
@@ -223,6 +224,8 @@ namespace IntegracoesDeDados.Tests
             Assert.Equal(new[] { "Faturas 2022 23", "3", "2023-01-01", "0" }, nova.Skip(1));
             Assert.Equal("3", Scalar($"SELECT refAplicacao FROM tblTipoDocumentoSeriePostoAplicacao WHERE refTipoDocumentoSerie = {nova[0]}"));
             Assert.Equal("0", Scalar("SELECT COUNT(*) FROM tblTipoDocumentoSerie WHERE Sigla = 'NC2223'"));
+            // linked to an invoice series of its establishment and entity starting in 2023 or later
+            Assert.Equal("1|3|1", Scalar("SELECT l.refTipoDocumento || '|' || l.refEstablecimento || '|' || (date(l.DataInicio) >= '2023-01-01') FROM tblTipoDocumentoSerie s JOIN tblTipoDocumentoSerie l ON l.TipoDocumentoSerieID = s.refSerieNaoSimplificada WHERE s.Sigla = 'FS2223'"));
         }
 
         [Fact]

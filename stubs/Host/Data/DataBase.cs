@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Transactions;
 using Mono.Data.Sqlite;
 using MicroIO.Core.Types;
@@ -236,8 +237,11 @@ namespace MicroIO.Core.DataObjects
         private static SqliteCommand Command(SqliteConnection connection, string sql, Dictionary<string, object> parameters)
         {
             // SQLite parses ISNULL as its postfix operator, so SQL Server's ISNULL(a, b) is called
-            // by SQLite's own name for it.
-            var command = new SqliteCommand(System.Text.RegularExpressions.Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", System.Text.RegularExpressions.RegexOptions.IgnoreCase), connection);
+            // by SQLite's own name for it. SQL Server reads an unseparated date literal ('20230101')
+            // as a date; dates are stored here as ISO text, so the literal is written that way.
+            sql = Regex.Replace(sql, @"\bISNULL\s*\(", "IFNULL(", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"'((?:19|20)\d\d)(0[1-9]|1[0-2])(0[1-9]|[12]\d|3[01])'", "'$1-$2-$3'");
+            var command = new SqliteCommand(sql, connection);
             foreach (var p in parameters ?? new Dictionary<string, object>())
             {
                 var value = p.Value;
@@ -254,14 +258,7 @@ namespace MicroIO.Core.DataObjects
     {
         public static void Register()
         {
-            SqliteFunction.RegisterFunction(typeof(IsNull));
             SqliteFunction.RegisterFunction(typeof(Len));
-        }
-
-        [SqliteFunction(Name = "ISNULL", Arguments = 2, FuncType = FunctionType.Scalar)]
-        private class IsNull : SqliteFunction
-        {
-            public override object Invoke(object[] args) => args[0] == null || args[0] is DBNull ? args[1] : args[0];
         }
 
         /// <summary>LEN: length without trailing spaces, as SQL Server counts it.</summary>
