@@ -36,14 +36,17 @@ namespace SIGE.Business.Apps
     public partial class ParametrosIntegracao
     {
         public bool MedidataIntegracaoAtiva => Parametros.Get(nameof(MedidataIntegracaoAtiva)) is string v && (v == "1" || v.Equals("true", StringComparison.OrdinalIgnoreCase));
-        public string MedidataUtilizador => Parametros.Get(nameof(MedidataUtilizador));
-        public string MedidataPassword => Parametros.Get(nameof(MedidataPassword));
-        public string MedidataEndereco => Parametros.Get(nameof(MedidataEndereco));
-        public string MedidataTipoReceita => Parametros.Get(nameof(MedidataTipoReceita));
-        public string MedidataUnidadeOrganica => Parametros.Get(nameof(MedidataUnidadeOrganica));
-        public string MedidataTipoPagamentoReceita => Parametros.Get(nameof(MedidataTipoPagamentoReceita));
-        public string MedidataTipoPagamentoEstorno => Parametros.Get(nameof(MedidataTipoPagamentoEstorno));
-        public string MedidataPasswordAPI => Parametros.Get(nameof(MedidataPasswordAPI));
+        public string MedidataUtilizador => Texto(nameof(MedidataUtilizador));
+        public string MedidataPassword => Texto(nameof(MedidataPassword));
+        public string MedidataEndereco => Texto(nameof(MedidataEndereco));
+        public string MedidataTipoReceita => Texto(nameof(MedidataTipoReceita));
+        public string MedidataUnidadeOrganica => Texto(nameof(MedidataUnidadeOrganica));
+        public string MedidataTipoPagamentoReceita => Texto(nameof(MedidataTipoPagamentoReceita));
+        public string MedidataTipoPagamentoEstorno => Texto(nameof(MedidataTipoPagamentoEstorno));
+        public string MedidataPasswordAPI => Texto(nameof(MedidataPasswordAPI));
+
+        /// <summary>As the host reads a string setting: one that is empty or unset is an empty string.</summary>
+        private static string Texto(string chave) => Parametros.Get(chave) ?? "";
 
         /// <summary>The entity whose ID the setting holds, or null.</summary>
         public DOEntidade MedidataEntidadeIntegrada =>

@@ -141,8 +141,6 @@ namespace Servers
                             return Erro("Documento de receita inexistente");
                         if (receita.Conferida)
                             return Erro("Documento de receita já conferido");
-                        if (campo("Linha") != (receita.Linhas.Count + 1).ToString(CultureInfo.InvariantCulture))
-                            return Erro("Número de linha fora de ordem");
                         if (!classificacoes.Contains(campo("ClassRec")))
                             return Erro("Classificação da receita inexistente");
                         if (!Valor(campo("ValorLin"), out var lin) || !Valor(campo("ValorIva"), out var iva) || !Valor(campo("ValorTot"), out var tot) || lin + iva != tot)

@@ -25,7 +25,7 @@ namespace IntegracoesDeDados.Tests
         {
             this.host = host;
             var dataFile = Path.GetTempFileName();
-            File.WriteAllText(dataFile, "{ \"Utilizadores\": { \"integrador\": \"segredo\" }, \"TiposReceita\": [ \"R01\" ], \"Classificacoes\": [ \"0701\", \"0702\" ], \"TiposPagamento\": { \"NUM\": \"Numerario\" } }");
+            File.WriteAllText(dataFile, "{ \"Utilizadores\": { \"integrador\": \"segredo\" }, \"TiposReceita\": [ \"R01\" ], \"Classificacoes\": [ \"0701\", \"0702\", \"0703\" ], \"TiposPagamento\": { \"NUM\": \"Numerario\" } }");
             address = HostFixture.StartServer("medidata", dataFile, out service);
             host.Get("/Medidata/GetFamilias");
             var dia = FimMesAnterior.ToString("yyyy-MM-");
@@ -48,7 +48,7 @@ namespace IntegracoesDeDados.Tests
         public void Dispose() => service.Dispose();
 
         /// <summary>Saves the settings through the settings form: families 1 and 2 get revenue classes, 3 none.</summary>
-        private string Update(string password = "segredo", string tipoReceita = "R01", string tipoPagamento = "NUM", string classeBar = "0702") =>
+        private string Update(string password = "segredo", string tipoReceita = "R01", string tipoPagamento = "NUM", string classeBar = "0702", string classePapelaria = "") =>
             host.Post("/Medidata/Update",
                 ("MedidataIntegracaoAtiva", "true"), ("MedidataUtilizador", "integrador"), ("MedidataPassword", password),
                 ("MedidataEndereco", address), ("MedidataTipoReceita", tipoReceita), ("MedidataUnidadeOrganica", "UO1"),
@@ -56,7 +56,7 @@ namespace IntegracoesDeDados.Tests
                 ("MedidataPasswordAPI", "api"),
                 ("MedidataFamilias[0].refFamilia", "1"), ("MedidataFamilias[0].ClassificacaoReceita", "0701"),
                 ("MedidataFamilias[1].refFamilia", "2"), ("MedidataFamilias[1].ClassificacaoReceita", classeBar),
-                ("MedidataFamilias[2].refFamilia", "3"), ("MedidataFamilias[2].ClassificacaoReceita", ""));
+                ("MedidataFamilias[2].refFamilia", "3"), ("MedidataFamilias[2].ClassificacaoReceita", classePapelaria));
 
         private Dictionary<string, object> Json(string path) => new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(host.Get(path));
 
@@ -144,6 +144,8 @@ namespace IntegracoesDeDados.Tests
             Assert.Contains("data-read-url=\"/Medidata/ReadCDRLinha\"", page);
             Assert.Contains("<th data-field=\"Login\">Operador</th>", page);
             Assert.Contains("name=\"dataInicio\"", page);
+            Assert.Contains("<button type=\"button\" id=\"exportar-recebimento-button\" onclick=\"exportarRecebimento()\">Exportar Recebimento</button>", page);
+            Assert.Contains("<button type=\"button\" id=\"exportar-receita-button\" onclick=\"exportarReceita()\">Exportar Receita</button>", page);
         }
 
         [Fact]
@@ -191,6 +193,21 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
+        public void AClassSoldAndCreditedByTheSameAmountIsLeftOutAndTheOtherClassesAreSentCheckedAndReceived()
+        {
+            Update(classePapelaria: "0703");
+            host.Sql($"INSERT INTO tblDocumento (DocumentoID, Data, Status, refEntidade, TipoDocumentoTipo, Total) VALUES (97, '{FimMesAnterior:yyyy-MM-dd} 00:00:00', 30, 5, 2, 1), (98, '{FimMesAnterior:yyyy-MM-dd} 00:00:00', 30, 5, 7, 1);" +
+                     "INSERT INTO tblDocumentoLinha (DocumentoLinhaID, refDocumento, Tipo, refProduto, Total, TaxaIva) VALUES (997, 97, 0, 12, 1, 0), (998, 98, 0, 12, 1, 0);");
+
+            Assert.True((bool)Json("/Medidata/CriarDocumentoReceita")["Ok"]);
+            Assert.True((bool)Json("/Medidata/CriarDocumentoRecebimento")["Ok"]);
+
+            Assert.Equal(new[] { "2 0701", "3 0702" }, Column("tblMedidataCDRLinha", "Linha || ' ' || ClassRec"));
+            Assert.Equal(new[] { "0" }, Column("tblMedidataDRC", "Rstatus"));
+            Assert.Equal(new[] { "2 4.92", "3 1.23" }, Column("tblMedidataCRRLinha", "Linha || ' ' || REPLACE(ValorTot, ',', '.')"));
+        }
+
+        [Fact]
         public void OnlyAPositiveNetIsSentAndAMonthWithoutSalesSendsNothing()
         {
             host.Sql("DELETE FROM tblDocumento WHERE DocumentoID IN (100, 101)");
@@ -208,6 +225,8 @@ namespace IntegracoesDeDados.Tests
 
             Json("/Medidata/CriarDocumentoReceita");
             Update(tipoPagamento: "XX");
+            Refused("/Medidata/CriarDocumentoRecebimento", "Erro a criar cabeçalho de recebimento");
+            Update(tipoPagamento: "");
             Refused("/Medidata/CriarDocumentoRecebimento", "Erro a criar cabeçalho de recebimento");
             Assert.Empty(Column("tblMedidataCRR", "ID"));
         }

@@ -109,6 +109,8 @@ namespace IntegracoesDeDados.Views.Medidata
                     #line hidden
                     #line 40 "../../Views/Medidata/ExportView.cshtml"
                     var extraToolbarButtons = new ButtonBuilder();
+                    extraToolbarButtons.Add(exportarRecebimentoButton);
+                    extraToolbarButtons.Add(exportarReceitaButton);
                     
                     #line default
                     #line hidden
