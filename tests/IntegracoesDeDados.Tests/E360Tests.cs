@@ -129,7 +129,7 @@ namespace IntegracoesDeDados.Tests
             var page = host.Get("/IntegracaoE360/IndexSincronizacaoManual", ajax: true);
 
             Assert.Contains("action=\"/IntegracaoE360/UpdateAndGetConfigSyncManual\"", page);
-            Assert.Contains("<input type=\"hidden\" name=\"SincronizacaoAlunos.Sincronizar\"", page);
+            Assert.Contains("<input type=\"hidden\" name=\"SincronizacaoAlunos.Inicio\"", page);
             Assert.DoesNotContain("name=\"PasswordE360\"", page);
             Assert.Contains("/ManualSync/Run/E360", page);
         }
@@ -151,7 +151,7 @@ namespace IntegracoesDeDados.Tests
             host.Sql("INSERT INTO tblEscaloes (EscalaoID, Nome, deleted) VALUES (4, 'Escalão A', 0);");
 
             var result = host.Post("/IntegracaoE360/Update", ("ID", "0"), ("IntegracaoAtiva", "true"), ("UserNameE360", "outra"), ("PasswordE360", "nova"), ("PerfilE360", "SRV_X"),
-                ("Alunos", "true"), ("Horarios", "false"), ("RegrasAcesso", "false"), ("SincronizacaoAlunos.Sincronizar", "true"), ("SincronizacaoAlunos.Inicio", "10:30"),
+                ("Alunos", "true"), ("Horarios", "false"), ("RegrasAcesso", "false"), ("SincronizacaoAlunos.Inicio", "10:30"),
                 ("Escaloes[0].EscalaoID", "4"), ("Escaloes[0].E360ID", "A"));
 
             Assert.Contains("\"Ok\":true", result);
@@ -160,7 +160,9 @@ namespace IntegracoesDeDados.Tests
             Assert.Contains("value=\"SRV_X\"", page);
             Assert.Contains("name=\"SincronizacaoAlunos.Inicio\" id=\"SincronizacaoAlunos.Inicio\" value=\"10:30\"", page);
             Assert.Contains("name=\"Alunos\" id=\"Alunos\" value=\"true\" checked", page);
+            Assert.DoesNotContain(".Sincronizar", page);
             Assert.Equal(true, Valor("SELECT Ativo FROM tblScheduleTasks WHERE Chave = 'E360SincronizacaoUtilizadores'"));
+            Assert.Equal(false, Valor("SELECT Ativo FROM tblScheduleTasks WHERE Chave = 'E360SincronizacaoHorarios'"));
             Assert.Equal(1L, Valor("SELECT Tipo FROM tblSchedulePeriodicity"));
             Assert.Equal("A", Valor("SELECT E360ID FROM tblEscaloes WHERE EscalaoID = 4"));
         }
