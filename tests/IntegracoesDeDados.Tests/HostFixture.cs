@@ -67,6 +67,24 @@ namespace IntegracoesDeDados.Tests
             return body;
         }
 
+        /// <summary>What a person does on a page (page.js, in jsdom): loads it with its scripts, clicks
+        /// the boxes whose data-item-id is given, submits its form; answers, as JSON, the requests the
+        /// page made, what it shows and the error that stopped its script.</summary>
+        public string Page(string path, params string[] clicks)
+        {
+            var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../page.js");
+            using (var node = Process.Start(new ProcessStartInfo("node", $"\"{script}\" {Client.BaseAddress} \"{path}\" {string.Join(" ", clicks.Select(c => $"\"{c}\""))}")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            }))
+            {
+                var output = node.StandardOutput.ReadToEnd();
+                node.WaitForExit();
+                return output;
+            }
+        }
+
         /// <summary>Starts a replacement server (stubs/Servers) on a free loopback port with its data
         /// file; answers its address.</summary>
         public static string StartServer(string name, string dataFile, out Servers.Service service)

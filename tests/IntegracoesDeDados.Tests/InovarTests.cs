@@ -277,6 +277,34 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
+        public void AClassExcludedAloneOnTheSettingsPageKeepsItsSchoolAndCycleThroughTwoSavesAndTheManualRunFromThePage()
+        {
+            Serve(Data());
+
+            Assert.Contains("\"Ok\": true", (string)Json(host.Page(Controller + "IndexConfig", "402345", "REG_102"))["Shown"]);
+            Assert.Contains("\"Ok\": true", (string)Json(host.Page(Controller + "IndexConfig"))["Shown"]);
+            var run = Json(host.Page(Controller + "IndexSincronizacaoManual"));
+
+            Assert.Equal(new[] { "402345", "402345_2º Ciclo", "REG_102", "REG_201" }, Rows("SELECT IDExcecao FROM tblIntegracaoInovarExcecao ORDER BY IDExcecao").Select(r => (string)r[0]));
+            Assert.Equal(new[] { Controller + "UpdateAndGetConfigSyncManual", "/ManualSync/Run/Inovar" }, ((IEnumerable)run["Requests"]).Cast<Dictionary<string, object>>().Select(r => (string)r["Url"]));
+            Assert.Contains("A importar alunos da turma 10º-A", (string)run["Shown"]);
+            Assert.DoesNotContain("10º-B", (string)run["Shown"]);
+        }
+
+        [Fact]
+        public void TheOneTeacherPageShowsTheAnswerOfItsOwnSync()
+        {
+            Serve(Data());
+            RunManual(horarios: false);
+
+            var page = Json(host.Page($"{Controller}IndexSincronizacaoEspecifica?utilizadorID={UserID("P1")}"));
+
+            Assert.Null(page["Error"]);
+            Assert.Single((IEnumerable)page["Requests"]);
+            Assert.Contains("\"Ok\": true", (string)page["Shown"]);
+        }
+
+        [Fact]
         public void AUserWithoutExternalIDIsMatchedByNIFOrProcessNumberBeforeANewOneIsCreated()
         {
             host.Sql(@"INSERT INTO tblUtilizador (NomeCompleto, NContribuinte, Tipo, Processo) VALUES ('Pedro Antigo', '234567899', 2, 0), ('Aluno Antigo', NULL, 1, 3001);");
