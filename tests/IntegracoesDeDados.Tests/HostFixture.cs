@@ -68,8 +68,8 @@ namespace IntegracoesDeDados.Tests
         }
 
         /// <summary>What a person does on a page (page.js, in jsdom): loads it with its scripts, clicks
-        /// the boxes whose data-item-id is given, submits its form; answers, as JSON, the requests the
-        /// page made, what it shows and the error that stopped its script.</summary>
+        /// the boxes whose data-item-id is given, submits its form; answers, as JSON, the paths the page
+        /// called, what it shows and the error that stopped its script.</summary>
         public string Page(string path, params string[] clicks)
         {
             var script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../page.js");

@@ -47,7 +47,7 @@ namespace IntegracoesDeDados.Tests
 
         public void Dispose() => service.Dispose();
 
-        /// <summary>Saves the settings through the settings form: families 1 and 2 get revenue classes, 3 none.</summary>
+        /// <summary>Saves the settings through the settings form: families 1 and 2 get revenue classes, 3 none unless one is given.</summary>
         private string Update(string password = "segredo", string tipoReceita = "R01", string tipoPagamento = "NUM", string classeBar = "0702", string classePapelaria = "") =>
             host.Post("/Medidata/Update",
                 ("MedidataIntegracaoAtiva", "true"), ("MedidataUtilizador", "integrador"), ("MedidataPassword", password),

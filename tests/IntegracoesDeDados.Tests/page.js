@@ -1,6 +1,6 @@
 // Test helper: what a person does on a page of the example host. Loads the page in jsdom with its
 // scripts, clicks the boxes whose data-item-id is given, submits its form, and prints as JSON the
-// requests the page made to the host, what it shows in its result element and the error that
+// paths the page called on the host, what it shows in its result element and the error that
 // stopped its script, if any.
 // node page.js <host address> <page path> [data-item-id ...]
 const { JSDOM } = require("jsdom");
@@ -21,11 +21,11 @@ process.on("unhandledRejection", finish);
         runScripts: "dangerously",
         beforeParse(window) {
             window.fetch = async (url, options = {}) => {
+                const target = new URL(url, address);
                 const form = options.body instanceof window.URLSearchParams;
-                const body = options.body == null ? undefined : String(options.body);
-                requests.push({ Url: new URL(url, address).pathname, Body: body });
-                const response = await fetch(new URL(url, address), { method: options.method, body, headers: form ? { "Content-Type": "application/x-www-form-urlencoded" } : {} });
-                return { ok: response.ok, status: response.status, json: () => response.json() };
+                requests.push({ Url: target.pathname });
+                const response = await fetch(target, { method: options.method, body: options.body == null ? undefined : String(options.body), headers: form ? { "Content-Type": "application/x-www-form-urlencoded" } : {} });
+                return { json: () => response.json() };
             };
         }
     });
