@@ -59,6 +59,7 @@ namespace IntegracoesDeDados.Controllers
             var Escalao = user.Escalao;
             var DefaultPeriodo = DOProdPeriodo.GetPeriodos().FirstOrDefault();
 
+            Result erro = null;
             //loop refeicoes
             foreach (RefeicaoEpa refeicaoEpa in refeicoes)
             {
@@ -68,12 +69,14 @@ namespace IntegracoesDeDados.Controllers
                         resultEntity = DORefeicao.MarcaRefeicao(refeicaoEpa.data, DORefeitorio.GetRefeitorio((long)refeicaoEpa.idRefeitorio), DefaultPeriodo, App.Parametros.Integracao.EPAProdutoRefeicao, user, Escalao);
                         if (!resultEntity.Ok)
                         {
+                            erro = resultEntity;
                         }
                         break;
                     case 1: //SERVIR
-                        var resultMarcarRefeicao =  DORefeicao.DesmarcaRefeicao(refeicaoEpa.data, DORefeitorio.GetRefeitorio((long)refeicaoEpa.idRefeitorio), DefaultPeriodo, App.Parametros.Integracao.EPAProdutoRefeicao, user);
+                        var resultMarcarRefeicao =  DORefeicao.MarcaRefeicao(refeicaoEpa.data, DORefeitorio.GetRefeitorio((long)refeicaoEpa.idRefeitorio), DefaultPeriodo, App.Parametros.Integracao.EPAProdutoRefeicao, user, Escalao);
                         if (!resultMarcarRefeicao.Ok)
                         {
+                            erro = resultMarcarRefeicao;
                         }
 
                         break;
@@ -81,12 +84,13 @@ namespace IntegracoesDeDados.Controllers
                         var resultDesmarcarRefeicao = DORefeicao.DesmarcaRefeicao(refeicaoEpa.data, DORefeitorio.GetRefeitorio((long)refeicaoEpa.idRefeitorio), DefaultPeriodo, App.Parametros.Integracao.EPAProdutoRefeicao, user);
                         if (!resultDesmarcarRefeicao.Ok)
                         {
+                            erro = resultDesmarcarRefeicao;
                         }
                         break;
                 }
             }
 
-            return Json(Result.NewOk(""), JsonRequestBehavior.AllowGet);
+            return Json(erro ?? Result.NewOk(""), JsonRequestBehavior.AllowGet);
         }
 
         

@@ -18,6 +18,7 @@ namespace IntegracoesDeDados.Controllers
     [System.ComponentModel.Composition.Export(typeof(IController))]
     public class MedidataController : Controller
     {
+        [Secure("ImportacaoMedidata")]
         public ActionResult EditView()
         {
             MedidataFamiliaParams model = new MedidataFamiliaParams();
@@ -154,6 +155,8 @@ namespace IntegracoesDeDados.Controllers
             return Json(result, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [Secure("ImportacaoMedidata", ActionResultType.Json)]
         public ActionResult CriarDocumentoReceita()
         {
             DateTime mesAnterior = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddDays(-1);
@@ -161,6 +164,8 @@ namespace IntegracoesDeDados.Controllers
             return Json(result, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [Secure("ImportacaoMedidata", ActionResultType.Json)]
         public ActionResult CriarDocumentoRecebimento()
         {
             DateTime mesAnterior = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddDays(-1);

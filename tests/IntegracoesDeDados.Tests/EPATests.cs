@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Web.Script.Serialization;
 using Mono.Data.Sqlite;
 using Xunit;
@@ -33,11 +34,13 @@ namespace IntegracoesDeDados.Tests
                         ('EXT-1', '2025-03-06', 1, 1, 'servir'),
                         ('EXT-1', '2025-02-28', 1, 0, 'fora do periodo'),
                         ('EXT-1', '2025-04-01', 1, 2, 'fora do periodo'),
-                        ('EXT-2', '2025-03-03', 1, 0, 'outro utilizador');");
+                        ('EXT-2', '2025-03-03', 1, 0, 'outro utilizador'),
+                        ('EXT-3', '2025-03-10', 9, 0, 'refeitorio desconhecido'),
+                        ('EXT-3', '2025-03-11', 1, 0, 'marcar');");
                 host.Post("/EPA/ImportarRefeicoes", ("ExportUserID", "0"));
                 host.Sql($@"
                     INSERT INTO corConfigParam (Chave, Valor) VALUES ('EPAConnectionString', 'Data Source={epaFile}'), ('EPAProdutoRefeicao', '7');
-                    INSERT INTO tblUtilizador (ID, ExternalID, refEscalao) VALUES (1, 'EXT-1', 3), (2, 'EXT-2', NULL);
+                    INSERT INTO tblUtilizador (ID, ExternalID, refEscalao) VALUES (1, 'EXT-1', 3), (2, 'EXT-2', NULL), (3, 'EXT-3', NULL);
                     INSERT INTO tblEscaloes (EscalaoID) VALUES (3);
                     INSERT INTO tblRefeitorio (ID) VALUES (1), (2);
                     INSERT INTO tblProdPeriodo (ProdPeriodoID) VALUES (1), (2);
@@ -77,7 +80,7 @@ namespace IntegracoesDeDados.Tests
                 ("ExportUserID", userID), ("ExportRefeicaoDataInicial", "2025-03-01"), ("ExportRefeicaoDataFinal", "2025-03-31"), ("Periodo", "Mes")));
 
         [Fact]
-        public void ImportarRefeicoesBooksTheUsersAssignmentsOfThePeriodAndCancelsTheOthers()
+        public void ImportarRefeicoesBooksTheUsersAssignmentsToBookOrServeOfThePeriodAndCancelsTheOthers()
         {
             Assert.Equal(true, Importar("1")["Ok"]);
 
@@ -85,9 +88,14 @@ namespace IntegracoesDeDados.Tests
             {
                 "1|2025-03-03|1|1|7|3",
                 "1|2025-03-04|2|1|7|3",
+                "1|2025-03-06|1|1||",
                 "1|2025-04-01|1|1||",
                 "2|2025-03-05|1|1||",
             }, Refeicoes());
+
+            // A meal that cannot be booked (its canteen is unknown) makes the answer an error; the others are booked.
+            Assert.Equal(false, Importar("3")["Ok"]);
+            Assert.Equal(new[] { "3|2025-03-11|1|1|7|" }, Refeicoes().Where(r => r.StartsWith("3|")));
         }
 
         [Fact]

@@ -58,7 +58,8 @@ namespace IntegracoesDeDados.Tests
                 ("MedidataFamilias[1].refFamilia", "2"), ("MedidataFamilias[1].ClassificacaoReceita", classeBar),
                 ("MedidataFamilias[2].refFamilia", "3"), ("MedidataFamilias[2].ClassificacaoReceita", classePapelaria));
 
-        private Dictionary<string, object> Json(string path) => new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(host.Get(path));
+        private Dictionary<string, object> Json(string path) => new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(
+            path.StartsWith("/Medidata/Criar") ? host.Post(path) : host.Get(path));
 
         private List<Dictionary<string, object>> Rows(string path) => ((IEnumerable)Json(path)["Data"]).Cast<Dictionary<string, object>>().ToList();
 
@@ -101,6 +102,10 @@ namespace IntegracoesDeDados.Tests
         [Fact]
         public void CriarDocumentoReceitaSendsLastMonthsSalesSummedPerRevenueClassOnceAndReadCDRShowsThem()
         {
+            // Only a POST creates the documents: a GET, such as a link followed from another site, sends nothing.
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, host.Client.GetAsync("/Medidata/CriarDocumentoReceita").Result.StatusCode);
+            Assert.Empty(Column("tblMedidataCDR", "ID"));
+
             Assert.True((bool)Json("/Medidata/CriarDocumentoReceita")["Ok"]);
 
             var cdr = Assert.Single(Rows($"/Medidata/ReadCDR?dataInicio={FimMesAnterior:yyyy-MM-dd}&dataFim={FimMesAnterior:yyyy-MM-dd}"));

@@ -47,8 +47,8 @@ namespace IntegracoesDeDados.Tests
 
         protected static string User(string username) => $"{{\"user\":{{\"username\":\"{username}\"}},\"sharedAccount\":null}}";
 
-        protected Dictionary<string, object> Print(string username, string amount) =>
-            Call("SetTransaction", $"{{\"user\":{{\"username\":\"{username}\"}},\"jobDetails\":{{\"server-name\":\"srv\",\"pages\":\"2\",\"usage-type\":\"print\",\"already-completed\":\"false\"}},\"orderID\":\"1\",\"topUpAmount\":{amount}}}");
+        protected Dictionary<string, object> Print(string username, string amount, string usageType = "print") =>
+            Call("SetTransaction", $"{{\"user\":{{\"username\":\"{username}\"}},\"jobDetails\":{{\"server-name\":\"srv\",\"pages\":\"2\",\"usage-type\":\"{usageType}\",\"already-completed\":\"false\"}},\"orderID\":\"1\",\"topUpAmount\":{amount}}}");
 
         protected decimal Balance(string username)
         {
@@ -145,10 +145,11 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
-        public void SetTransactionRefusesANegativeAmountAndAPrintJobBeyondTheBalance()
+        public void SetTransactionRefusesANegativeAmountAndAPrintOrCopyJobBeyondTheBalance()
         {
             Assert.Equal("Invalid amount", Print("rui", "-1")["Message"]);
             Assert.Equal("Insufficient Credit", Print("rui", "3")["Message"]);
+            Assert.Equal("Insufficient Credit", Print("rui", "3", "copy")["Message"]);
             Assert.Equal(1m, Balance("rui"));
         }
 
@@ -200,13 +201,14 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
-        public void SetTransactionCreatesTheOwnAccountOnFirstUseAndChargesIt()
+        public void SetTransactionCreatesTheOwnAccountOnFirstUseAndChargesItForPrintsAndCopies()
         {
             Assert.Null(AccountBalance(2, 1));
 
             Assert.True((bool)Print("777", "1.5")["Ok"]);
+            Assert.True((bool)Print("777", "1", "copy")["Ok"]);
 
-            Assert.Equal(-1.5m, Balance("777"));
+            Assert.Equal(-2.5m, Balance("777"));
             Assert.Equal(50m, AccountBalance(2, 0));
         }
     }

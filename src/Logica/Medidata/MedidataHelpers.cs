@@ -547,20 +547,21 @@ namespace IntegracoesDeDados.Logica.Medidata
                     if (properties.Contains(prop.Name))
                     {
                         Object o = prop.GetValue(m, null);
+                        Type tipo = o?.GetType() ?? Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
 
                         DataColumn dc;
 
-                        // The column type follows the runtime value, so a null property throws
-                        // here; the catch only logs, and the column is dropped.
-                        if (o.GetType().Equals(typeof(string)))
+                        // The column type follows the runtime value, or the property's type where
+                        // the value is null, so every listed property gets its column.
+                        if (tipo.Equals(typeof(string)))
                             dc = new DataColumn(prop.Name, typeof(string));
-                        else if (o.GetType().Equals(typeof(DateTime)))
+                        else if (tipo.Equals(typeof(DateTime)))
                             dc = new DataColumn(prop.Name, typeof(string));
-                        else if (o.GetType().Equals(typeof(int)))
+                        else if (tipo.Equals(typeof(int)))
                             dc = new DataColumn(prop.Name, typeof(int));
-                        else if (o.GetType().Equals(typeof(long)))
+                        else if (tipo.Equals(typeof(long)))
                             dc = new DataColumn(prop.Name, typeof(long));
-                        else if (o.GetType().Equals(typeof(bool)))
+                        else if (tipo.Equals(typeof(bool)))
                             dc = new DataColumn(prop.Name, typeof(bool));
                         else
                             dc = new DataColumn(prop.Name);
@@ -595,7 +596,9 @@ namespace IntegracoesDeDados.Logica.Medidata
                 {
                     Object o = p[i].GetValue(m, null);
 
-                    if (o.GetType().Equals(typeof(string)))
+                    if (o == null)
+                        dr[colunas[n]] = DBNull.Value;
+                    else if (o.GetType().Equals(typeof(string)))
                         dr.SetField(colunas[n], (string)p[i].GetValue(m, null));
                     else if (o.GetType().Equals(typeof(DateTime)))
                     {

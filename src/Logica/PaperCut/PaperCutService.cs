@@ -122,7 +122,7 @@ namespace IntegracoesDeDados.Logica.PaperCut
                     val = 0;
                 } 
 
-                if (val > 0 && data.JobDetails.UsageType == "print")
+                if (val > 0)
                 {
                     if (App.Parametros.Integracao.PaperCutContaPropria)
                     {
@@ -241,7 +241,7 @@ namespace IntegracoesDeDados.Logica.PaperCut
                     var cardnumber = GetValorPorTipo(u, App.Parametros.Integracao.PaperCutNumeroCartao);
                     var secondaryCardNumber = GetValorPorTipo(u, App.Parametros.Integracao.PaperCutNumeroCartaoSecundario);
                     var cardPin = GetValorPorTipo(u, App.Parametros.Integracao.PaperCutPin);
-                    var password = u.DataNascimento.Value.ToString("ddMMyyyy");
+                    var password = u.DataNascimento?.ToString("ddMMyyyy");
 
                     data.Users.Add(new UpdateUser()
                     {
