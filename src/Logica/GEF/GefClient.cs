@@ -23,10 +23,11 @@ namespace IntegracoesDeDados.Logica.GEF
             using (HttpClient httpClient = new HttpClient())
             {
                 httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", SIGE.Business.Apps.App.Parametros.Integracao.GefAPIToken);
-                // The status code is not checked here, so an error body reaches the deserializer
-                // and may throw or return null.
+                // A non-success status throws HttpRequestException, so an error body never
+                // reaches the deserializer.
                 var response = await httpClient.GetAsync(
                   $"{SIGE.Business.Apps.App.Parametros.Integracao.GefAPIUrl}/api/Senhas/ListarServicos");
+                response.EnsureSuccessStatusCode();
                 string jsonString = await response.Content.ReadAsStringAsync();
                 var servicoLista = JsonConvert.DeserializeObject<List<ServicoModel>>(jsonString);
                 return servicoLista;

@@ -178,6 +178,11 @@ namespace IntegracoesDeDados.Logica.GIAF
 
                     taskExecution.NewLog($"Produto {p.ArtCod} foi adicionado", "", ScheduleLogTipo.Info);
                 }
+                else if (prodGiaf.Activo != true)
+                {
+                    // A product removed by an earlier run is active again once the service lists it.
+                    App.DB2.UpdateProperties<DOProduto>(new { Activo = true }, prodGiaf.ID);
+                }
 
                 // alergénicos
                 if (p.Alergenicos != null && p.Alergenicos.Count > 0)
@@ -297,6 +302,11 @@ namespace IntegracoesDeDados.Logica.GIAF
                 // criar sigedoc de stock e atualizar stock
 
                 var armazem = armazensList.Find(o => o.ExternalID == mov.CodArmazem);
+                if (armazem == null)
+                {
+                    taskExecution.NewLog($"Armazém não encontrado: {mov.CodArmazem}", "Importação Stock: " + mov.NumDoc, ScheduleLogTipo.Error);
+                    continue;
+                }
 
                 var fornecedor = DOTerceiro.GetFornecedorByCodigo(mov.Fornecedor);
 
@@ -843,7 +853,7 @@ namespace IntegracoesDeDados.Logica.GIAF
                 {
                     var docOriginal = DODocumento.GetByID((long)documento.refDocumentoExtorno);
                     detalhe.idFatura = "UNI0" + documento.refDocumentoExtorno.ToString();
-                    if (!documento.IsFacturaRecibo.GetValueOrDefault())
+                    if (!docOriginal.IsFacturaRecibo.GetValueOrDefault())
                     {
                         detalhe.idRecibo = "UNIX" + documento.refDocumentoExtorno.ToString();
                     }
@@ -966,7 +976,7 @@ namespace IntegracoesDeDados.Logica.GIAF
             {
 
                 // Only lines that point to an origin document are settled. Each one expands into
-                // that origin's lines with their tax-inclusive amounts.
+                // that origin's product lines with their tax-inclusive amounts.
                 if (linhaDoc.RecRefDocumento == null) continue; // saltar linhas de totalizadores 
 
                 var docOrigem = DODocumento.GetByID(linhaDoc.RecRefDocumento.Value);
@@ -974,6 +984,9 @@ namespace IntegracoesDeDados.Logica.GIAF
                 var detalhe2 = new List<Detalhe2>();
                 foreach (var linhaDoc2 in docOrigem.DocumentoLinhaDocumentos.ToList())
                 {
+                    // Lines with no product, such as text or total lines, are not settled.
+                    if (linhaDoc2.refProduto == null) continue;
+
                     detalhe2.Add(new Detalhe2()
                     {
                         artigo = linhaDoc2.Produto.Codigo, //"SERV00004",

@@ -30,9 +30,9 @@ namespace IntegracoesDeDados.Logica.GarriLia
         public int CalculaPercentagem(int currentValue, int maxValue)
         {
             // Maps a step count onto the progress bar above the 10% already reported while
-            // loading. For example, currentValue 5 and maxValue 20 give 5*100/10 = 50, plus 10 =
-            // 60.
-            return ((Int32)((currentValue * 100d) / (maxValue - 10))) + 10;
+            // loading. For example, currentValue 5 and maxValue 20 give 5*90/20 = 22, plus 10 =
+            // 32.
+            return ((Int32)((currentValue * 90d) / maxValue)) + 10;
         }
 
         #region AlunoGarriLia
@@ -46,6 +46,7 @@ namespace IntegracoesDeDados.Logica.GarriLia
                 foreach (var item in alunos)
                 {
                     this.ReportProgress(CalculaPercentagem(count, alunos.Count), "A importar:" + item.Nome);
+                    count++;
 
                     DOUtilizador user = null;
                     user = DOUtilizador.GetUtilizadorByProcesso(item.Processo);

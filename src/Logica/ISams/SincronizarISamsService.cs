@@ -156,9 +156,9 @@ namespace IntegracoesDeDados.Logica.Isams
                 filiacaoUser.TelemovelPai = pai.Telemovel;
             }
 
-            // The record is saved only when both parents are present; with only one parent the
-            // copied fields are discarded and Ok is returned.
-            if (pai != null && mae != null)
+            // The record is saved when either parent is present; with neither, nothing is written
+            // and Ok is returned.
+            if (pai != null || mae != null)
             {
                 filiacaoUser.refUtilizador = utilizadorSige.ID;
                 return App.DB2.Save<DOUtilizadorFiliacao>(filiacaoUser);
@@ -202,7 +202,7 @@ namespace IntegracoesDeDados.Logica.Isams
                 var estabelecimento = DOEstablecimento.GetByIDMisi(turma.Estabelecimento);
                 if(estabelecimento == null)
                 {
-                    Result.Error("Estabelecicmento com o ID misi " + turma.Estabelecimento.ToString() + " não econtrado");
+                    return Result.Error("Estabelecicmento com o ID misi " + turma.Estabelecimento.ToString() + " não econtrado");
                 }
                 turmaSIGE.Establecimento = estabelecimento;
                 
@@ -210,7 +210,7 @@ namespace IntegracoesDeDados.Logica.Isams
                 turmaSIGE.Nome = turma.Nome;
 
                 var regime = DORegimeEnsino.GetOrCreateByName(turma.Regime);
-                if (!regime.Ok) Result.Error(regime.Message);
+                if (!regime.Ok) return Result.Error(regime.Message);
                 turmaSIGE.Regime = regime.Value;
 
 

@@ -343,7 +343,7 @@ namespace IntegracoesDeDados.Logica.SIGA
 
             if (response.ResponseCode == SIGAResponseCode.Ok && response.ResponseObject != null && response.ResponseObject.IdUserSIGA != 0)
             {
-                var siga = utilizador.SIGA;
+                var siga = utilizador.SIGA ?? new DOSIGAUtilizador();
                 siga.refUtilizador = utilizador.ID;
                 siga.IDSiga = response.ResponseObject.IdUserSIGA.ToString();
                 siga.Saldo = 0;
@@ -373,7 +373,7 @@ namespace IntegracoesDeDados.Logica.SIGA
                         else
                         {
                             siga.Saldo = 0;
-                            siga.TemWallet = true;
+                            siga.TemWallet = false;
                         }
                         App.DB2.Save(siga);
                     }
@@ -1307,9 +1307,9 @@ namespace IntegracoesDeDados.Logica.SIGA
                 // GetConsumosEstabelecimentoAtualAfterDate still returns them, or by the scheduled
                 // full-day and full-month resends.
                 DOConfigParam endUpdate = DOConfigParam.GetByChave("UltimoEnvioRefeicoesSIGA").FirstOrDefault() ?? new DOConfigParam { Chave = "UltimoEnvioRefeicoesSIGA" };
-                // Saves "yyyyMMddhhmmss" with a 12-hour "hh", so 13:30 and 01:30 store the same
-                // hour digits. GetValue<DateTime> has to parse this same format on the next run.
-                endUpdate.Valor = dataAtual.ToString("yyyyMMddhhmmss");
+                // Saves "yyyyMMddHHmmss" with a 24-hour "HH". GetValue<DateTime> has to parse this
+                // same format on the next run.
+                endUpdate.Valor = dataAtual.ToString("yyyyMMddHHmmss");
                 App.DB2.Save(endUpdate);
 
                 // This is the nested call started by the 18h/21h or first-of-month block below. It
@@ -1733,9 +1733,10 @@ namespace IntegracoesDeDados.Logica.SIGA
             p.refProdutoPlanoProfile = baseProduto.refProdutoPlanoProfile;
 
             Result<long> r = App.DB2.Save(p);
-            if (r.Ok)
+            if (!r.Ok)
             {
                 Log.Error(r.Message);
+                throw new Exception(r.Message);
             }
 
             if (baseProduto.ProdutoGruposProdutos.Count > 0)

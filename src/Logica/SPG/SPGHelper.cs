@@ -59,7 +59,7 @@ namespace IntegracoesDeDados.Logica.SPG
                 //! Chamada HTTP para Checkout
                 var resCheckout = await SPGClient.CheckoutRequest(valor, documentoAPI.ID.ToString(), tipoPagamento == TipoPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
                 if (!resCheckout.Ok)
-                    return Result.Error<long>(Strings.Ocorreu_um_erro_ao_realizar_a_operacao);
+                    return Result.Error(res.Value, Strings.Ocorreu_um_erro_ao_realizar_a_operacao);
 
                 var checkoutResponse = resCheckout.Value;
                 // The gateway's transaction ID must be stored before the method-specific call,
