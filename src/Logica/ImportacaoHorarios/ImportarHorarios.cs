@@ -184,8 +184,8 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios
 		/// <summary>
 		/// Upserts by ExternalID: a row matching an existing entity updates it, otherwise a new one
 		/// is made. New entities go into existentes, so a repeated ID later in the same file
-		/// updates rather than inserts again. Failing rows are reported and skipped; the loop
-		/// carries on.
+		/// updates rather than inserts again. Every saved row, inserted or updated, gets its SigeID.
+		/// Failing rows are reported and skipped; the loop carries on until cancellation is asked.
 		/// </summary>
 		protected List<SIGET> Import<T, SIGET>(List<T> listaExterna, Func<T, SIGET, Result> conversor, List<SIGET> existentes = null)
 			where T : IImportItem
@@ -209,7 +209,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios
 
 					if (!res.Ok)
 					{
-						ReportProgress( linha, listaExterna.Count, res.Message);
+						ReportError<T>( linha, res.Message);
 						continue;
 					}
 
@@ -221,12 +221,16 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios
 						ReportError<T>( linha, sigeRes.Message);
 						continue;
 					}
+					item.SigeID = sigeRes.Value;
 					if(insert)
 					{
-						item.SigeID = sigeRes.Value;
 						existentes.Add(entity);
 					}
 					ReportProgress(linha, listaExterna.Count, "");
+				}
+				catch (OperationCanceledException)
+				{
+					throw;
 				}
 				catch (Exception e)
 				{

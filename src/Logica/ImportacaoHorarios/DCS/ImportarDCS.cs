@@ -245,14 +245,14 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.DCS
                         HS = new DOHorarioSala
                         {
                             ExternalID = horario.ID,
-                            refSala = salaSIGE.SalaID,
-                            refHorario = horario.SigeID,
                         };
                     }
+                    HS.refSala = salaSIGE.SalaID;
+                    HS.refHorario = horario.SigeID;
 
                     // An existing room link counts as not new. For such a lesson the save still
-                    // runs, but the teacher step is skipped, so the teacher is only set when the
-                    // room link is first created.
+                    // runs with the lesson's current room, but the teacher step is skipped, so the
+                    // teacher is only set when the room link is first created.
                     var isNew = HS.ID == 0;
 
                     // Save
@@ -574,7 +574,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.DCS
 
         /// <summary>
         /// Builds names such as "microio_turmas.v11" from the detected file type. Unknown types
-        /// give an empty name. DCSHorarioV3 is not in this list, so it falls to that empty case.
+        /// give an empty name. DCSHorarioV3 reads the same lessons file as DCSHorario.
         /// </summary>
         protected override string GetFileName<T>()
         {
@@ -586,7 +586,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.DCS
 
             if (type == typeof(DCSDisciplina))
                 name = "microio_disciplinas";
-            else if (type == typeof(DCSHorario))
+            else if (type == typeof(DCSHorario) || type == typeof(DCSHorarioV3))
                 name = "microio_horarios";
             else if (type == typeof(DCSProfessor))
                 name = "microio_profs";

@@ -299,7 +299,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                             continue;
                         }
 
-                        var horarioProfessor = SigeHorarioSalaProfessores.Find(ct.ID) ?? new DOHorarioSalaProfessor() { ExternalID = ct.ID };
+                        var horarioProfessor = SigeHorarioSalaProfessores.Find(horario.ID) ?? new DOHorarioSalaProfessor() { ExternalID = horario.ID };
                         created = horarioProfessor.ID == 0;
                         horarioProfessor.refHorarioSala = saveResult.Value;
                         horarioProfessor.Professor = professor;
@@ -316,6 +316,10 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                             SigeHorarioSalaProfessores.Add(horarioProfessor);
                         }
                     }
+                }
+                catch (OperationCanceledException)
+                {
+                    throw;
                 }
                 catch (Exception exc)
                 {
@@ -433,6 +437,10 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                     }
 
 
+                }
+                catch (OperationCanceledException)
+                {
+                    throw;
                 }
                 catch (Exception exc)
                 {
