@@ -49,7 +49,7 @@ namespace IntegracoesDeDados.Logica.NorlaRio
         /// <summary>
         /// Runs students, then teachers and researchers, then staff, in that order. Each step
         /// catches its own errors, so a failure in one still lets the next run; the message reports
-        /// the count each reached.
+        /// the count each reached, and the result is an error when any step failed.
         /// </summary>
         public Result ImportarUtilizadores()
         {
@@ -72,6 +72,8 @@ namespace IntegracoesDeDados.Logica.NorlaRio
             var resultColaboradores = ImportarColaboradores(service);
 
             string mensagem = $"Alunos: {resultAlunos.Value} | Docentes: {resultDocentes.Value} | Colaboradores: {resultColaboradores.Value}";
+            if (!resultAlunos.Ok || !resultDocentes.Ok || !resultColaboradores.Ok)
+                return Result.Error(mensagem);
             return Result.NewOk(mensagem);
         }
 
@@ -136,8 +138,8 @@ namespace IntegracoesDeDados.Logica.NorlaRio
                             using (var ms = new System.IO.MemoryStream(bytes))
                             {
                                 foto = Image.FromStream(ms);
+                                GravarFotografia(utilizador, foto);
                             }
-                            GravarFotografia(utilizador, foto);
                         }
                     }
 
@@ -215,8 +217,8 @@ namespace IntegracoesDeDados.Logica.NorlaRio
                                 using (MemoryStream mem = new MemoryStream(data))
                                 {
                                     foto = Image.FromStream(mem);
+                                    GravarFotografia(utilizador, foto);
                                 }
-                                GravarFotografia(utilizador, foto);
                             }
                             catch (Exception ex)
                             {
@@ -293,8 +295,8 @@ namespace IntegracoesDeDados.Logica.NorlaRio
                                 using (MemoryStream mem = new MemoryStream(data))
                                 {
                                     foto = Image.FromStream(mem);
+                                    GravarFotografia(utilizador, foto);
                                 }
-                                GravarFotografia(utilizador, foto);
                             }
                         }
                         catch (Exception ex)
