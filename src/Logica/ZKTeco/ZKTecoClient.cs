@@ -434,8 +434,8 @@ namespace IntegracoesDeDados.Logica.ZKTeco {
       if (!result.Ok)
         return Result.Error<AreaList>(result.Message);
 
-      // The area code is placed in the query string as it is, without URL encoding.
-      HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Get, App.Parametros.Biometria.WDMSAPIUrl + "/personnel/api/areas/?area_code=" + areaCode + "&company=" + App.Parametros.Biometria.WDMSAPICompany);
+      // The area code is URL-encoded, so reserved characters in it stay part of the value.
+      HttpRequestMessage msg = new HttpRequestMessage(HttpMethod.Get, App.Parametros.Biometria.WDMSAPIUrl + "/personnel/api/areas/?area_code=" + Uri.EscapeDataString(areaCode) + "&company=" + App.Parametros.Biometria.WDMSAPICompany);
       msg.Headers.Add("Authorization", "JWT " + s_authToken);
       return await Send<AreaList>(msg);
     }
@@ -486,7 +486,7 @@ namespace IntegracoesDeDados.Logica.ZKTeco {
         return Result.Error<TransactionList>(result.Message);
 
       // Logs a partir da data de leitura, ordenados por upload time ascendente
-      string requestUri = App.Parametros.Biometria.WDMSAPIUrl + "iclock/api/transactions/?"
+      string requestUri = App.Parametros.Biometria.WDMSAPIUrl + "/iclock/api/transactions/?"
         + "terminal_sn=" + terminal.ZKTecoSN + "&"
         + "upload_time_more_than=" + terminal.ActualizarUPD.LogAcessoUPD.Value.ToString("yyyy-MM-dd HH:mm:ss") + "&"
         + "page_size=10000&"
