@@ -60,11 +60,18 @@ namespace IntegracoesDeDados.Logica.Digital
                 var acessoPonto = App.DB2.FindByKey<DOAcessoPonto>(acesso.refPontoAcesso);
                 if (! string.IsNullOrEmpty(customUtilizador.CodigoDocente))
                 {
+                    if (!long.TryParse(customUtilizador.CodigoDocente, out var codigoFuncionario) || !long.TryParse(acessoPonto.Codigo, out var codigoSala))
+                    {
+                        Log.Warn("Código de docente ou de sala não numérico no acesso " + acesso.UtilizadorAcessoID);
+                        taskExecution.NewLog($"Código não numérico no registo de {customUtilizador.CodigoDocente} de {acesso.Data} na sala {acessoPonto.Codigo}", "Acesso de docente", ScheduleLogTipo.Erro);
+                        continue;
+                    }
+
                     var record = new executaInserirPresencaDocente()
                                      {
-                                         codigoFuncionario = Convert.ToInt64(customUtilizador.CodigoDocente),
+                                         codigoFuncionario = codigoFuncionario,
                                          codigoFuncionarioSpecified = true,
-                                         codigoSala = Convert.ToInt64(acessoPonto.Codigo),
+                                         codigoSala = codigoSala,
                                          codigoSalaSpecified = true,
                                          dataHoraPresenca = acesso.Data.GetValueOrDefault(),
                                          dataHoraPresencaSpecified = true
@@ -91,17 +98,25 @@ namespace IntegracoesDeDados.Logica.Digital
                         taskExecution.NewLog(ex.Message, "Acesso de docente", ScheduleLogTipo.Incompleto);
                         Log.Warn(ex.Message);
                         Log.Error(ex);
+                        break;
                     }
                 }
                 else if (!string.IsNullOrEmpty(customUtilizador.CodigoAluno))
                 {
+                    if (!long.TryParse(customUtilizador.CodigoCurso ?? "0", out var codigoCurso) || !long.TryParse(customUtilizador.CodigoAluno, out var codigoAluno) || !long.TryParse(acessoPonto.Codigo, out var codigoSala))
+                    {
+                        Log.Warn("Código de aluno, de curso ou de sala não numérico no acesso " + acesso.UtilizadorAcessoID);
+                        taskExecution.NewLog($"Código não numérico no registo de {customUtilizador.CodigoAluno} de {acesso.Data} na sala {acessoPonto.Codigo}", "Acesso de aluno", ScheduleLogTipo.Erro);
+                        continue;
+                    }
+
                     var record = new executaInserirPresenca()
                                      {
-                                         codigoCurso = Convert.ToInt64(customUtilizador.CodigoCurso),
+                                         codigoCurso = codigoCurso,
                                          codigoCursoSpecified = true,
-                                         codigoAluno = Convert.ToInt64(customUtilizador.CodigoAluno),
+                                         codigoAluno = codigoAluno,
                                          codigoAlunoSpecified = true,
-                                         codigoSala = Convert.ToInt64(acessoPonto.Codigo),
+                                         codigoSala = codigoSala,
                                          codigoSalaSpecified = true,
                                          dataHoraPresenca = acesso.Data.GetValueOrDefault(),
                                          dataHoraPresencaSpecified = true
@@ -127,6 +142,7 @@ namespace IntegracoesDeDados.Logica.Digital
                         taskExecution.NewLog(ex.Message, "Acesso de aluno", ScheduleLogTipo.Incompleto);
                         Log.Warn(ex.Message);
                         Log.Error(ex);
+                        break;
                     }
                 }
 
