@@ -296,11 +296,12 @@ namespace IntegracoesDeDados.Logica.SAFT
                                                    .Columns("DocumentoID", "Num", "refTipoDocumentoSerie")
                                                    .IntoTempTable("Saft");
 
-            // Finds a number in a series whose successor is absent and that lies strictly between
-            // the series' minimum and maximum, so it marks the start of a gap. Example: numbers 1,
-            // 2, 4 in one series give 2, and the error reports 3 as missing. Gaps before the first
-            // or after the last number in the period are not detected, and number zero is ignored.
-            var docs = App.DB2.Query<DODocumento>("select #Saft.Num as Value1,#Saft.refTipoDocumentoSerie as Value2 from #Saft\r\n                inner join(\r\n                    select max(num) as ma, min(num) mi, refTipoDocumentoSerie\r\n                    from #Saft\r\n                    group by refTipoDocumentoSerie\r\n                ) as T\r\n                on T.refTipoDocumentoSerie = #Saft.refTipoDocumentoSerie\r\n                left join #Saft as s on #Saft.Num = s.Num - 1 and #Saft.refTipoDocumentoSerie = s.refTipoDocumentoSerie\r\n                where s.DocumentoID is null and #Saft.refTipoDocumentoSerie is not null \r\n                      and #Saft.Num <> 0 and #Saft.Num > T.mi and #Saft.Num < T.ma", "")
+            // Finds a number in a series whose successor is absent, from the series' minimum up to
+            // but excluding its maximum, so it marks the start of a gap. Example: numbers 1, 2, 4
+            // in one series give 2, and 1, 3 give 1; the error reports the number after it as
+            // missing. Gaps before the first or after the last number in the period are not
+            // detected, and number zero is ignored.
+            var docs = App.DB2.Query<DODocumento>("select #Saft.Num as Value1,#Saft.refTipoDocumentoSerie as Value2 from #Saft\r\n                inner join(\r\n                    select max(num) as ma, min(num) mi, refTipoDocumentoSerie\r\n                    from #Saft\r\n                    group by refTipoDocumentoSerie\r\n                ) as T\r\n                on T.refTipoDocumentoSerie = #Saft.refTipoDocumentoSerie\r\n                left join #Saft as s on #Saft.Num = s.Num - 1 and #Saft.refTipoDocumentoSerie = s.refTipoDocumentoSerie\r\n                where s.DocumentoID is null and #Saft.refTipoDocumentoSerie is not null \r\n                      and #Saft.Num <> 0 and #Saft.Num >= T.mi and #Saft.Num < T.ma", "")
                          .PreQuery(ids2)
                          .FirstOrDefault<CTuple<int, long>>();
             if (docs != null)
@@ -313,8 +314,7 @@ namespace IntegracoesDeDados.Logica.SAFT
 
             #region Verificar se existem documentos duplicados no mesmo número e série
             // Uses the same filter as the gap check and stops at the first series and number that
-            // occur more than once. The message adds one to that number, so it names the number
-            // after the duplicate.
+            // occur more than once, and the message names that number.
             var docs1 = App.DB2.Query<DODocumento>()
                 .Columns("Num as Value1", "refTipoDocumentoSerie as Value2")
                 .Where("Status in (30, 50) and " + DbFunctions.DataTimeMaiorOuIgual("Data", inicio.Date) + " and " + DbFunctions.DataTimeMenor("Data", Fim.Date.AddDays(1)))
@@ -325,7 +325,7 @@ namespace IntegracoesDeDados.Logica.SAFT
             if (docs1 != null)
             {
                 var serie = App.DB2.FindByKey<DOTipoDocumentoSerie>(docs1.Value2, true);
-                ReportError(100, "Existem erros nos documentos. Por favor contactar a equipa de suporte. Primeiro documento com erro da série:" + serie.Nome + " Número:" + (docs1.Value1 + 1));
+                ReportError(100, "Existem erros nos documentos. Por favor contactar a equipa de suporte. Primeiro documento com erro da série:" + serie.Nome + " Número:" + docs1.Value1);
                 return false;
             }
             #endregion

@@ -32,14 +32,13 @@ namespace IntegracoesDeDados.Logica.SAFT
             set { this._clientes = value; }
         }
 
-        /// <summary>
-        /// Unlike the PT version, the result of auditFile.Gerar is not checked here, so
-        /// serialization runs whatever it returned.
-        /// </summary>
         public Result<Ficheiro> Gerar(long entidadeID, DateTime inicio, DateTime fim, bool Simplificado)
         {
             var auditFile = new Models.SAFTAO.AuditFile(Saft);
             var result = auditFile.Gerar(entidadeID, inicio, fim, Simplificado);
+            // A failed model build stops here, before any XML is written.
+            if (!result)
+                return Result.Error<Ficheiro>("Erro gerar SAFT");
             // The namespace ends with the header's AuditFileVersion, so the header must be filled
             // in before the serializer is built.
             var xmlSerializer = new XmlSerializer(typeof(AuditFile), "urn:OECD:StandardAuditFile-Tax:AO_" + auditFile.Header.AuditFileVersion);
