@@ -135,8 +135,9 @@ namespace IntegracoesDeDados.Models.SAFTAO
         public string CodigoPostal
         {
             get { if (_BillingAddress != null) return _BillingAddress.PostalCode; else return ""; }
-            // Only the first four characters are kept. "1234567" becomes "1234-000", "1234-567"
-            // becomes "1234-", and anything shorter than four characters becomes "Desconhecido".
+            // Only the first four characters and the suffix after a dash are kept. "1234567"
+            // becomes "1234-000", "1234-567" stays "1234-567", "1234-5" becomes "1234-005", and
+            // anything shorter than four characters becomes "Desconhecido".
             set
             {
                 if (String.IsNullOrEmpty(value) || String.IsNullOrEmpty(value.Trim()) || value.Length < 4)
@@ -146,7 +147,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
                 else                
                 {
 
-                    _BillingAddress.PostalCode = value.Substring(0, 4) + "-";
+                    _BillingAddress.PostalCode = value.Substring(0, 4) + "-" + value.Split('-')[1].PadLeft(3, '0');
                 }
             }
         }
@@ -157,9 +158,10 @@ namespace IntegracoesDeDados.Models.SAFTAO
             // The getter returns the whole postal code, not only the extension, because both
             // properties share one field.
             get { if (_BillingAddress != null) return _BillingAddress.PostalCode; else return ""; }
-            // This is meant to be set after CodigoPostal, because it appends to the stored value.
-            // "1234-" plus "5" gives "1234-005". When the value is empty, "000" is appended only
-            // when the stored code is five characters or fewer.
+            // This is meant to be set after CodigoPostal, because it replaces the suffix of the
+            // stored value: "1234-000" with "5" gives "1234-005", and "Desconhecido" is kept. When
+            // the value is empty, "000" is appended only when the stored code is five characters
+            // or fewer.
             set
             {
                 if (String.IsNullOrEmpty(value))
@@ -169,8 +171,8 @@ namespace IntegracoesDeDados.Models.SAFTAO
                     else
                         _BillingAddress.PostalCode += "000";
                 }
-                else
-                    _BillingAddress.PostalCode += value.PadLeft(3, '0');
+                else if (CodigoPostal.Length > 4 && CodigoPostal[4] == '-')
+                    _BillingAddress.PostalCode = CodigoPostal.Substring(0, 5) + value.PadLeft(3, '0');
             }
         }
 

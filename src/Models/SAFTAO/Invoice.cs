@@ -53,7 +53,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
             _InvoiceDate = IntegracoesDeDados.Logica.SAFT.SAFT.FormatDate( d.Data.GetValueOrDefault());
             _InvoiceType = d.GetTipoSAFT();
             _SystemEntryDate = IntegracoesDeDados.Logica.SAFT.SAFT.FormatDateTime( d.DataCriacao.GetValueOrDefault());
-            _CustomerID = saft.Instance.GetConsumerID(d.NIF, d.refUtilizador, d.refUtilizador, d.Nome,
+            _CustomerID = saft.Instance.GetConsumerID(d.NIF, d.refUtilizador, d.refTerceiro, d.Nome,
                                                             d.GetMoradaOnly(), d.GetLocalidadeOnly(),
                                                             d.GetCodigoPostalOnly(), d.GetCodigoPostalExtencaoOnly());
             _Hash = string.IsNullOrEmpty(d.Hash) ? "0" : d.Hash;
@@ -63,7 +63,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
 
             // A hash of "0", whether stored or from the fallback above, is treated as an
             // uncertified document.
-            if (d.Hash == "0")
+            if (_Hash == "0")
             {
                 _HashControl = "Não certificado";
             }
@@ -81,10 +81,9 @@ namespace IntegracoesDeDados.Models.SAFTAO
             {
                 var p = lines[i];
                 
-                // Simple product, postage and other-tax lines are left out of the Line list. They
-                // still count in the totals below, which sum every line.
-                if (p.Tipo != DocumentoLinhaTipos.ProdutoSimples &&
-                    p.Tipo != DocumentoLinhaTipos.Portes &&
+                // Postage and other-tax lines are left out of the Line list. They still count in
+                // the totals below, which sum every line.
+                if (p.Tipo != DocumentoLinhaTipos.Portes &&
                     p.Tipo != DocumentoLinhaTipos.OutroImposto)
                 {
                     // The parent link is set before Line is built, presumably so that Line can

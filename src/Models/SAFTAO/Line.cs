@@ -80,7 +80,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
             if (prod != null)
             {
                 _Tax.TaxCode = TaxTableEntry.GetTipoIva(dl.IvaTipoCodigo.GetValueOrDefault());
-                _Tax.TaxCountryRegion = "PT";
+                _Tax.TaxCountryRegion = "AO";
                 // The rate is held as a fraction; 0.14 gives "14", and any decimal part of the
                 // percentage is cut off.
                 _Tax.TaxPercentage = ((int)(dl.IvaTaxa * 100).Value).ToString();
@@ -115,9 +115,8 @@ namespace IntegracoesDeDados.Models.SAFTAO
                     References = new References();
                     References.Reference = doc.InvoiceNoToPrint();
                 }
-                // A credit note also gets an order reference; this reads doc even when GetByID
-                // returned null.
-                if ((dl.Documento.TipoDocumentoTipo ?? 0) == TiposDocumento.NotaCredito)
+                // A credit note whose reversed document is found also gets an order reference.
+                if (doc != null && (dl.Documento.TipoDocumentoTipo ?? 0) == TiposDocumento.NotaCredito)
                 {
                     OrderReferences = new List<OrderReference>();
                     OrderReferences.Add(new OrderReference()

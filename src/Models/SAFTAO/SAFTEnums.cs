@@ -31,9 +31,8 @@ namespace IntegracoesDeDados.Models.SAFTAO
                 case TaxAccountingBasis.Facturação:
                     return "F";
                 case TaxAccountingBasis.Integrado:
-                    // Only this member returns a full phrase instead of a one-letter code. Values
-                    // outside the enum return an empty string.
-                    return "Integrado Contabilidade-Facturação";
+                    // Values outside the enum return an empty string.
+                    return "I";
                 default:
                     return "";
             }

@@ -95,9 +95,10 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
                 
             }
 
-            // Net and gross are computed identically, as the total plus the absolute withheld
-            // amount. For example, 935.00 plus 65.00 gives 1000.00 for both.
-            this._NetTotal = SAFT.Format(documento.Total.GetValueOrDefault() + Math.Abs(documento.GetTotalValorRetido()), "0.00");
+            // Gross is the total plus the absolute withheld amount, and net is gross less the tax.
+            // For example, 935.00 plus 65.00 gives 1000.00 gross, and with 140.00 of tax 860.00
+            // net.
+            this._NetTotal = SAFT.Format(documento.Total.GetValueOrDefault() + Math.Abs(documento.GetTotalValorRetido()) - totalIva, "0.00");
             this._GrossTotal = SAFT.Format(documento.Total.GetValueOrDefault() + Math.Abs(documento.GetTotalValorRetido()), "0.00");
 
             this.TaxPayable = SAFT.Format(totalIva, "0.00");

@@ -62,8 +62,8 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
 
 
         /// <summary>
-        /// Maps the payment mode to its code. Several modes share "MB" or "TB", and any unlisted
-        /// mode gives "OU".
+        /// Maps the payment mode to its code. Several modes share "TB", and any unlisted mode
+        /// gives "OU".
         /// </summary>
         private string GetPaymentMechanism(DODocumentoPagamentos pagamento)
         {
@@ -74,13 +74,13 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
                 case SIGE.Business.Enums.ModoPagamentoTipos.MCCHEQUE:
                     return "CH"; // Cheque
                 case SIGE.Business.Enums.ModoPagamentoTipos.MBTRANSFERENCIA:
-                    return "MB"; // Transferência bancária
+                    return "TB"; // Transferência bancária
                 case SIGE.Business.Enums.ModoPagamentoTipos.MBDIRECTA:
-                    return "MB"; // Transferência bancária
+                    return "TB"; // Transferência bancária
                 case SIGE.Business.Enums.ModoPagamentoTipos.MBMULTIBANCO:
-                    return "TB";
+                    return "MB";
                 case SIGE.Business.Enums.ModoPagamentoTipos.MBVISA:
-                    return "TB"; // Credit card
+                    return "CC"; // Credit card
                 case SIGE.Business.Enums.ModoPagamentoTipos.MBINTERNET:
                     return "TB";
                 default:

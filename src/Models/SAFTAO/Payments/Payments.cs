@@ -37,7 +37,7 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
 
 		public Payments(IntegracoesDeDados.Logica.SAFT.SAFT saft)
 		{
-			this._NumberOfEntries = "";
+			this._NumberOfEntries = "0";
             this._TotalDebit = "";
             this._TotalCredit = "";
             this._Payments = new List<Payment>();
@@ -127,7 +127,8 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
                     numeroReal++;
                     numero = docCobranca.Num.GetValueOrDefault();
                 }
-                // Recomputed on every pass, so the last value is the count of payments added.
+                // Recomputed on every pass, so the last value is the count of payments added; with
+                // none added it keeps the "0" set in the constructor.
                 NumberOfEntries = numeroReal.ToString();
             }
 

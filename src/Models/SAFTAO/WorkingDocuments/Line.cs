@@ -88,7 +88,7 @@ namespace IntegracoesDeDados.Models.SAFTAO.WorkingDocuments
                 // Tax data is filled only when a product was resolved. Otherwise Tax stays an
                 // empty object.
                 this.Tax.TaxCode =TaxTableEntry.GetTipoIva(dl.IvaTipoCodigo.GetValueOrDefault());
-                this.Tax.TaxCountryRegion = "PT";
+                this.Tax.TaxCountryRegion = "AO";
                 // The rate is multiplied by 100 and truncated toward zero. For example, 0.14 gives
                 // "14", and 0.145 gives "14", not "15".
                 this.Tax.TaxPercentage = ((int)(dl.IvaTaxa * 100)).ToString();

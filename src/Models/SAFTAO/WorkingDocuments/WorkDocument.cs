@@ -46,9 +46,9 @@ namespace IntegracoesDeDados.Models.SAFTAO.WorkingDocuments
             this.DocumentTotals = new DocumentTotals();
             
             this.DocumentTotals.GrossTotal = SAFT.Format(doc.GetTotalComIva(), "0.00");
-            // The net total has the withheld amount subtracted from the total without VAT. For
-            // example, 1000.00 without VAT and 65.00 withheld gives 935.00.
-            this.DocumentTotals.NetTotal = SAFT.Format(doc.GetTotalSemIva()-doc.GetTotalValorRetido(), "0.00");
+            // The net total is the total without VAT; a withheld amount does not reduce it. For
+            // example, 1000.00 without VAT and 65.00 withheld gives 1000.00.
+            this.DocumentTotals.NetTotal = SAFT.Format(doc.GetTotalSemIva(), "0.00");
             this.DocumentTotals.TaxPayable = SAFT.Format(doc.GetTotalDeIva(), "0.00");
         }
 
