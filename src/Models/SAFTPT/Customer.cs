@@ -218,16 +218,16 @@ namespace IntegracoesDeDados.Models.SAFTPT
             }
             set
             {
-                // This path keeps only the first 4 characters and ends with "-" when the value
-                // contains a dash. CodigoPostalExtencao is expected to be set afterwards to add
-                // the suffix.
+                // This path keeps the first 4 characters and, when the value contains a dash, the
+                // suffix after it padded to 3 digits ("000" when there is none).
+                // CodigoPostalExtencao may be set afterwards to replace the suffix.
                 if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(value.Trim()) || value.Length < 4)
                     _BillingAddress.PostalCode = "Desconhecido";
                 else if (!value.Contains("-"))
                     _BillingAddress.PostalCode = value.Substring(0, 4) + "-000";
                 else
                 {
-                    _BillingAddress.PostalCode = value.Substring(0, 4) + "-";
+                    _BillingAddress.PostalCode = value.Substring(0, 4) + "-" + value.Split('-')[1].PadLeft(3, '0');
                 }
             }
         }
@@ -248,8 +248,8 @@ namespace IntegracoesDeDados.Models.SAFTPT
                     return _BillingAddress.PostalCode;
                 return "";
             }
-            // Appends to the current PostalCode, so set CodigoPostal first and set this only once;
-            // setting it twice appends twice.
+            // Replaces the suffix of the current PostalCode, so set CodigoPostal first: "1000-000"
+            // with "5" becomes "1000-005". The "Desconhecido" marker is kept as it is.
             set
             {
                 if (string.IsNullOrEmpty(value))
@@ -261,8 +261,8 @@ namespace IntegracoesDeDados.Models.SAFTPT
                     else
                         _BillingAddress.PostalCode += "000";
                 }
-                else
-                    _BillingAddress.PostalCode += value.PadLeft(3, '0');
+                else if (CodigoPostal.Length > 4 && CodigoPostal[4] == '-')
+                    _BillingAddress.PostalCode = CodigoPostal.Substring(0, 5) + value.PadLeft(3, '0');
             }
         }
 

@@ -93,11 +93,9 @@ namespace IntegracoesDeDados.Models.SAFTPT
             for(int i = 0; i < linhas.Count; i++)
             {
                 DODocumentoLinha tl = linhas[i];
-                // Item, financial and financial-footer rows are exported as lines only when their
-                // type is not one of these three, and line numbers stay consecutive from 1 over
-                // the rows that pass.
-                if (tl.Tipo != DocumentoLinhaTipos.Linha
-                    && tl.Tipo != DocumentoLinhaTipos.LinhaFinanceira
+                // Financial and financial-footer rows are not exported as lines, and line numbers
+                // stay consecutive from 1 over the rows that pass.
+                if (tl.Tipo != DocumentoLinhaTipos.LinhaFinanceira
                     && tl.Tipo != DocumentoLinhaTipos.LinhaFooterFinanceiro)
                 {
                     // Each Line reads the parent document through tl.Documento for dates, type and

@@ -29,7 +29,7 @@ namespace IntegracoesDeDados.Models.SAFTPT
                 case TaxAccountingBasis.Facturação:
                     return "F";
                 case TaxAccountingBasis.Integrado:
-                    return "Integrado Contabilidade-Facturação";
+                    return "I";
                 default:
                     return "";
             }

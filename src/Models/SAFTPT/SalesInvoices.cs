@@ -104,9 +104,11 @@ namespace IntegracoesDeDados.Models.SAFTPT
             Saft.ReportProgress(60, "A calcular totais");
             _NumberOfEntries = _Invoices.Count.ToString();
             time = DateTime.Now;
+            progress = 0;
 
             foreach (Invoice i in _Invoices)
             {
+                progress++;
                 // Lines of invoices with status "A" are left out of the totals but still count
                 // toward NumberOfEntries.
                 if (i.DocumentStatus.InvoiceStatus != "A")

@@ -47,9 +47,8 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
             }
             this.DocumentTotals = new DocumentTotals();
             this.DocumentTotals.GrossTotal = SAFT.Format(doc.GetTotalComIva(), "0.00");
-            // Net total has the retained amount subtracted, e.g. 100.00 minus 10.00 retained gives
-            // "90.00".
-            this.DocumentTotals.NetTotal = SAFT.Format(doc.GetTotalSemIva() - doc.GetTotalValorRetido(), "0.00");
+            // Net total is the total without tax; a retained amount does not reduce it.
+            this.DocumentTotals.NetTotal = SAFT.Format(doc.GetTotalSemIva(), "0.00");
             this.DocumentTotals.TaxPayable = SAFT.Format(doc.GetTotalDeIva(), "0.00");
 
         }
