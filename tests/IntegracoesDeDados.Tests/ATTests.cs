@@ -215,6 +215,18 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
+        public void CriaSeriesWithABlankSiglaSkipsTheEntryAsTheTemplatesSiglaExists()
+        {
+            var result = Json(host.Post("/ComunicacaoDeSeries/CriaSeries",
+                ("Series[0].ID", "20"), ("Series[0].refTipoDocumento", "1"), ("Series[0].refEntidade", "1"), ("Series[0].NovaSerie", ""),
+                ("refEstabelecimento", "3"), ("DataInicio", "2027-01-01")));
+
+            Assert.True((bool)result["Ok"]);
+            Assert.Contains("FT25; ", (string)result["Message"]);
+            Assert.Equal("1", Scalar("SELECT COUNT(*) FROM tblTipoDocumentoSerie WHERE Sigla = 'FT25'"));
+        }
+
+        [Fact]
         public void CriaSeriesATCUDCreatesThe2023SeriesOfSeriesEndingIn2022WithoutOneAndLinksTheSimplifiedToTheInvoiceSeries()
         {
             var result = Json(host.Post("/ComunicacaoDeSeries/CriaSeriesATCUD"));
@@ -226,6 +238,28 @@ namespace IntegracoesDeDados.Tests
             Assert.Equal("0", Scalar("SELECT COUNT(*) FROM tblTipoDocumentoSerie WHERE Sigla = 'NC2223'"));
             // linked to an invoice series of its establishment and entity starting in 2023 or later
             Assert.Equal("1|3|1", Scalar("SELECT l.refTipoDocumento || '|' || l.refEstablecimento || '|' || (date(l.DataInicio) >= '2023-01-01') FROM tblTipoDocumentoSerie s JOIN tblTipoDocumentoSerie l ON l.TipoDocumentoSerieID = s.refSerieNaoSimplificada WHERE s.Sigla = 'FS2223'"));
+        }
+
+        [Fact]
+        public void CriaSeriesATCUDReportsADatabaseErrorAsAnErrorAndKeepsNothing()
+        {
+            host.Sql(@"
+                INSERT INTO tblTipoDocumentoSerie (TipoDocumentoSerieID, Nome, Sigla, refTipoDocumento, refEntidade, refEstablecimento, DataInicio, FimActivo, DataFim, Activa, deleted, Copias, Demo) VALUES
+                    (50, 'Faturas Anexo 2022', 'FTX22', 1, 1, 4, '2022-01-01 00:00:00', 1, '2022-12-31 00:00:00', 1, 0, 1, 0);
+                INSERT INTO tblTipoDocumentoSeriePostoAplicacao (refAplicacao, refPosto, refTipoDocumentoSerie, Tipo) VALUES (99, 9, 50, 1);
+                CREATE TRIGGER recusa_posto BEFORE INSERT ON tblTipoDocumentoSeriePostoAplicacao WHEN NEW.refAplicacao = 99 BEGIN SELECT RAISE(ABORT, 'disco cheio'); END;");
+            try
+            {
+                var result = Json(host.Post("/ComunicacaoDeSeries/CriaSeriesATCUD"));
+
+                Assert.False((bool)result["Ok"]);
+                Assert.Contains("disco cheio", (string)result["Message"]);
+                Assert.Equal("0", Scalar("SELECT COUNT(*) FROM tblTipoDocumentoSerie WHERE Sigla = 'FTX2223'"));
+            }
+            finally
+            {
+                host.Sql("DROP TRIGGER recusa_posto; DELETE FROM tblTipoDocumentoSeriePostoAplicacao WHERE refTipoDocumentoSerie = 50; DELETE FROM tblTipoDocumentoSerie WHERE TipoDocumentoSerieID = 50;");
+            }
         }
 
         [Fact]

@@ -196,6 +196,11 @@ namespace IntegracoesDeDados.Logica.AT
             {
                 foreach (var serieAssistente in assistenteDeSeries.Series)
                 {
+                    // A blank sigla takes the template's, so the checks below look for the sigla
+                    // that is saved.
+                    if (String.IsNullOrWhiteSpace(serieAssistente.NovaSerie))
+                        serieAssistente.NovaSerie = App.DB2.FindByKey<DOTipoDocumentoSerie>(serieAssistente.ID, true)?.Sigla;
+
                     // A sigla already used by any undeleted series of any type or entity blocks
                     // creation. The narrower check below only matters if this one passes.
                     var jaexiste = App.DB2.Query<DOTipoDocumentoSerie>().Where("Sigla=@Sigla AND deleted = 0").Parameters(new {Sigla = serieAssistente.NovaSerie}).Any();
@@ -485,9 +490,9 @@ namespace IntegracoesDeDados.Logica.AT
             catch (Exception ex)
             {
                 Log.Error(ex);
-                // Any exception is logged and returned as an Ok result carrying the exception
-                // message; the transaction scope is disposed without Complete, so nothing is kept.
-                return Result.NewOk(ex.Message);
+                // Any exception is logged and returned as an error carrying the exception message;
+                // the transaction scope is disposed without Complete, so nothing is kept.
+                return Result.Error(ex.Message);
             }
         }
     }
