@@ -56,6 +56,8 @@ namespace IntegracoesDeDados.Logica.AT
                     request.SoftwareCertificateNumber = SistemaConfigs.SoftwareCertificateNumber;
 
                     var lines = doc.DocumentoLinhaDocumentos.ToList();
+                    var valorSemIVA = lines.Sum(p => Math.Round(p.Totais.Total1SemIva, 2) + Math.Round(p.Totais.Total2SemIva, 2));
+                    var valorIVA = lines.Sum(p => Math.Round(p.Totais.Total1Iva, 2) + Math.Round(p.Totais.Total2Iva, 2));
 
                     foreach (var l in lines)
                     {
@@ -96,10 +98,12 @@ namespace IntegracoesDeDados.Logica.AT
                             new InvoiceDataTypeLineSummary
                             {
                                 // Only one summary line is sent, whatever the number of document
-                                // lines: IVA with code ISE at a zero percentage and exemption code
-                                // M25, so the whole invoice is reported as VAT exempt.
+                                // lines: the net total of the lines, IVA with code ISE at a zero
+                                // percentage and exemption code M25, so the whole invoice is
+                                // reported as VAT exempt.
                                 DebitCreditIndicator = DebitCreditIndicator.C,
                                 ItemElementName = ItemChoiceType.Amount,
+                                Item = valorSemIVA,
                                 Tax = new Tax
                                 {
                                     TaxType = TaxType.IVA,
@@ -112,20 +116,29 @@ namespace IntegracoesDeDados.Logica.AT
                             }
                         }.ToArray(),
                         DocumentTotals = new DocumentTotals()
+                        {
+                            TaxPayable = valorIVA,
+                            NetTotal = valorSemIVA,
+                            GrossTotal = valorSemIVA + valorIVA
+                        }
                     };
 
-                    // The response is not inspected, so success here only means the call did not
-                    // throw.
+                    // Response code 0 is the only success; any other code is a rejection and its
+                    // message is returned as the error.
                     var response = proxy.RegisterInvoice(request);
+                    if (response.Response.CodigoResposta != 0)
+                        return Result.Error(response.Response.Mensagem);
+
                     return Result.NewOk("");
                 }
             }
             catch (Exception ex)
             {
-                // Any failure returns null rather than a failed Result, so callers must check for
-                // null. This includes building the request, for example a hash shorter than 31
+                // Any failure is logged and returned as a failed Result with the exception's
+                // message. This includes building the request, for example a hash shorter than 31
                 // characters.
-                return null;
+                Log.Error(ex);
+                return Result.Error(ex.Message);
             }
         }
     }
