@@ -71,5 +71,23 @@ namespace IntegracoesDeDados.Properties {
                 return ((string)(this["IntegracoesDeDados_AT_SeriesWSService"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("RELAY_USERNAME")]
+        public string ATRelayUtilizador {
+            get {
+                return ((string)(this["ATRelayUtilizador"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("RELAY_PASSWORD")]
+        public string ATRelaySenha {
+            get {
+                return ((string)(this["ATRelaySenha"]));
+            }
+        }
     }
 }

@@ -50,6 +50,7 @@ namespace IntegracoesDeDados.Logica.AT
             }
             catch (Exception ex)
             {
+                Log.Error(ex);
                 return null;
             }
         }
@@ -117,7 +118,7 @@ namespace IntegracoesDeDados.Logica.AT
                                     var url = new Uri("https://relay.example/API/Integracao/ComunicarSerie");
 
                                     // conversão do username e da pass em base64
-                                    var byteToken = System.Text.Encoding.ASCII.GetBytes("RELAY_USERNAME:RELAY_PASSWORD");
+                                    var byteToken = System.Text.Encoding.ASCII.GetBytes(Properties.Settings.Default.ATRelayUtilizador + ":" + Properties.Settings.Default.ATRelaySenha);
                                     httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteToken));
 
                                     Log.Error("Realizar pedido: "+ url);
