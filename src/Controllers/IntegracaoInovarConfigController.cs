@@ -51,13 +51,13 @@ namespace IntegracoesDeDados.Controllers
 
             if (string.IsNullOrEmpty(App.Parametros.Integracao.ApiKeyInovar))
             {
-                Log.Error("GetAndBuildConfigAndViewBag", "ApiKey inovar não configurada");
+                Log.Error("ApiKey inovar não configurada", "GetAndBuildConfigAndViewBag");
                 hasAllConfigs = false;
             };
 
             if (string.IsNullOrEmpty(App.Parametros.Integracao.UrlApiInovar))
             {
-                Log.Error("GetAndBuildConfigAndViewBag", "Endereço inovar não configurado");
+                Log.Error("Endereço inovar não configurado", "GetAndBuildConfigAndViewBag");
                 hasAllConfigs = false;
             };
 
@@ -146,7 +146,7 @@ namespace IntegracoesDeDados.Controllers
                         long idSige = item.IdEscalaoSIGE;
                         var nomeEscalaoInovar = item.Nome;
 
-                        var configitem = result.ConfigEscaloes.Find(x => x.refEscalao == idSige || (x.refEscalao != 0 && x.EscalaoInovar == nomeEscalaoInovar));
+                        var configitem = result.ConfigEscaloes.Find(x => (x.refEscalao == idSige && (idSige != 0 || x.EscalaoInovar == nomeEscalaoInovar)) || (x.refEscalao != 0 && x.EscalaoInovar == nomeEscalaoInovar));
                         if (configitem != null)
                         {
                             configEscalao.Add(configitem);

@@ -26,15 +26,15 @@ namespace IntegracoesDeDados.Logica.Inovar
         {
 
             // The cache is keyed by the external ID as given, while the comparison below ignores
-            // case.
-            if (!_turmasCache.TryGetValue(turma.ExternalID, out DOTurma turmaSIGE))
+            // case; a class without an external ID is looked up in the database only.
+            if (turma.ExternalID == null || !_turmasCache.TryGetValue(turma.ExternalID, out DOTurma turmaSIGE))
             {
                 turmaSIGE = TryGetTurmaSigeFromDB(turma, idEstabelecimentoSIGE);
                 if (turmaSIGE != null)
                 {
                     // When the class was found by a fallback match, its stored external ID is
-                    // overwritten so later runs match directly by ID.
-                    if (turmaSIGE.ExternalID?.ToUpper() != turma.ExternalID.ToUpper())
+                    // overwritten so later runs match directly by ID, unless the incoming one is blank.
+                    if (!string.IsNullOrWhiteSpace(turma.ExternalID) && turmaSIGE.ExternalID?.ToUpper() != turma.ExternalID.ToUpper())
                     {
                         turmaSIGE.ExternalID = turma.ExternalID;
                         App.DB2.UpdateProperties<DOTurma>(new
@@ -81,7 +81,7 @@ namespace IntegracoesDeDados.Logica.Inovar
 
         public DOTurma TryGetFromCache(string externalID)
         {
-            return _turmasCache.ContainsKey(externalID) ? _turmasCache[externalID] : null;
+            return externalID != null && _turmasCache.ContainsKey(externalID) ? _turmasCache[externalID] : null;
         }
 
         public void AddToCache(string externalID, DOTurma turmaSige)
@@ -140,9 +140,11 @@ namespace IntegracoesDeDados.Logica.Inovar
                 return;
 
             // First clears the external ID from every class holding it, so at most one local class
-            // keeps each external ID afterwards.
+            // keeps each external ID afterwards; a blank external ID is no correspondence.
             foreach (var externalIDGrupo in turmas.GroupBy(x => x.ExternalID))
             {
+                if (string.IsNullOrWhiteSpace(externalIDGrupo.Key))
+                    continue;
                 // Limpar ExternalID das turmas
                 App.DB2.UpdateProperties<DOTurma>(new
                 {
