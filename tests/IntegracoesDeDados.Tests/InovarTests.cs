@@ -323,6 +323,86 @@ namespace IntegracoesDeDados.Tests
         }
 
         [Fact]
+        public void AnInovarEscalaoWithoutAMatchIsShownAsItselfBesideAnUnmatchedSavedOne()
+        {
+            host.Sql("INSERT INTO tblIntegracaoInovarEscalao (ID, refEscalao, EscalaoInovar) VALUES (3, 0, 'Z');");
+            var data = Data();
+            ((JArray)data["Escaloes"]).Add(JObject.FromObject(new { IdEscalaoSIGE = 0, Nome = "C" }));
+            Serve(data);
+            try
+            {
+                var page = host.Get(Controller + "IndexConfig");
+
+                Assert.Contains("<input type=\"hidden\" name=\"ConfigEscaloes[2].EscalaoInovar\" value=\"C\" />", page);
+                Assert.DoesNotContain("value=\"Z\"", page);
+            }
+            finally
+            {
+                host.Sql("DELETE FROM tblIntegracaoInovarEscalao WHERE ID = 3;");
+                Serve(Data());
+            }
+        }
+
+        [Fact]
+        public void AClassWithoutExternalIDIsListedOnTheSettingsPage()
+        {
+            var data = Data();
+            ((JArray)data["Turmas"]).Add(JObject.FromObject(new { Nome = "C", Ano = "11º", Regime = "Normal", Ciclo = "Secundário", Estabelecimento = 401234, NomeEstabelecimento = "Escola Secundária Exemplo", AnoLetivo = 2025 }));
+            Serve(data);
+
+            var page = host.Get(Controller + "IndexConfig");
+
+            Assert.DoesNotContain("integracao-inovar-erro", page);
+            Assert.Contains("11º C", page);
+        }
+
+        [Fact]
+        public void AClassWithABlankExternalIDLeavesTheExternalIDOfTheLocalClassOfItsNameThroughTheSettingsPage()
+        {
+            Serve(Data());
+            RunManual(professores: false, horarios: false);
+            var data = Data();
+            ((JArray)data["Turmas"]).Add(JObject.FromObject(new { ExternalID = "", Nome = "A", Ano = "10º", Regime = "Normal", Ciclo = "Secundário", Estabelecimento = 401234, NomeEstabelecimento = "Escola Secundária Exemplo", AnoLetivo = 2025 }));
+            Serve(data);
+
+            Assert.Contains("\"Ok\": true", (string)Json(host.Page(Controller + "IndexConfig"))["Shown"]);
+
+            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM tblTurma WHERE ExternalID = 'REG_101'"));
+        }
+
+        [Fact]
+        public void ASubjectInTwoCellsOfATimetableLinksTheStudentToItOnce()
+        {
+            var data = Data();
+            ((JArray)data["Utilizadores"]).Add(JObject.FromObject(new { ExternalID = "A9", TipoUtilizador = "Aluno", AnoLetivo = 2025, Nome = "Ivo", NomeCompleto = "Ivo Nunes", Processo = 1009, Turmas = new[] { "REG_101" }, SituacaoAluno = new { Situacao = "Matriculado", Data = "2025-09-01T00:00:00", IsMatriculado = true } }));
+            var fisica = new { ExternalID = "D9", Nome = "Física", Sigla = "FIS" };
+            ((JArray)data["Horarios"]).Add(JObject.FromObject(new
+            {
+                UtilizadorExternalID = "A9", AnoLetivo = 2025, CelulaHorario = new[] {
+                    new { ExternalID = "C91", HoraInicio = "1900-01-01T08:30:00", HoraTermo = "1900-01-01T09:20:00", Dia = "Monday", Disciplina = fisica, Tipo = "Aula", Descricao = "Física" },
+                    new { ExternalID = "C92", HoraInicio = "1900-01-01T08:30:00", HoraTermo = "1900-01-01T09:20:00", Dia = "Friday", Disciplina = fisica, Tipo = "Aula", Descricao = "Física" } }
+            }));
+            Serve(data);
+
+            RunManual(professores: false);
+
+            Assert.Equal(new[] { "C91", "C92" }, Timetable("A9"));
+            Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM tblUtilizadorDisciplina d JOIN tblUtilizador u ON u.ID = d.refUtilizador WHERE u.ExternalID = 'A9'"));
+        }
+
+        [Fact]
+        public void AStudentInTwoClassesIsGivenTheAppIDOfTheRecordOnce()
+        {
+            var data = Data();
+            ((JArray)data["Utilizadores"]).Add(JObject.FromObject(new { ExternalID = "A8", TipoUtilizador = "Aluno", AnoLetivo = 2025, Nome = "Hugo", NomeCompleto = "Hugo Reis", Processo = 1008, MyBrivozaID = "MB8", Turmas = new[] { "REG_101", "REG_102" }, SituacaoAluno = new { Situacao = "Matriculado", Data = "2025-09-01T00:00:00", IsMatriculado = true } }));
+            Serve(data);
+
+            RunManual(professores: false, horarios: false);
+
+            Assert.Equal(new object[] { "MB8" }, Rows("SELECT b.MyBrivozaID FROM tblUtilizadorMyBrivoza b JOIN tblUtilizador u ON u.ID = b.refUtilizador WHERE u.ExternalID = 'A8'").Select(r => r[0]));
+        }
+
+        [Fact]
         public void AWrongApiKeyIsReportedOnThePagesAndInTheRunsLog()
         {
             var data = Data();

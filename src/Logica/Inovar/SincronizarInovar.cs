@@ -440,7 +440,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     // already processed stay saved.
                     if (!tuple2.Ok) return tuple2.ToResult();
 
-                    var users = tuple2.Result.Utilizadores;
+                    var users = tuple2.Result.Utilizadores ?? new List<InovarUtilizador>();
                     Log.Trace("ImportarAlunos|Alunos na turma " + users.Count.ToString());
 
                     if (users == null || !users.Any()) Message(_tarefaSincronizacaoAlunos, "Não existem alunos associados à turma " + unaInovar.Ano + "-" + unaInovar.Nome);
@@ -524,6 +524,7 @@ namespace IntegracoesDeDados.Logica.Inovar
         public Result ImportarFuncionarioOuProfessor(DOUtilizador utilizadorSige)
         {
             Result result = null;
+            if (!CanComunicate) return GetLigacaoClientesErrorAndLog();
             var tipoInovar = utilizadorSige.Tipo == UtilizadorGrupoTipos.Funcionario ? "F" : "P";
             var tuple = GetFuncionarioOuProfessor(utilizadorSige.ExternalID, tipoInovar);
             
@@ -701,7 +702,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                 var tuple = GetHorariosPorTurma(externalIDSige, data);
                 if (!tuple.Ok) return tuple.ToResult();
 
-                var horarios = tuple.Result.Horarios;
+                var horarios = tuple.Result.Horarios ?? new List<InovarHorarioUtilizador>();
                 if (horarios == null || !horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários para importar para a turma " + turma.Ano + "-" + turma.Nome);
 
                 var syncHorariosHelper = new SincronizarInovarHorariosHelper();
@@ -776,7 +777,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     // run.
                     if (!tuple2.Ok) return tuple2.ToResult();
 
-                    var horarios = tuple2.Result.Horarios;
+                    var horarios = tuple2.Result.Horarios ?? new List<InovarHorarioUtilizador>();
 
                     if (horarios == null || !horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários associados à turma " + turma.Ano + "-" + turma.Nome);
                     syncHorariosHelper.AddRangeToCache(horarios);
@@ -827,7 +828,7 @@ namespace IntegracoesDeDados.Logica.Inovar
 
                 var tuple2 = GetHorariosPorUtilizador(utilizador.ExternalID, data);
                 if (!tuple2.Ok) return tuple2.ToResult();
-                var horarios = tuple2.Result.Horarios;
+                var horarios = tuple2.Result.Horarios ?? new List<InovarHorarioUtilizador>();
                 if (horarios == null || !horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários para importar do utilizador " + utilizador.NomeCompleto);
 
                 var syncHorariosHelper = new SincronizarInovarHorariosHelper();
@@ -889,7 +890,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                 var tuple = GetAlunosPorTurma(externalIDSige);
                 if (!tuple.Ok) return tuple.ToResult();
 
-                var users = tuple.Result.Utilizadores;
+                var users = tuple.Result.Utilizadores ?? new List<InovarUtilizador>();
 
                 Message(_tarefaSincronizacaoAlunos, "A importar alunos da turma " + turma.Ano + "-" + turma.Nome);
 

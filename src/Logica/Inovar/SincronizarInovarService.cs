@@ -31,8 +31,7 @@ namespace IntegracoesDeDados.Logica.Inovar
         /// </summary>
         private static IDictionary<long, DOEstablecimento> estabelecimentos = new Dictionary<long, DOEstablecimento>();
         /// <summary>
-        /// Loaded lazily on first use and never refreshed here. Entries saved during this run are
-        /// not added, so the check relies only on the database state at load time.
+        /// Loaded lazily on first use and never reloaded here; the IDs saved since are added to it.
         /// </summary>
         private static Dictionary<long, string> _brivozaIDs;
 
@@ -430,8 +429,8 @@ namespace IntegracoesDeDados.Logica.Inovar
                             return Result.Error<DOUtilizador>(resGravacao.Message);
                         }
 
-                        // The cache does not know about IDs saved in this run. A second record for
-                        // the same user in one run can therefore try to save again.
+                        // An ID saved here is added to the cache, so a second record for the same
+                        // user in this run or a later one does not save it again.
                         if (!string.IsNullOrWhiteSpace(aluno.MyBrivozaID) && !TemBrivozaID(utilizadorSige.UtilizadorID))
                         {
                             DOUtilizadorMyBrivoza uMybrivoza = new DOUtilizadorMyBrivoza()
@@ -444,6 +443,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                             {
                                 return Result.Error<DOUtilizador>(resBrivoza.Message);
                             }
+                            _brivozaIDs[utilizadorSige.UtilizadorID] = aluno.MyBrivozaID;
                         }
                     }
 
@@ -904,6 +904,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                         {
                             return rrr;
                         }
+                        disciplinasUtilizador.Add(idDisciplinaSige.Value);
                     }
 
                     // This runs for every cell, including new rows. The rooms attached to the row
