@@ -163,7 +163,7 @@ namespace IntegracoesDeDados.E360StudentDetails {
       get {
         System.Nullable<System.DateTime> __dataRet;
         if ((this.dataAtribEscalaoAbonoFamiliaField != null)) {
-          __dataRet = System.DateTime.Parse(this.dataAtribEscalaoAbonoFamiliaField);
+          __dataRet = System.DateTime.Parse(this.dataAtribEscalaoAbonoFamiliaField, null, System.Globalization.DateTimeStyles.RoundtripKind);
         }
         else {
           __dataRet = default(System.Nullable<System.DateTime>);
@@ -171,7 +171,7 @@ namespace IntegracoesDeDados.E360StudentDetails {
         return __dataRet;
       }
       set {
-        this.dataAtribEscalaoAbonoFamiliaField = value.HasValue ? value.ToString() : null;
+        this.dataAtribEscalaoAbonoFamiliaField = value.HasValue ? value.Value.ToString("o") : null;
       }
     }
     
@@ -219,7 +219,7 @@ namespace IntegracoesDeDados.E360StudentDetails {
       get {
         System.Nullable<System.DateTime> __dataRet;
         if ((this.dataInicioReforcoField != null)) {
-          __dataRet = System.DateTime.Parse(this.dataInicioReforcoField);
+          __dataRet = System.DateTime.Parse(this.dataInicioReforcoField, null, System.Globalization.DateTimeStyles.RoundtripKind);
         }
         else {
           __dataRet = default(System.Nullable<System.DateTime>);
@@ -227,7 +227,7 @@ namespace IntegracoesDeDados.E360StudentDetails {
         return __dataRet;
       }
       set {
-        this.dataInicioReforcoField = value.HasValue ? value.ToString() : null;
+        this.dataInicioReforcoField = value.HasValue ? value.Value.ToString("o") : null;
       }
     }
     
@@ -245,7 +245,7 @@ namespace IntegracoesDeDados.E360StudentDetails {
       get {
         System.Nullable<System.DateTime> __dataRet;
         if ((this.dataFimReforcoField != null)) {
-          __dataRet = System.DateTime.Parse(this.dataFimReforcoField);
+          __dataRet = System.DateTime.Parse(this.dataFimReforcoField, null, System.Globalization.DateTimeStyles.RoundtripKind);
         }
         else {
           __dataRet = default(System.Nullable<System.DateTime>);
@@ -253,7 +253,7 @@ namespace IntegracoesDeDados.E360StudentDetails {
         return __dataRet;
       }
       set {
-        this.dataFimReforcoField = value.HasValue ? value.ToString() : null;
+        this.dataFimReforcoField = value.HasValue ? value.Value.ToString("o") : null;
       }
     }
     
@@ -383,10 +383,10 @@ namespace IntegracoesDeDados.E360StudentDetails {
     
     public System.DateTime DataNascimento {
       get {
-        return System.DateTime.Parse(this.dataNascimentoField);
+        return this.dataNascimentoField != null ? System.DateTime.Parse(this.dataNascimentoField, null, System.Globalization.DateTimeStyles.RoundtripKind) : default(System.DateTime);
       }
       set {
-        this.dataNascimentoField = value.ToString();
+        this.dataNascimentoField = value.ToString("o");
       }
     }
     

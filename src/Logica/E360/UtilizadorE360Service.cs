@@ -238,13 +238,12 @@ namespace IntegracoesDeDados.Logica.E360
                         continue;
                     }
 
-                    // If the listing succeeds but NumerosUnicosAlunos is null, this throws. That
-                    // exception escapes to the outer catch and aborts the whole run.
-                    var aInserir = listStudentCodesResult.NumerosUnicosAlunos.Length;
+                    // A listing that succeeds with no NumerosUnicosAlunos counts as no students.
+                    var aInserir = listStudentCodesResult.NumerosUnicosAlunos?.Length ?? 0;
 
                     LogMessage(tipo, string.Format("Importação E360 | Importar {0} alunos para o estabelecimento  {1}", aInserir, estabelecimento.Nome));
 
-                    foreach (var numeroUnico in listStudentCodesResult.NumerosUnicosAlunos)
+                    foreach (var numeroUnico in listStudentCodesResult.NumerosUnicosAlunos ?? new string[0])
                     {
                         try
                         {
@@ -480,19 +479,18 @@ namespace IntegracoesDeDados.Logica.E360
                         continue;
                     }
 
-                    var aInserir = listStudentCodesResult.NumerosUnicosAlunos.Length;
+                    var aInserir = listStudentCodesResult.NumerosUnicosAlunos?.Length ?? 0;
                     var numInseridos = 0;
 
                     _progress?.ShowMessage(string.Format("Importar {0} alunos para o estabelecimento  {1}", aInserir, estabelecimento.Nome));
 
-                    foreach (var numeroUnico in listStudentCodesResult.NumerosUnicosAlunos)
+                    foreach (var numeroUnico in listStudentCodesResult.NumerosUnicosAlunos ?? new string[0])
                     {
+                        // Checked before each student, so a cancellation takes effect between
+                        // students. The exception it raises ends the run through the outer catch.
+                        _progress?.EnsureCancelation();
                         try
                         {
-                            // Checked before each student, so a cancellation takes effect between
-                            // students. The exception it raises is caught by the per-student catch
-                            // below.
-                            _progress?.EnsureCancelation();
                             // The counter goes up before the details call, so students that fail
                             // still advance progress. For example, the 3rd of 40 reports 3/40.
                             numInseridos++;
