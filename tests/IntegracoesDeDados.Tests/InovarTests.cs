@@ -280,6 +280,7 @@ namespace IntegracoesDeDados.Tests
         public void AClassExcludedAloneOnTheSettingsPageKeepsItsSchoolAndCycleThroughTwoSavesAndTheManualRunFromThePage()
         {
             Serve(Data());
+            host.Sql("UPDATE tblIntegracaoInovarSyncConfig SET Alunos = 1 WHERE ID = 1");   // the page's students box is ticked
 
             Assert.Contains("\"Ok\": true", (string)Json(host.Page(Controller + "IndexConfig", "402345", "REG_102"))["Shown"]);
             Assert.Contains("\"Ok\": true", (string)Json(host.Page(Controller + "IndexConfig"))["Shown"]);
