@@ -443,7 +443,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     var users = tuple2.Result.Utilizadores ?? new List<InovarUtilizador>();
                     Log.Trace("ImportarAlunos|Alunos na turma " + users.Count.ToString());
 
-                    if (users == null || !users.Any()) Message(_tarefaSincronizacaoAlunos, "Não existem alunos associados à turma " + unaInovar.Ano + "-" + unaInovar.Nome);
+                    if (!users.Any()) Message(_tarefaSincronizacaoAlunos, "Não existem alunos associados à turma " + unaInovar.Ano + "-" + unaInovar.Nome);
                     else Message(_tarefaSincronizacaoAlunos, $"A importar {users.Count} aluno(s) da turma {unaInovar.Ano}-{unaInovar.Nome}");
 
 
@@ -703,7 +703,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                 if (!tuple.Ok) return tuple.ToResult();
 
                 var horarios = tuple.Result.Horarios ?? new List<InovarHorarioUtilizador>();
-                if (horarios == null || !horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários para importar para a turma " + turma.Ano + "-" + turma.Nome);
+                if (!horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários para importar para a turma " + turma.Ano + "-" + turma.Nome);
 
                 var syncHorariosHelper = new SincronizarInovarHorariosHelper();
                 // Caches the users referenced by the timetables, so TryGetUtilizadorSige below can
@@ -779,7 +779,7 @@ namespace IntegracoesDeDados.Logica.Inovar
 
                     var horarios = tuple2.Result.Horarios ?? new List<InovarHorarioUtilizador>();
 
-                    if (horarios == null || !horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários associados à turma " + turma.Ano + "-" + turma.Nome);
+                    if (!horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários associados à turma " + turma.Ano + "-" + turma.Nome);
                     syncHorariosHelper.AddRangeToCache(horarios);
 
                     foreach (var una in horarios)
@@ -829,7 +829,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                 var tuple2 = GetHorariosPorUtilizador(utilizador.ExternalID, data);
                 if (!tuple2.Ok) return tuple2.ToResult();
                 var horarios = tuple2.Result.Horarios ?? new List<InovarHorarioUtilizador>();
-                if (horarios == null || !horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários para importar do utilizador " + utilizador.NomeCompleto);
+                if (!horarios.Any()) Message(_tarefaSincronizacaoHorarios, "Não existem horários para importar do utilizador " + utilizador.NomeCompleto);
 
                 var syncHorariosHelper = new SincronizarInovarHorariosHelper();
                 // The second argument changes how the cache is filled compared with the per-turma
