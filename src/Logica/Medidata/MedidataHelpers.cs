@@ -168,11 +168,9 @@ namespace IntegracoesDeDados.Logica.Medidata
                 return null;
             }
 
-            var t = App.DB2.Query<DODocumento>()
+            return App.DB2.Query<DODocumento>()
                   .Where("Status = 30 AND Data >= @DataInicio and Data < @DataFim and refentidade = @EntidadeID and TipoDocumentoTipo in (2,3,7,8)")
                   .Parameters(new { EntidadeID = ent.ID, DataInicio = dataInicio, DataFim = dataFim.AddDays(1).Date }).ToList();
-
-            return t;
         }
 
         /// <summary>
