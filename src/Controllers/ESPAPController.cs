@@ -23,7 +23,7 @@ namespace IntegracoesDeDados.Controllers
     [Export(typeof(IController))]
     public class ESPAPController : Controller
     {
-        private List<long> Series = new List<long> { 
+        private List<long> TiposDocumento = new List<long> { 
             2, //Faturas 
             3, //Faturas Simplificadas
             7, //Notas de Crédito
@@ -58,7 +58,7 @@ namespace IntegracoesDeDados.Controllers
             else
                 query.InnerJoin<DOTipoDocumentoSerie>("tblTipoDocumentoSerie.TipoDocumentoSerieID = tblDocumento.refTipoDocumentoSerie")
                     .InnerJoin<DOTipoDocumento>("tblTipoDocumento.TipoDocumentoID = tblTipoDocumentoSerie.refTipoDocumento")
-                    .In("tblTipoDocumento.Tipo", this.Series);
+                    .In("tblTipoDocumento.Tipo", this.TiposDocumento);
 
             return Json(query.Convert<LvMovimentosESPAP>("_Converted").ToList().OrderByDescending(x => x.DataDoc).ToDataSourceResult(request), JsonRequestBehavior.AllowGet);
         }
@@ -67,7 +67,7 @@ namespace IntegracoesDeDados.Controllers
         {
             var items = App.DB2.Query<DOTipoDocumentoSerie>()
                 .InnerJoin<DOTipoDocumento>("tblTipoDocumento.TipoDocumentoID = tblTipoDocumentoSerie.refTipoDocumento")
-                .In("tblTipoDocumento.Tipo", this.Series)
+                .In("tblTipoDocumento.Tipo", this.TiposDocumento)
                 .Columns("tblTipoDocumentoSerie.TipoDocumentoSerieID as ID", "tblTipoDocumentoSerie.Nome AS Name")
                 .ToList<NamedItem>();
 
