@@ -109,13 +109,6 @@ namespace MicroIO.Pages.MVC.Extensions
 
     public class ButtonBuilder : MicroIO.Pages.ButtonBuilder { }
 
-    public class ModelDescriptorBuilder
-    {
-        internal string IdName;
-
-        public void Id(string name) => IdName = name;
-    }
-
     public class SortDescriptorBuilder<T>
     {
         internal readonly List<string> Sorts = new List<string>();
@@ -137,20 +130,9 @@ namespace MicroIO.Pages.MVC.Extensions
 
     public class GridAjaxViewModel<T> : MicroIO.Pages.GridAjaxViewModel<T>
     {
-        public Action<ModelDescriptorBuilder> Model { get; set; }
         public Action<SortDescriptorBuilder<T>> DataSourceSort { get; set; }
-        public bool IsInCellEditing { get; set; }
-        public bool ShowSaveCancelButtons { get; set; }
-        public bool ShowEditButton { get; set; }
-        public bool ShowRemoveButton { get; set; }
         public bool SelectedPropertyToBind { get; set; }
-        public bool ShowCheckboxColumn { get; set; }
         public bool StartAllSelected { get; set; }
-        public bool Pageable { get; set; }
-        public bool ShowRemoveColumn { get; set; }
-        public bool ShowCreateButton { get; set; }
-        public bool SaveState { get; set; }
-        public string HeightContent { get; set; }
     }
 
     public class ItemViewerContainerViewModel
