@@ -349,7 +349,7 @@ namespace IntegracoesDeDados.Logica.AT
                     return Result.NewOk("");
                 }
 
-                var listaSeriesNaoSimplificada = new List<DOTipoDocumentoSerie>();
+                var listaSeriesSimplificadas = new List<DOTipoDocumentoSerie>();
 
                 // Everything below runs in one transaction scope; every error path returns before
                 // scope.Complete(), so a single failure leaves none of the new series, closures or
@@ -406,7 +406,7 @@ namespace IntegracoesDeDados.Logica.AT
                         // Only FaturaRecibo series are kept for linking to a Fatura series in the
                         // step after the loop.
                         if (saveSerie.TipoDocumento.Tipo == TiposDocumento.FaturaRecibo)
-                            listaSeriesNaoSimplificada.Add(saveSerie);
+                            listaSeriesSimplificadas.Add(saveSerie);
                         
                         
                         //Termina a série antiga no último dia do ano anterior
@@ -457,9 +457,9 @@ namespace IntegracoesDeDados.Logica.AT
                     // series is linked to the first active Fatura series of the same establishment
                     // and entity starting on or after 2023-01-01; if none exists, the link stays
                     // unset.
-                    foreach (var tipoSingEx in listaSeriesNaoSimplificada)
+                    foreach (var serieSimplificada in listaSeriesSimplificadas)
                     {
-                        var tipoSEx = App.DB2.Query<DOTipoDocumentoSerie>()
+                        var serieFatura = App.DB2.Query<DOTipoDocumentoSerie>()
                             .InnerJoin<DOTipoDocumento>($"{DOTipoDocumento.__Table}.TipoDocumentoID = {DOTipoDocumentoSerie.__Table}.refTipoDocumento AND {DOTipoDocumento.__Table}.Tipo = {Convert.ToInt32(SIGE.Business.Enums.TiposDocumento.Fatura)}")
                             .Where($@"{DOTipoDocumentoSerie.__Table}.refEstablecimento = @Estabelecimento 
                                              AND {DOTipoDocumentoSerie.__Table}.refEntidade = @Entidade 
@@ -467,17 +467,17 @@ namespace IntegracoesDeDados.Logica.AT
                                              AND {DOTipoDocumentoSerie.__Table}.Activa = 1")
                             .Parameters(new
                             {
-                                Estabelecimento = tipoSingEx.refEstablecimento,
-                                Entidade = tipoSingEx.refEntidade
+                                Estabelecimento = serieSimplificada.refEstablecimento,
+                                Entidade = serieSimplificada.refEntidade
                             })
                             .FirstOrDefault();
 
-                        if (tipoSEx == null)
+                        if (serieFatura == null)
                             continue;
                         
-                        tipoSingEx.refSerieNaoSimplificada = tipoSEx.ID;
+                        serieSimplificada.refSerieNaoSimplificada = serieFatura.ID;
                         
-                        App.DB2.Save(tipoSingEx);
+                        App.DB2.Save(serieSimplificada);
                     }
                     
                     scope.Complete();
