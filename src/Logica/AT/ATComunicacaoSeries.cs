@@ -44,8 +44,7 @@ namespace IntegracoesDeDados.Logica.AT
             {
                 using (var proxy = GetProxy(user, pw))
                 {
-                    var response = proxy.consultarSeries();
-                    return response;
+                    return proxy.consultarSeries();
                 }
             }
             catch (Exception ex)
@@ -205,9 +204,7 @@ namespace IntegracoesDeDados.Logica.AT
         {
             using (var proxy = GetProxy(user, pw))
             {
-                var response = proxy.registarSerie(serie, tipoSerie, classeDoc, tipoDoc, numInicialSeq, dataInicioPrevUtiliz, numCertSWFatur, meioProcessamento);
-
-                return response;
+                return proxy.registarSerie(serie, tipoSerie, classeDoc, tipoDoc, numInicialSeq, dataInicioPrevUtiliz, numCertSWFatur, meioProcessamento);
             }
         }
     }
