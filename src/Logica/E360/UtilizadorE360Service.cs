@@ -22,11 +22,6 @@ using System.Security.Authentication;
 
 using System.Security.Cryptography;
 
-
-
-using NetSec = System.Net.SecurityProtocolType;
-using NetSecAuthenticate = System.Security.Authentication.SslProtocols;
-
 namespace IntegracoesDeDados.Logica.E360
 {
     /// <summary>
@@ -43,8 +38,8 @@ namespace IntegracoesDeDados.Logica.E360
             RegrasAcesso
         }
 
-        const NetSecAuthenticate _Tls12 = NetSecAuthenticate.Tls12;
-        const NetSec Tls12 = NetSec.Tls12;
+        const SslProtocols _Tls12 = SslProtocols.Tls12;
+        const SecurityProtocolType Tls12 = SecurityProtocolType.Tls12;
 
         private DOScheduleTaskExecutions _tarefaSincronizacaoUtilizadores;
         private DOScheduleTaskExecutions _tarefaSincronizacaoHorarios;
