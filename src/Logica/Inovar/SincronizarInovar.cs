@@ -125,17 +125,10 @@ namespace IntegracoesDeDados.Logica.Inovar
 
         // ------------------ METODOS PUBLICOS ----------------------------
 
-
-
-
-
-
         /// <summary>
         /// Sincroniza alunos, docentes, funcionários e horários conforme a configuração
         /// </summary>
         /// <returns>Retorna o resultado da sincronização</returns>
-
-
         public Result Sincronizar()
         {
             // Always null here, so every timetable import in this method uses today's date.
@@ -228,14 +221,6 @@ namespace IntegracoesDeDados.Logica.Inovar
                 ShowMessage("Sincronização terminada");
                 return Result.NewOk();
             }
-
-
-
-
-
-
-
-
         }
 
 
@@ -492,7 +477,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     i++;
                     // Integer percentage of turmas done. For example, after 3 of 7 turmas the
                     // value is 100*3/7 = 42, and the last turma gives exactly 100.
-                    Progress((int)((100 * i) / turmasToSync.Count()));
+                    Progress((100 * i) / turmasToSync.Count());
                 }
             }
             catch (Exception ex)
@@ -799,7 +784,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     i++;
                     // Progress is divided by the count of all fetched turmas, including excluded
                     // ones.
-                    Progress((int)((100 * i) / turmas.Count()));
+                    Progress((100 * i) / turmas.Count());
                 }
             }
             catch (Exception ex)
@@ -936,7 +921,7 @@ namespace IntegracoesDeDados.Logica.Inovar
 
                     i++;
                     // Progress here counts escalão groups, not students.
-                    Progress((int)((100 * i) / escaloes.Count()));
+                    Progress((100 * i) / escaloes.Count());
                 }
             }
             catch (Exception ex)
