@@ -152,9 +152,9 @@ namespace IntegracoesDeDados.Logica.Inovar
                 utilizadorSige.ExternalID = aluno.ExternalID;
                 utilizadorSige.Estado = UtilizadorEstados.Ativo;
                 utilizadorSige.Telemovel = aluno.Telemovel;
-                // Only 0 maps to female. Any other value, including unexpected codes, becomes
+                // Only F maps to female. Any other value, including unexpected codes, becomes
                 // male.
-                utilizadorSige.Sexo = aluno.Sexo == 0 ? Sexos.Feminino : Sexos.Masculino;
+                utilizadorSige.Sexo = aluno.Sexo == InovarSexo.F ? Sexos.Feminino : Sexos.Masculino;
 
                 if (!string.IsNullOrEmpty(aluno.BI))
                 {
@@ -736,15 +736,15 @@ namespace IntegracoesDeDados.Logica.Inovar
                     // deleted but may still show in memory, depending on GetTurmas.
                     if (!utilizador.GetTurmas().Any(p => p.ID == turmaSIGE.ID))
                     {
-                        var r5 = SIGE.Business.Apps.App.DB2.Save(new DOTurmaUtilizador
+                        var resTurmaUtilizador = SIGE.Business.Apps.App.DB2.Save(new DOTurmaUtilizador
                         {
                             Turma = turmaSIGE,
                             Utilizador = utilizador,
                             refAnoLectivo = idAnoLetivo
                         }).ToResult();
-                        if (!r5.Ok)
+                        if (!resTurmaUtilizador.Ok)
                         {
-                            return r5;
+                            return resTurmaUtilizador;
                         }
                     }
                 }
@@ -811,7 +811,7 @@ namespace IntegracoesDeDados.Logica.Inovar
                     SIGE.Business.Apps.App.DB2.Query<DOHorario>()
                         .Where(@"DiaDaSemana is not null AND refUtilizador =@idUser and 
                                     tblHorario.refAnoLectivo=@idAnoLetivo")
-                        .Parameters(new {idUser = (long) utilizador.ID, idAnoLetivo = anoLectivo.Value.ID})
+                        .Parameters(new {idUser = utilizador.ID, idAnoLetivo = anoLectivo.Value.ID})
                         .In("Tipo", tiposHorario)
                         .ToList();
 
@@ -894,15 +894,15 @@ namespace IntegracoesDeDados.Logica.Inovar
 
                     if (idDisciplinaSige != null && !disciplinasUtilizador.Contains(idDisciplinaSige.Value))
                     {
-                        var rrr = SIGE.Business.Apps.App.DB2.Save(new DOUtilizadorDisciplina
+                        var resDisciplina = SIGE.Business.Apps.App.DB2.Save(new DOUtilizadorDisciplina
                         {
                             refUtilizador = utilizador.ID,
                             refDisciplina = idDisciplinaSige.Value
                         });
 
-                        if (!rrr.Ok)
+                        if (!resDisciplina.Ok)
                         {
-                            return rrr;
+                            return resDisciplina;
                         }
                         disciplinasUtilizador.Add(idDisciplinaSige.Value);
                     }
