@@ -183,21 +183,21 @@ namespace IntegracoesDeDados.Logica.Inovar
                 if (string.IsNullOrWhiteSpace(regimeTurma)) return externalIDTurma;
 
 
-                string sufixoExternalID;
+                string prefixoExternalID;
                 // Unknown regimes fall back to the "REG_" prefix, same as "normal". Example:
                 // regime "Profissional" and ID "123" give "PROF_123".
                 if (regimeTurma == "normal")
-                    sufixoExternalID = "REG_";
+                    prefixoExternalID = "REG_";
                 else if (regimeTurma == "profissional")
-                    sufixoExternalID = "PROF_";
+                    prefixoExternalID = "PROF_";
                 else if (regimeTurma == "recorrente")
-                    sufixoExternalID = "RECOR_";
+                    prefixoExternalID = "RECOR_";
                 else if (regimeTurma == "efa")
-                    sufixoExternalID = "EFA_";
+                    prefixoExternalID = "EFA_";
                 else
-                    sufixoExternalID = "REG_";
+                    prefixoExternalID = "REG_";
 
-                externalIDTurma = sufixoExternalID + externalIDTurma;
+                externalIDTurma = prefixoExternalID + externalIDTurma;
             }
 
             return externalIDTurma;
