@@ -16,7 +16,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using SIGE.Business.Apps.Settings;
 using SIGE.Business.Data2.Projections;
 using SIGE.Business.Logica.Documentos.Bases;
-using TipoPagamentoMBWay = IntegracoesDeDados.Enums.TiposPagamentoMBWay;
+using IntegracoesDeDados.Enums;
 
 namespace IntegracoesDeDados.Logica.SPG
 {
@@ -30,7 +30,7 @@ namespace IntegracoesDeDados.Logica.SPG
         /// The returned value is the movement ID. On a failure after the insert, that ID is still
         /// returned inside the error.
         /// </summary>
-        public static async Task<Result<long>> Pagar(long utilizadorID, decimal valor, string numeroTelemovel, TiposCarregamentosMultibanco tipo, TipoPagamentoMBWay tipoPagamento, PedidoPagamentoOrigem origem, string identificadorOrigem = "", string transactionID = "")
+        public static async Task<Result<long>> Pagar(long utilizadorID, decimal valor, string numeroTelemovel, TiposCarregamentosMultibanco tipo, TiposPagamentoMBWay tipoPagamento, PedidoPagamentoOrigem origem, string identificadorOrigem = "", string transactionID = "")
         {
             try
             {
@@ -57,7 +57,7 @@ namespace IntegracoesDeDados.Logica.SPG
 
 
                 //! Chamada HTTP para Checkout
-                var resCheckout = await SPGClient.CheckoutRequest(valor, documentoAPI.ID.ToString(), tipoPagamento == TipoPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
+                var resCheckout = await SPGClient.CheckoutRequest(valor, documentoAPI.ID.ToString(), tipoPagamento == TiposPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
                 if (!resCheckout.Ok)
                     return Result.Error(res.Value, Strings.Ocorreu_um_erro_ao_realizar_a_operacao);
 
@@ -131,7 +131,7 @@ namespace IntegracoesDeDados.Logica.SPG
                 }
 
 
-                var resp = await SPGClient.BackOfficeOperationRequest(documentoAPI.TransactionID, amount, BackOfficeOperations.Cancellation, documentoAPI.ID.ToString(), documentoAPI.Tipo == (int)TipoPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
+                var resp = await SPGClient.BackOfficeOperationRequest(documentoAPI.TransactionID, amount, BackOfficeOperations.Cancellation, documentoAPI.ID.ToString(), documentoAPI.Tipo == (int)TiposPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
                 if (!resp.Ok)
                     return Result.Error<long>("TransactionID: " + id + " | " + resp.Message);
 
@@ -179,7 +179,7 @@ namespace IntegracoesDeDados.Logica.SPG
                 // amount becomes 0.
                 var amount = (decimal)(documentoAPI.Valor ?? 0) / 100;
 
-                var resp = await SPGClient.BackOfficeOperationRequest(documentoAPI.TransactionID, amount, BackOfficeOperations.Refund, documentoAPI.ID.ToString(), documentoAPI.Tipo == (int)TipoPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
+                var resp = await SPGClient.BackOfficeOperationRequest(documentoAPI.TransactionID, amount, BackOfficeOperations.Refund, documentoAPI.ID.ToString(), documentoAPI.Tipo == (int)TiposPagamentoMBWay.Carregamento ? "Carregamento" : "Compra");
                 if (!resp.Ok)
                     return Result.Error<long>("TransactionID: " + id + " | " + resp.Message);
 
