@@ -326,7 +326,7 @@ namespace IntegracoesDeDados.Logica.GIAF
 
             // The series comes from the configuration for order stock entries, so every imported
             // movement lands in that one series whatever its origin.
-            DOTipoDocumentoSerie serieStock = DOTipoDocumentoSeriePostoAplicacao.GetSerie(TiposConfiguracaoSerie.GIAFEntradaEncomenda, utilizador: null, revalidarPostoSerieAplicacao: false); ;
+            DOTipoDocumentoSerie serieStock = DOTipoDocumentoSeriePostoAplicacao.GetSerie(TiposConfiguracaoSerie.GIAFEntradaEncomenda, utilizador: null, revalidarPostoSerieAplicacao: false);
             var doc = DocumentFactory.Current.NewEntradaDeProdutos(serieStock, App.DB2.Now, armazem.ID);
 
             decimal total = 0;
@@ -472,7 +472,7 @@ namespace IntegracoesDeDados.Logica.GIAF
 
             var movimentoStock = new MovimentosStockInput()
             {
-                NumDoc = "UNI0" + ((DODocumento)documento).ID.ToString(),
+                NumDoc = "UNI0" + documento.ID.ToString(),
                 TipoDoc = TipoDocumento(documento.TipoDocumentoTipo.GetValueOrDefault(), documento.TipoDocumentoSerie.Sigla),
                 DataMov = documento.Data.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"),
                 CodArmazem = armazem?.ExternalID ?? "",
@@ -731,7 +731,7 @@ namespace IntegracoesDeDados.Logica.GIAF
                 var codEntidade = "";
                 // A positive refTerceiro sends the fixed code. Otherwise the document user's own
                 // code is used, and that user is registered first if it has none yet.
-                if (((long?)doc.refTerceiro).GetValueOrDefault() > 0)
+                if (doc.refTerceiro.GetValueOrDefault() > 0)
                 {
                     codEntidade = "999999990";
                 }
@@ -885,7 +885,7 @@ namespace IntegracoesDeDados.Logica.GIAF
             var doc = new Documento()
             {
                 codigoEntidadeGIAF = codigoEntidadeGIAF,
-                id = "UNI0" + ((DODocumento)documento).DocumentoID.ToString(),
+                id = "UNI0" + documento.DocumentoID.ToString(),
                 tipoDocumento = TipoDocumento(documento.TipoDocumentoTipo.GetValueOrDefault(), documento.TipoDocumentoSerie.Sigla, isFatura),
                 dataDocumento = documento.Data.GetValueOrDefault().ToString("dd-MM-yyyy"),
                 numDocumento = documento.Num.ToString(),
@@ -957,7 +957,7 @@ namespace IntegracoesDeDados.Logica.GIAF
             // queries, so it is written only after every send has succeeded.
             var item = new DODocumentoTransferido
             {
-                refDocumento = ((DODocumento)documento).ID,
+                refDocumento = documento.ID,
                 UltimaDataEnvioTemporaria = DateTime.Now,
                 UltimaDataEnvioConfirmada = DateTime.Now
             };
@@ -1024,7 +1024,7 @@ namespace IntegracoesDeDados.Logica.GIAF
             var doc = new DocumentoTesouraria()
             {
                 codigoEntidadeGIAF = codigoEntidadeGIAF,
-                id = $"UNI0" + ((DODocumento)documento).DocumentoID.ToString(),
+                id = "UNI0" + documento.DocumentoID.ToString(),
                 tipoDocumento = TipoDocumento(documento.TipoDocumentoTipo.GetValueOrDefault(), documento.TipoDocumentoSerie.Sigla, true),
                 dataDocumento = documento.Data.GetValueOrDefault().ToString("dd-MM-yyyy"),
                 numDocumento = documento.Num.ToString(),
@@ -1040,7 +1040,7 @@ namespace IntegracoesDeDados.Logica.GIAF
 
             var item = new DODocumentoTransferido
             {
-                refDocumento = ((DODocumento)documento).ID,
+                refDocumento = documento.ID,
                 UltimaDataEnvioTemporaria = DateTime.Now,
                 UltimaDataEnvioConfirmada = DateTime.Now
             };
@@ -1055,7 +1055,7 @@ namespace IntegracoesDeDados.Logica.GIAF
         {
             // The service name is appended straight to the base URL, and the financial company id
             // is added as the only query parameter.
-            var url = App.Parametros.Integracao.GIAFUrl + $"" + metodo + "?empresaId=" + App.Parametros.Integracao.GIAFEmpresaFinanceira;
+            var url = App.Parametros.Integracao.GIAFUrl + metodo + "?empresaId=" + App.Parametros.Integracao.GIAFEmpresaFinanceira;
 
             var httpMsg = new HttpRequestMessage(HttpMethod.Post, url);
 
