@@ -993,13 +993,13 @@ namespace IntegracoesDeDados.Logica.SIGA
                     if (estabelecimento.ID == 0)
                         continue;
 
-                    var miIDSIGA = estabelecimento.IDMISI.ToString();
+                    var idMisi = estabelecimento.IDMISI.ToString();
 
                     var refeicoesResponse = new SIGAClient().Post<Refeicoes>(
                         "SIGA/GetSchoolMeals",
                         new GetRefeicoesParameters()
                         {
-                            MisiCode = Parser.Parse<int>(miIDSIGA),
+                            MisiCode = Parser.Parse<int>(idMisi),
                             PickDay = date.Date.ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
                         },
                         -1);
@@ -1023,17 +1023,17 @@ namespace IntegracoesDeDados.Logica.SIGA
                         ShowError(string.Format("{0}: Erro Refeições > {1} {2}", estabelecimento.Nome, refeicoesResponse.ResponseCode, refeicoesResponse.ResponseMessage));
                         continue;
                     }
-                    var num = 0;
+                    var marcadasNoSiga = 0;
 
                     foreach (UserMeal userMeal in refeicoesResponse.ResponseObject.ListUserMeals)
                         foreach (Day day in userMeal.Days)
                             if (day.PickDayType == PickDayType.Marcacao)
-                                num += day.Quantity;
+                                marcadasNoSiga += day.Quantity;
 
-                    ShowMessage(estabelecimento.Nome + ", número de refeições marcadas no SIGA: " + num.ToString());
+                    ShowMessage(estabelecimento.Nome + ", número de refeições marcadas no SIGA: " + marcadasNoSiga.ToString());
 
                     RefeicaoResult refeicaoTotal = new RefeicaoResult();
-                    int num2 = 0;
+                    int erros = 0;
                     int iteration = 0;
 
                     foreach (UserMeal userMeal2 in refeicoesResponse.ResponseObject.ListUserMeals)
@@ -1051,18 +1051,18 @@ namespace IntegracoesDeDados.Logica.SIGA
                         }
                         else
                         {
-                            num2++;
+                            erros++;
                         }
                     }
                     // This counts the local meals for that day and establishment, to compare with
                     // the number booked on the platform.
-                    var num3 = DORefeicao.GetRefeicoes(date, date).Where("refEstabelecimento = @estabelecimentoID").Parameters(new { estabelecimentoID = estabelecimento.ID }).ToList().Count();
+                    var marcadasNoSige = DORefeicao.GetRefeicoes(date, date).Where("refEstabelecimento = @estabelecimentoID").Parameters(new { estabelecimentoID = estabelecimento.ID }).ToList().Count();
 
-                    string s = string.Format("{0}: Refeições marcadas: {1}, anuladas: {2}, Erros: {3}, Marcadas SIGA: {4}, Refeições marcadas no sige: {5}, ", estabelecimento.Nome, refeicaoTotal.Marcadas, refeicaoTotal.Anuladas, num2, num, num3);
+                    string s = string.Format("{0}: Refeições marcadas: {1}, anuladas: {2}, Erros: {3}, Marcadas SIGA: {4}, Refeições marcadas no sige: {5}, ", estabelecimento.Nome, refeicaoTotal.Marcadas, refeicaoTotal.Anuladas, erros, marcadasNoSiga, marcadasNoSige);
                     totalString += s + System.Environment.NewLine;
                     ShowMessage(s);
-                    marcadasSiga += num;
-                    marcadasSige += num3;
+                    marcadasSiga += marcadasNoSiga;
+                    marcadasSige += marcadasNoSige;
 
                     var totais = TotaisRefeicoes.ByDay(date, estabelecimento.ID);
                     SendLog("Importação de refeição", new
@@ -1071,7 +1071,7 @@ namespace IntegracoesDeDados.Logica.SIGA
                         EstabelecimentoID = estabelecimento.IDMISI,
                         Nome = estabelecimento.Nome,
                         TotalMarcadasSIGE = totais.Marcadas,
-                        TotalMarcadasSIGA = num
+                        TotalMarcadasSIGA = marcadasNoSiga
 
                     }, "", Status.Totais);
 
