@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using MicroIO.Core.DataObjects;
 using MicroIO;
 using MicroIO.Core.Exceptions;
-using MicroIO;
 using MicroIO.Core.Types;
 using Newtonsoft.Json;
 using NLog;
@@ -16,7 +15,6 @@ using SIGE.Business.Apps.Security;
 using SIGE.Business.Data;
 using SIGE.Business.Enums;
 using SIGE.Business.Helpers;
-using SIGE.Business;
 using MicroIO.Core;
 using SIGE.Business.Apps;
 
