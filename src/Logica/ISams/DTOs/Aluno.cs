@@ -27,7 +27,7 @@ namespace IntegracoesDeDados.Logica.ISams.DTOs
         public string Email { get; set; }
         public List<Turma> Turmas { get; set; }
         /// <summary>
-        /// Pai and Mae may be null; the filiation is stored only when both are set.
+        /// Pai and Mae may be null; the filiation is stored when at least one is set.
         /// </summary>
         public Parent Pai { get; set; }
         public Parent Mae { get; set; }

@@ -63,7 +63,7 @@ namespace IntegracoesDeDados.Logica.ISams.Models
         public bool active { get; set; }
         public string author { get; set; }
         /// <summary>
-        /// Division is not declared in these model files.
+        /// Division is the model declared in Division.cs.
         /// </summary>
         public List<Division> divisions { get; set; }
         public DateTime lastUpdated { get; set; }
