@@ -55,7 +55,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
 			var res = "";
 			for (int i = 0; i < Descricao.Length; i++)
 			{
-				if (!char.IsNumber(Descricao[i]) && Descricao[i] != 'º' && Descricao[i] != 186)
+				if (!char.IsNumber(Descricao[i]) && Descricao[i] != 'º')
 					res += Descricao[i];
 			}
 			if (String.IsNullOrEmpty(res))
