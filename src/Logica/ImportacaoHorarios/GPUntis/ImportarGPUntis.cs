@@ -270,16 +270,16 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                     if (created)
                     {
                         SigeHorarioSalas.Add(horariosala);
-                        var ct = Aulas.Find(horario.AulaID);
-                        var professorGPU = Professors.Find(ct.ProfessorID);
+                        var aula = Aulas.Find(horario.AulaID);
+                        var professorGPU = Professors.Find(aula.ProfessorID);
                         if (professorGPU == null)
                         {
                             // Each missing teacher is reported once, however many lessons refer to
                             // them.
-                            if (!ListayaImportadosProfessores.Contains(ct.ProfessorID))
+                            if (!ListayaImportadosProfessores.Contains(aula.ProfessorID))
                             {
-                                ListayaImportadosProfessores.Add(ct.ProfessorID);
-                                ReportProgress(i, Horarios.Count, "Não existe professor com o ID:" + ct.ProfessorID);
+                                ListayaImportadosProfessores.Add(aula.ProfessorID);
+                                ReportProgress(i, Horarios.Count, "Não existe professor com o ID:" + aula.ProfessorID);
 
                             }
                             continue;
@@ -290,10 +290,10 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                         var professor = SigeProfessores.FirstOrDefault(p => p.Processo.ToString() == professorGPU.NProcesso);
                         if (professor == null)
                         {
-                            if (!ListayaImportadosProfessores.Contains(ct.ProfessorID))
+                            if (!ListayaImportadosProfessores.Contains(aula.ProfessorID))
                             {
-                                ListayaImportadosProfessores.Add(ct.ProfessorID);
-                                ReportProgress(i, Horarios.Count, "Não existe professor com o ID:" + ct.ProfessorID);
+                                ListayaImportadosProfessores.Add(aula.ProfessorID);
+                                ReportProgress(i, Horarios.Count, "Não existe professor com o ID:" + aula.ProfessorID);
 
                             }
                             continue;
@@ -308,7 +308,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
 
                         if (!saveResult.Ok)
                         {
-                            ReportError<GPUAula>(i, saveResult.Message); ;
+                            ReportError<GPUAula>(i, saveResult.Message);
                             continue;
                         }
                         if (created)
