@@ -234,7 +234,7 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
             {
                 SigeHorarioSalaProfessores = DOHorarioSalaProfessor.GetByAnoLetivoAtual();
             }
-            var ListayaImportadosProfessores = new List<string>();
+            var professoresNaoEncontrados = new List<string>();
 
             foreach (var horario in Horarios)
             {
@@ -276,9 +276,9 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                         {
                             // Each missing teacher is reported once, however many lessons refer to
                             // them.
-                            if (!ListayaImportadosProfessores.Contains(aula.ProfessorID))
+                            if (!professoresNaoEncontrados.Contains(aula.ProfessorID))
                             {
-                                ListayaImportadosProfessores.Add(aula.ProfessorID);
+                                professoresNaoEncontrados.Add(aula.ProfessorID);
                                 ReportProgress(i, Horarios.Count, "Não existe professor com o ID:" + aula.ProfessorID);
 
                             }
@@ -290,9 +290,9 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
                         var professor = SigeProfessores.FirstOrDefault(p => p.Processo.ToString() == professorGPU.NProcesso);
                         if (professor == null)
                         {
-                            if (!ListayaImportadosProfessores.Contains(aula.ProfessorID))
+                            if (!professoresNaoEncontrados.Contains(aula.ProfessorID))
                             {
-                                ListayaImportadosProfessores.Add(aula.ProfessorID);
+                                professoresNaoEncontrados.Add(aula.ProfessorID);
                                 ReportProgress(i, Horarios.Count, "Não existe professor com o ID:" + aula.ProfessorID);
 
                             }
