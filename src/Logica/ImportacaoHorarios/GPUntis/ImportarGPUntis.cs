@@ -366,17 +366,17 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.GPUntis
 
                 // Any schedule of the class that is missing from this export, or has no
                 // ExternalID, is deleted.
-                var IDImportados = horarios_db.Where(p => !horarioList.Exists(a => a.ID == p.ExternalID) || string.IsNullOrEmpty(p.ExternalID)).Select(p => p.ID).ToArray();
-                if (IDImportados.Count() > 0)
+                var idsForDelete = horarios_db.Where(p => !horarioList.Exists(a => a.ID == p.ExternalID) || string.IsNullOrEmpty(p.ExternalID)).Select(p => p.ID).ToArray();
+                if (idsForDelete.Count() > 0)
                 {
 
                     // Deletion goes child first, teacher links, then room slots, then schedules,
                     // so no row is left pointing to a deleted parent.
                     App.DB2.Delete<DOHorarioSalaProfessor>(@"refHorarioSala  in 
                                             (select HorarioSalaID from tblHorarioSala 
-                                             where refHorario in (" + string.Join(",", IDImportados) + "))");
-                    App.DB2.Delete<DOHorarioSala>("refHorario in (" + string.Join(",", IDImportados) + ")");
-                    App.DB2.Delete<DOHorario>("HorarioEscolarID in (" + string.Join(",", IDImportados) + ")");
+                                             where refHorario in (" + string.Join(",", idsForDelete) + "))");
+                    App.DB2.Delete<DOHorarioSala>("refHorario in (" + string.Join(",", idsForDelete) + ")");
+                    App.DB2.Delete<DOHorario>("HorarioEscolarID in (" + string.Join(",", idsForDelete) + ")");
                 }
             }
         }
