@@ -165,12 +165,12 @@ namespace IntegracoesDeDados.Logica.ImportacaoHorarios.DCS
         {
             
             // Ex: 8º A
-            var sigeNomes = OnlyLetters(turmaExterna.Descritivo);
-            var extTurma = OnlyLetters(turmaSIGE.Nome);
-            var extAno = OnlyNumbers(turmaSIGE.Nome);
-            if (turmaSIGE.Nome.ToLower() == sigeNomes && turmaSIGE.Ano == turmaExterna.GetAno())
+            var extNomes = OnlyLetters(turmaExterna.Descritivo);
+            var sigeTurma = OnlyLetters(turmaSIGE.Nome);
+            var sigeAno = OnlyNumbers(turmaSIGE.Nome);
+            if (turmaSIGE.Nome.ToLower() == extNomes && turmaSIGE.Ano == turmaExterna.GetAno())
                 return true;
-            else if (extTurma == sigeNomes && extAno == turmaExterna.GetAno())
+            else if (sigeTurma == extNomes && sigeAno == turmaExterna.GetAno())
                 return true;
             else if (turmaSIGE.AnoTurma.ToLower() == turmaExterna.Descritivo.ToLower())
                 return true;
