@@ -102,7 +102,7 @@ namespace IntegracoesDeDados.Logica.NorlaRio
                     {
                         IdIndividuo = alunoIMS.IdIndividuo,
                         NomeCompleto = alunoIMS.NomeCompleto,
-                        NumeroProcesso = alunoIMS.NUmeroAluno,
+                        NumeroProcesso = alunoIMS.NumeroAluno,
                         NContribuinte = alunoIMS.NContribuinte,
                         UserName = alunoIMS.UserName,
                         Email = alunoIMS.Email,

@@ -20,7 +20,7 @@ namespace IntegracoesDeDados.Logica.NorlaRio.DTOs
         [XmlElement(ElementName = "FOTOGRAFIA")]
         public string Fotografia { get; set; }
         [XmlElement(ElementName = "ID_INDIVIDUO")]
-        public int IdIndevido { get; set; }
+        public int IdIndividuo { get; set; }
         [XmlElement(ElementName = "CD_ALUNO")]
         public int CodigoAluno { get; set; }
         [XmlElement(ElementName = "ESTADO")]

@@ -45,7 +45,7 @@ namespace IntegracoesDeDados.Logica.NorlaRio.DTOs
         /// Stored as the process number through long.Parse, so it must be numeric or empty.
         /// </summary>
         [XmlElement(ElementName = "NM_ALU_INT")]
-        public string NUmeroAluno { get; set; }
+        public string NumeroAluno { get; set; }
 
         [XmlElement(ElementName = "DS_MORADA")]
         public string Morada { get; set; }

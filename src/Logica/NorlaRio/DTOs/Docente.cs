@@ -17,7 +17,7 @@ namespace IntegracoesDeDados.Logica.NorlaRio.DTOs
         [XmlElement(ElementName = "FOTOGRAFIALINK")]
         public string LinkFotografia { get; set; }
         [XmlElement(ElementName = "DESCRICAOPT")]
-        public string DescricaoOPT { get; set; }
+        public string DescricaoPT { get; set; }
         [XmlElement(ElementName = "DESCRICAOEN")]
         public string DescricaoEN { get; set; }
         [XmlElement(ElementName = "CD_FUNCIONARIO")]
