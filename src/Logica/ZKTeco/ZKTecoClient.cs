@@ -20,13 +20,13 @@ namespace IntegracoesDeDados.Logica.ZKTeco {
     /// so concurrent calls may each fetch a token and the last to finish wins.
     /// </summary>
     private static string s_authToken = "";
-    private static DateTime s_tokenExpireDate = DateTime.Now;
+    private static DateTime s_tokenFetchDate = DateTime.Now;
 
     private static async Task<Result<AuthTokenResponse>> GetAuthToken() {
       // The cached token counts as valid for one day after it was fetched; within that window an
       // empty AuthTokenResponse is returned, so callers must read s_authToken, never
       // result.Value.Token.
-      if (!string.IsNullOrEmpty(s_authToken) && s_tokenExpireDate.AddDays(1) > DateTime.Now)
+      if (!string.IsNullOrEmpty(s_authToken) && s_tokenFetchDate.AddDays(1) > DateTime.Now)
         return Result.NewOk<AuthTokenResponse>(new AuthTokenResponse());
 
       AuthTokenRequest authTokenRequest = new AuthTokenRequest {
@@ -43,7 +43,7 @@ namespace IntegracoesDeDados.Logica.ZKTeco {
         s_authToken = result.Value.Token;
         // The fetch time is stored, not an expiry from the server, so the one-day window in the
         // check above starts here.
-        s_tokenExpireDate = DateTime.Now;
+        s_tokenFetchDate = DateTime.Now;
       }
       return result;
     }
