@@ -17,11 +17,11 @@ namespace IntegracoesDeDados.Logica.SAFT
     /// </summary>
     public class SAFTAO : ISAFT
     {
-        private Models.SAFTAO.SAFT Saft;
+        private SAFT Saft;
 
         private List<Cliente> _clientes = new List<Cliente>();
 
-        public SAFTAO(Models.SAFTAO.SAFT saft)
+        public SAFTAO(SAFT saft)
         {
             this.Saft = saft;
         }

@@ -19,12 +19,12 @@ namespace IntegracoesDeDados.Logica.SAFT
     /// </summary>
     public class SAFTPT : ISAFT
     {
-        private Models.SAFTPT.SAFT Saft;
+        private SAFT Saft;
         private Logger Log = LogManager.GetCurrentClassLogger();
 
         private List<Cliente> _clientes = new List<Cliente>();
 
-        public SAFTPT(Models.SAFTPT.SAFT saft)
+        public SAFTPT(SAFT saft)
         {
             this.Saft = saft;
         }
