@@ -167,18 +167,18 @@ namespace IntegracoesDeDados.Models.SAFTPT
             switch (produtoTipos)
             {
                 case ProdutoTipos.Produto:
-                    return IntegracoesDeDados.Logica.SAFT.SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Produtos);
+                    return SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Produtos);
                 case ProdutoTipos.Refeicao:
                 case ProdutoTipos.MensalidadeRefeição:
                 case ProdutoTipos.ForaRefeição:
                 case ProdutoTipos.Extra:
                 case ProdutoTipos.Servico:
-                    return IntegracoesDeDados.Logica.SAFT.SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Servicos);
+                    return SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Servicos);
                 default: ;
                     break;
             }
 
-            return IntegracoesDeDados.Logica.SAFT.SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Outros);
+            return SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Outros);
         }
 
         public Result IsValid() 
