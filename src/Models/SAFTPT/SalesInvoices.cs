@@ -115,8 +115,8 @@ namespace IntegracoesDeDados.Models.SAFTPT
                 {
                     foreach (Line l in i.Line)
                     {
-                        totalDebit += l.valorACredito;
-                        totalCredit += l.valorADebito;
+                        totalCredit += l.valorACredito;
+                        totalDebit += l.valorADebito;
                     }
                 }
                 if ((DateTime.Now - time).TotalMilliseconds > 200)
@@ -126,10 +126,8 @@ namespace IntegracoesDeDados.Models.SAFTPT
                 }
             }
             
-            // The accumulators are stored crosswise, so the section total for credit ends up as
-            // the sum of line ValorACredito and the total for debit as the sum of ValorADebito.
-            _TotalCredit = totalDebit;
-            _TotalDebit = totalCredit;
+            _TotalCredit = totalCredit;
+            _TotalDebit = totalDebit;
         }
 
         /// <summary>

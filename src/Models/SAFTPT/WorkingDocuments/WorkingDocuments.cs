@@ -88,16 +88,14 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
                 {
                     for (int j = 0; j < _workDocuments[i].Line.Count; j++)
                     {
-                        totalDebit = totalDebit + _workDocuments[i].Line[j].ValorACredito;
-                        totalCredit = totalCredit + _workDocuments[i].Line[j].ValorADebito;
+                        totalCredit = totalCredit + _workDocuments[i].Line[j].ValorACredito;
+                        totalDebit = totalDebit + _workDocuments[i].Line[j].ValorADebito;
                     }
                 }
             }
             
-            // Crossed just as in SalesInvoices: TotalCredit sums ValorACredito and TotalDebit sums
-            // ValorADebito.
-            this.TotalCredit = SAFT.Format(totalDebit,"0.00");
-            this.TotalDebit = SAFT.Format(totalCredit, "0.00");
+            this.TotalCredit = SAFT.Format(totalCredit,"0.00");
+            this.TotalDebit = SAFT.Format(totalDebit, "0.00");
         }
     }
 }
