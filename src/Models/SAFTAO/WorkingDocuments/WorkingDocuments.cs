@@ -49,8 +49,8 @@ namespace IntegracoesDeDados.Models.SAFTAO.WorkingDocuments
             WorkDocument f;
 
            
-            long lastDocId = 0;
-            int faltantes = 0;
+            long serie = 0;
+            int ultimoNum = 0;
             int num = 0;
             decimal creditamount=0;
             decimal debitamount=0;
@@ -61,23 +61,23 @@ namespace IntegracoesDeDados.Models.SAFTAO.WorkingDocuments
                 if (current.Terceiro != null || current.Utilizador != null)
                 {
                     // Each new series restarts the sequence check from that document's own number.
-                    if (lastDocId == 0 || lastDocId != current.refTipoDocumentoSerie)
+                    if (serie == 0 || serie != current.refTipoDocumentoSerie)
                     {
-                        lastDocId = current.refTipoDocumentoSerie.GetValueOrDefault();
-                        faltantes = current.Num.GetValueOrDefault() - 1;
+                        serie = current.refTipoDocumentoSerie.GetValueOrDefault();
+                        ultimoNum = current.Num.GetValueOrDefault() - 1;
                     }
                     // When a number in a series is skipped, the method returns at once. Entries,
                     // debit and credit then keep their previous values, which are empty strings
                     // from the constructor.
-                    if (lastDocId == current.refTipoDocumentoSerie &&
-                        faltantes + 1 != current.Num)
+                    if (serie == current.refTipoDocumentoSerie &&
+                        ultimoNum + 1 != current.Num)
                     {
                         return;
                     }
                     f = new WorkDocument(this.Saft, current);
                     _workDocuments.Add(f);
                     num++;
-                    faltantes = current.Num.GetValueOrDefault();
+                    ultimoNum = current.Num.GetValueOrDefault();
                 }
             }
             this.NumberOfEntries = num.ToString();

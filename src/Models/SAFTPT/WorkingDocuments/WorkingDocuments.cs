@@ -50,7 +50,7 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
         public void GerarFile()
         {
             long seqDoc = 0;
-            int numDoc = 0, qtdLinhas = 0;
+            int numDoc = 0, qtdDocumentos = 0;
             decimal totalDebit = 0;
             decimal totalCredit = 0;
 
@@ -75,10 +75,10 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
                     
                     WorkDocument d = new WorkDocument(Saft, doc);
                     _workDocuments.Add(d);
-                    qtdLinhas++;
+                    qtdDocumentos++;
                     numDoc = doc.Num.GetValueOrDefault();
                 }
-                this.NumberOfEntries = qtdLinhas.ToString();
+                this.NumberOfEntries = qtdDocumentos.ToString();
             }
 
             for (int i = 0; i < _workDocuments.Count; i++)
