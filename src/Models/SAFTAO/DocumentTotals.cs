@@ -1,30 +1,4 @@
-#define TRACE
-using System.Net.Http;
-using System.Transactions;
 using System.Xml.Serialization;
-using System.Web;
-using System.Web.Services;
-using System.Web.UI;
-using System.Web.UI.WebControls;
-using System.Web.SessionState;
-using System.ComponentModel.Composition;
-using System.Web.ClientServices;
-using System.Web.ClientServices.Providers;
-
-using MicroIO.Core.DataObjects;
-using MicroIO.Core.Entities;
-using MicroIO.Core.Extensions;
-using MicroIO.Data;
-using SIGE.Business.Data;
-using SIGE.Business.Enums;
-using CoreBusinessModels;
-using SIGE.Business.Enumerations;
-using SIGE.Business.Extensions.Mappers;
-using SIGE.Business.Apps;
-
-
-
-#region NotValidationNamesMap
 
 namespace IntegracoesDeDados.Models.SAFTAO
 {
@@ -86,5 +60,3 @@ namespace IntegracoesDeDados.Models.SAFTAO
 
     }
 }
-
-#endregion
