@@ -23,8 +23,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
 
         public Result IsValid()
         {
-            Result jsonReturn = Validations.IsValid(this);
-            return jsonReturn;
+            return Validations.IsValid(this);
         }
 
         public MicroIO.Core.Validation.ValidationList<Customer> Validations

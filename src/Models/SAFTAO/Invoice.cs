@@ -253,9 +253,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
                 int n = 0;
                 int.TryParse(value, out n);
                 
-                TiposDocumento _n = (TiposDocumento)n;
-                    
-                switch (_n)
+                switch ((TiposDocumento)n)
                 {
                     case TiposDocumento.NotaDebito:
                         _InvoiceType = "TD";

@@ -61,8 +61,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
 
         public Result IsValid()
         {
-            var v = Validations.IsValid(this);
-            return v;
+            return Validations.IsValid(this);
         }
 
         public ValidationList<Product> Validations

@@ -43,8 +43,7 @@ namespace IntegracoesDeDados.Models.SAFTPT
         /// </summary>
         public Result IsValid()
         {
-            var r = this.Validations.IsValid(this);
-            return r;
+            return this.Validations.IsValid(this);
         }
 
         /// <summary>

@@ -183,8 +183,7 @@ namespace IntegracoesDeDados.Models.SAFTPT
 
         public Result IsValid() 
         {
-            Result r = Validations.IsValid(this);
-            return r;
+            return Validations.IsValid(this);
         }
         public MicroIO.Core.Validation.ValidationList<Product> Validations { get { return _Validations; } }
         

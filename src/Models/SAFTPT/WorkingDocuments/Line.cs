@@ -38,8 +38,7 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
             // amount lands on.
             this.UnitPrice = Math.Abs(dl.SAFTPrecoSemIva);
             this.TaxPointDate = SAFT.FormatDate(dl.Documento.Data.GetValueOrDefault());
-            double? Quant = dl.Quant;
-            this.Quantity = SAFT.Format(Quant.GetValueOrDefault(),2);
+            this.Quantity = SAFT.Format(dl.Quant.GetValueOrDefault(),2);
             // A negative price swaps the two computed values, so returns end up on the opposite
             // side from normal sales.
             if (dl.SAFTPrecoSemIva < 0)
