@@ -174,7 +174,7 @@ namespace IntegracoesDeDados.Models.SAFTPT
                 case ProdutoTipos.Extra:
                 case ProdutoTipos.Servico:
                     return SAFTEnums.GetEnumProductType(SAFTEnums.ProductType.Servicos);
-                default: ;
+                default:
                     break;
             }
 

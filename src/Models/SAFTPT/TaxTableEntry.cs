@@ -49,7 +49,7 @@ namespace IntegracoesDeDados.Models.SAFTPT
             this.TaxType = "IVA";
             this.TaxCountryRegion = "PT";
             // A missing TipoCodigo falls back to the enum default value.
-            this.TaxCode = GetTipoIva((IvaTipoCodigo)iva.TipoCodigo.GetValueOrDefault());
+            this.TaxCode = GetTipoIva(iva.TipoCodigo.GetValueOrDefault());
             this.Description = iva.Nome;
             this.TaxPercentage = ((decimal)iva.Taxa.Value*100);
         }

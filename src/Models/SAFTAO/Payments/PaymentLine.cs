@@ -133,13 +133,13 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
             // absolute total without VAT. Zero counts as credit.
             if(linha.Totais.TotalComIva >= 0)
             {
-                this._CreditAmount = SAFT.Format(Math.Abs((decimal)linha.Totais.TotalSemIva), "0.00");
-                Credit = Math.Abs((decimal)linha.Totais.TotalSemIva);
+                this._CreditAmount = SAFT.Format(Math.Abs(linha.Totais.TotalSemIva), "0.00");
+                Credit = Math.Abs(linha.Totais.TotalSemIva);
             }
             else
             {
-                this._DebitAmount = SAFT.Format(Math.Abs((decimal)linha.Totais.TotalSemIva), "0.00");
-                Debit = Math.Abs((decimal)linha.Totais.TotalSemIva);
+                this._DebitAmount = SAFT.Format(Math.Abs(linha.Totais.TotalSemIva), "0.00");
+                Debit = Math.Abs(linha.Totais.TotalSemIva);
             }
                 
             // Tax and exemption data are always left null on payment lines.

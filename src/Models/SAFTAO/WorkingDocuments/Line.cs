@@ -62,7 +62,7 @@ namespace IntegracoesDeDados.Models.SAFTAO.WorkingDocuments
             if (dl.SAFTPrecoSemIva < 0)
             {
                 ValorACredito =Math.Abs( SAFT.Round(GetValorDebito(dl),2));
-                ValorADebito = Math.Abs(SAFT.Round(GetValorCredito(dl), 2)); ;
+                ValorADebito = Math.Abs(SAFT.Round(GetValorCredito(dl), 2));
             }
             else
             {

@@ -65,7 +65,7 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
             // its empty defaults.
             if (produto != null)
             {
-                this.Tax.TaxCode = TaxTableEntry.GetTipoIva((IvaTipoCodigo)dl.IvaTipoCodigo.GetValueOrDefault());
+                this.Tax.TaxCode = TaxTableEntry.GetTipoIva(dl.IvaTipoCodigo.GetValueOrDefault());
                 this.Tax.TaxCountryRegion = "PT";
                 // The fraction is truncated to an integer percentage, e.g. 0.23 gives "23" and
                 // 0.065 gives "6"; a null IvaTaxa throws.
@@ -153,7 +153,7 @@ namespace IntegracoesDeDados.Models.SAFTPT.WorkingDocuments
                 case (TiposDocumento)38:
                     return dl.TotalSemIva.GetValueOrDefault();
             }
-            return (0);
+            return 0;
         }
     }
 }
