@@ -86,7 +86,7 @@ namespace IntegracoesDeDados.Models.SAFTAO
                 if (p.Tipo != DocumentoLinhaTipos.Portes &&
                     p.Tipo != DocumentoLinhaTipos.OutroImposto)
                 {
-                    // The parent link is set before Line is built, presumably so that Line can
+                    // The parent link is set before Line is built, so that Line can
                     // read data from the document.
                     p.Documento = d;
                     l = new Line(saft, p, count++);

@@ -2,7 +2,7 @@ namespace IntegracoesDeDados.Models.SAFTAO.Payments
 {
     /// <summary>
     /// Currency block of the payment totals. All three fields are preformatted strings, and this
-    /// block is never set in the code shown.
+    /// block is never set.
     /// </summary>
     public class DocumentTotalsCurrency
     {
